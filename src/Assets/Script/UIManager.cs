@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UIManager : MonoBehaviour	{
+	void Awake()	{
+		DontDestroyOnLoad (gameObject);
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WorldObject : MonoBehaviour {
+
+	public GameEnum.GameWorld world;
+}

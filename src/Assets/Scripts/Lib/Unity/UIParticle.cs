@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class UIParticle : MonoBehaviour
+{
+	private static Transform particleTransform;
+	private static ParticleSystem uiParticle;
+	
+	private static Camera previewCamera;
+
+	void Start()
+	{
+		particleTransform = this.transform;
+		uiParticle = this.particleSystem;
+
+		previewCamera = Singleton<GUIManager>.Instance.CameraPreview;
+	}
+
+	public static void Show(Vector2 screenPos)
+	{
+		Vector3 pos = previewCamera.ScreenToWorldPoint(
+			new Vector3(screenPos.x, screenPos.y, previewCamera.nearClipPlane));
+		
+		particleTransform.position = pos;
+
+		uiParticle.Simulate(0.0001f);
+		uiParticle.Play();
+	}
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class MagnetScript : MonoBehaviour
+{
+	private void OnTriggerEnter(Collider c)
+	{
+		if (c.CompareTag("Player"))
+		{
+			RunnerController runner = GameManager.Runner;
+			runner.SetPowerUp(GameEnum.PowerUp.MAGNET);
+			runner.TakeItem();
+			if (Singleton<GameManager>.Instance.GetMode() == GameEnum.GameState.TAKO_JUMP)
+			{
+				runner.ExitTakoJump();
+			}
+			gameObject.SetActive(false);
+		}
+	}
+}

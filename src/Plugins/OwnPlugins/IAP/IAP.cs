@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace OwnPlugin.IAP
+{
+    public interface IIAP{
+		
+		void CheckProductFulfillment();
+    }
+}
