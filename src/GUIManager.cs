@@ -2657,10 +2657,10 @@ internal class GUIManager : Singleton<GUIManager> {
     }
 
     public Texture GetRewardTexture(GameEnum.ChallengeItem itemType) {
-        if (itemType >= GameEnum.ChallengeItem.INVINCIBLE_POTION && itemType <= GameEnum.ChallengeItem.COIN_X2_POTION) {
+        if (itemType >= GameEnum.ChallengeItem.MAGNET && itemType <= GameEnum.ChallengeItem.BARRIER) {
             return powerUpTextures[(int)itemType - 1];
-        } else if (itemType >= GameEnum.ChallengeItem.CHIHUAHUA && itemType <= GameEnum.ChallengeItem.OLD_DOG) {
-            return dragonTextures[1 + (itemType - GameEnum.ChallengeItem.CHIHUAHUA)];
+        } else if (itemType >= GameEnum.ChallengeItem.DRAGON1 && itemType <= GameEnum.ChallengeItem.DRAGON_OP3) {
+            return dragonTextures[1 + (itemType - GameEnum.ChallengeItem.DRAGON1)];
         } else if (itemType == GameEnum.ChallengeItem.DIAMOND) {
             if (diamondRewardTex == null) {
                 diamondRewardTex = LoadTextureNewUI("icon_diamond");
@@ -2672,10 +2672,10 @@ internal class GUIManager : Singleton<GUIManager> {
     }
 
     public string GetRewardName(GameEnum.ChallengeItem itemType) {
-        if (itemType >= GameEnum.ChallengeItem.INVINCIBLE_POTION && itemType <= GameEnum.ChallengeItem.COIN_X2_POTION) {
+        if (itemType >= GameEnum.ChallengeItem.MAGNET && itemType <= GameEnum.ChallengeItem.BARRIER) {
             return GetString((GameEnum.PowerUp)(itemType - 1));
-        } else if (itemType >= GameEnum.ChallengeItem.CHIHUAHUA && itemType <= GameEnum.ChallengeItem.OLD_DOG) {
-            return GetString((GameEnum.DragonType)(1 + (itemType - GameEnum.ChallengeItem.CHIHUAHUA)));
+        } else if (itemType >= GameEnum.ChallengeItem.DRAGON1 && itemType <= GameEnum.ChallengeItem.DRAGON_OP3) {
+            return GetString((GameEnum.DragonType)(1 + (itemType - GameEnum.ChallengeItem.DRAGON1)));
         } else if (itemType == GameEnum.ChallengeItem.DIAMOND) {
             return "Diamond";
         } else {

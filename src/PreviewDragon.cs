@@ -76,8 +76,8 @@ internal class PreviewDragon : MonoBehaviour {
 	#endregion
 	#region UpdateDragon
 	private void UpdateDragon(GameEnum.DragonType type) {
-		const int iDregg0 = (int)GameEnum.DragonType.DRAGON_4;
-		const int iDreggOp0 = (int)GameEnum.DragonType.DREGG_OP4;
+		const int iDregg0 = (int)GameEnum.DragonType.DRAGON3;
+		const int iDreggOp0 = (int)GameEnum.DragonType.DRAGON_EGG3;
 
 		int iType = (int)type;
 		if (iType <= iDregg0) {
@@ -207,11 +207,11 @@ internal class PreviewDragon : MonoBehaviour {
 			Vector3 euler = Vector3.zero;
 			Vector3 scale = Vector3.one;
 			if (accType == GameEnum.DragonAccType.BIRTHDAY_HAT) {
-				if (dragonType >= GameEnum.DragonType.DRAGON_1 && dragonType <= GameEnum.DragonType.DRAGON_4) {
+				if (dragonType >= GameEnum.DragonType.DRAGON0 && dragonType <= GameEnum.DragonType.DRAGON3) {
 					pos.Set(-6.3f, 0, -2.5f);
 					euler.Set(0, 250, 90);
 					scale.Set(6, 6, 6);
-				} else if (dragonType >= GameEnum.DragonType.DREGG_OP1 && dragonType <= GameEnum.DragonType.DREGG_OP4) {
+				} else if (dragonType >= GameEnum.DragonType.DRAGON_EGG0 && dragonType <= GameEnum.DragonType.DRAGON_EGG3) {
 					pos.Set(-5.5f, 0, -1);
 					euler.Set(0, 250, 90);
 					scale.Set(6, 6, 6);
@@ -229,11 +229,11 @@ internal class PreviewDragon : MonoBehaviour {
 					scale.Set(1, 1, 1);
 				}
 			} else {
-				if (dragonType >= GameEnum.DragonType.DRAGON_1 && dragonType <= GameEnum.DragonType.DRAGON_4) {
+				if (dragonType >= GameEnum.DragonType.DRAGON0 && dragonType <= GameEnum.DragonType.DRAGON3) {
 					pos.Set(-6.3f, 0, -2);
 					euler.Set(0, 325, 90);
 					scale.Set(6, 6, 6);
-				} else if (dragonType >= GameEnum.DragonType.DREGG_OP1 && dragonType <= GameEnum.DragonType.DREGG_OP4) {
+				} else if (dragonType >= GameEnum.DragonType.DRAGON_EGG0 && dragonType <= GameEnum.DragonType.DRAGON_EGG3) {
 					pos.Set(-5.5f, 0, -1);
 					euler.Set(0, 335, 90);
 					scale.Set(6, 6, 6);

@@ -375,7 +375,7 @@ internal class PreviewTako : MonoBehaviour {
 		bodyMat.mainTexture = costumeBodyTextures[type];
 		headsetMat.mainTexture = costumeHeadsetTextures[type];
 
-		if (c == GameEnum.CostumeType.NONE || c == GameEnum.CostumeType.IMLEK) {
+		if (c == GameEnum.CostumeType.NORMAL || c == GameEnum.CostumeType.IMLEK) {
 			ShowSantaHat(false);
 			ShowNewYearHat(false);
 			ShowBirthdayHat(false);

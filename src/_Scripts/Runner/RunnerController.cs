@@ -3175,7 +3175,7 @@ public class RunnerController : MonoBehaviour {
 	}
 
 	public void ChangeCostume(GameEnum.CostumeType c) {
-		if(c == GameEnum.CostumeType.NONE || c == GameEnum.CostumeType.IMLEK) {
+		if(c == GameEnum.CostumeType.NORMAL || c == GameEnum.CostumeType.IMLEK) {
 			ShowSantaHat(false);
 			ShowNewYearHat(false);
 			ShowBirthdayHat(false);

@@ -589,19 +589,19 @@ internal class ResultScreen : IScreen
 	
 	private void GiveReward(GameEnum.ChallengeItem itemType, int count)
 	{
-		if (itemType >= GameEnum.ChallengeItem.MAGNET && itemType <= GameEnum.ChallengeItem.JETPACK)
+		if (itemType >= GameEnum.ChallengeItem.MAGNET && itemType <= GameEnum.ChallengeItem.BARRIER)
 		{
 			personalManager.AddBoostItem((GameEnum.PowerUp)(itemType - GameEnum.ChallengeItem.MAGNET), count);
 		}
-		else if (itemType >= GameEnum.ChallengeItem.GRINNINGDRAGON && itemType <= GameEnum.ChallengeItem.ROCKYSTONER)
+		else if (itemType >= GameEnum.ChallengeItem.DRAGON1 && itemType <= GameEnum.ChallengeItem.DRAGON_OP3)
 		{
-			personalManager.UnlockDragon((GameEnum.DragonType)(1 + (itemType - GameEnum.ChallengeItem.GRINNINGDRAGON)));
+			personalManager.UnlockDragon((GameEnum.DragonType)(1 + (itemType - GameEnum.ChallengeItem.DRAGON1)));
 		}
 		else if (itemType == GameEnum.ChallengeItem.DIAMOND)
 		{
 			personalManager.AddDiamond(count);
 		}
-		else if (itemType == GameEnum.ChallengeItem.DRAGONEGG)
+		else if (itemType == GameEnum.ChallengeItem.DRAGON_EGG)
 		{
 			personalManager.AddDragonEgg();
 		}

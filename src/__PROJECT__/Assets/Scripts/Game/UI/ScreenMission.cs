@@ -368,14 +368,14 @@ class MissionScreen : IScreen {
 	void GiveReward(GameEnum.ChallengeItem itemType, int count) {
 		int t = (int) itemType;
 		if (t >= (int)GameEnum.ChallengeItem.MAGNET && 
-		    t <= (int)GameEnum.ChallengeItem.BONUS_MAGAZINE) {
+		    t <= (int)GameEnum.ChallengeItem.BARRIER) {
 			PersonalManager.Instance.AddBoostItem((GameEnum.PowerUp)(t-1), count);
-		} else if (t >= (int)GameEnum.ChallengeItem.TYPE2 && t <= (int)GameEnum.ChallengeItem.TYPE12) {
-			int selId = (int)GameEnum.DragonType.BLUE + (t - (int)GameEnum.ChallengeItem.TYPE2);
+		} else if (t >= (int)GameEnum.ChallengeItem.DRAGON1 && t <= (int)GameEnum.ChallengeItem.DRAGON_OP3) {
+			int selId = (int)GameEnum.DragonType.DRAGON1 + (t - (int)GameEnum.ChallengeItem.DRAGON1);
 			PersonalManager.Instance.UnlockDragon((GameEnum.DragonType)(selId));
 		} else if (itemType == GameEnum.ChallengeItem.DIAMOND) {
 			PersonalManager.Instance.AddDiamond(count);
-		} else if (itemType == GameEnum.ChallengeItem.FIRE) {
+		} else if (itemType == GameEnum.ChallengeItem.DRAGON_EGG) {
 			PersonalManager.Instance.AddDragonEgg();
 		}
 	}

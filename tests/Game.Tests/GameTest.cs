@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts a fresh engine with its own data folder, as a fresh install of the game would.
+public abstract class GameTest : IDisposable {
+	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "tako-tests", Guid.NewGuid().ToString("N"));
+
+	protected GameTest() {
+		Host.DataPath = dataPath;
+		Restart();
+	}
+
+	// What a restart of the app loses: every object and every static the game keeps in memory.
+	protected static void Restart() {
+		Host.Reset();
+		typeof(PersonalManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		OnePF.OpenIAB.ResetForTest();
+		FB.ResetForTest();
+	}
+
+	public virtual void Dispose() {
+		Host.Reset();
+		if (Directory.Exists(dataPath)) {
+			Directory.Delete(dataPath, true);
+		}
+	}
+}
