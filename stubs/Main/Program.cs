@@ -37,6 +37,8 @@ public static class Program {
 
 	static void BuildGame() {
 		Make("Game Story").AddComponent<GameStory>();
+		// CameraController.Start reads GameManager.Runner, so GameManager wakes with the scene (its Awake makes the menu).
+		Make("Game Manager").AddComponent<GameManager>();
 		Make("Touch Manager").AddComponent<TouchManager>();
 		Make("UI Manager").AddComponent<UIManager>();
 		var uiParticle = Make("UI Particle");

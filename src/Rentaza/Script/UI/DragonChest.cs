@@ -5,7 +5,7 @@ public class DragonChest : MonoBehaviour
     private ParticleSystem smoke;
 
     private void Awake() {
-        smoke = GetComponentInChildren<ParticleSystem>();
+        smoke = transform.Find("Smoke").particleSystem;
     }
 
     public void PlaySmoke() {
