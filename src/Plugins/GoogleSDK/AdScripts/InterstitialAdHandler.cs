@@ -48,8 +48,7 @@ namespace OwnPlugin.GoogleSDK
 		private void OnAdClosed(object sender, EventArgs args)
 		{
 			adShown = false;
-			interstitial.Destroy();
-			interstitial = null;
+			RequestInterstitial();	// the game requests once (GameMainMenu.Awake) and shows one on every return to the menu
 		}
 	}
 }
