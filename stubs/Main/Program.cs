@@ -91,6 +91,7 @@ public static class Program {
 			break;
 		case "type":
 			Host.KeyboardText = line.Trim().Substring(5);
+			Host.Step();	// a frame with the text typed and the keyboard still open: the game reads it until Done
 			Host.KeyboardDone();
 			Host.Step();
 			break;
