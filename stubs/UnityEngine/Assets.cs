@@ -55,6 +55,12 @@ namespace UnityEngine {
 				} else {
 					asset = (Object)Activator.CreateInstance(type, true);
 					asset.name = path;
+					if (asset is Texture && File.Exists(file)) {
+						using (var doc = JsonDocument.Parse(File.ReadAllText(file))) {
+							((Texture)asset).w = doc.RootElement.GetProperty("width").GetInt32();
+							((Texture)asset).h = doc.RootElement.GetProperty("height").GetInt32();
+						}
+					}
 				}
 			} finally {
 				Engine.buildingAsset = wasBuilding;
