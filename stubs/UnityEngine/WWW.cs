@@ -18,10 +18,11 @@ namespace UnityEngine {
 	}
 
 	// The request runs on a task; isDone turns true when it finished (coroutines yielding a WWW wait for that).
-	// TAKO_WWW_HOST=host:port (read once) sends every request to http://host:port + the URL's path and query.
+	// TAKO_WWW_HOST=host:port (read once) sends every request to http://host:port + the URL's path and query;
+	// tests set hostOverride directly, as the setting is read before their server has a port.
 	public sealed class WWW : IDisposable {
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-		static readonly string hostOverride = Environment.GetEnvironmentVariable("TAKO_WWW_HOST");
+		internal static string hostOverride = Environment.GetEnvironmentVariable("TAKO_WWW_HOST");
 
 		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		volatile bool done;
