@@ -37,8 +37,6 @@ public static class Program {
 
 	static void BuildGame() {
 		Make("Game Story").AddComponent<GameStory>();
-		// CameraController.Start reads GameManager.Runner, so GameManager wakes with the scene (its Awake makes the menu).
-		Make("Game Manager").AddComponent<GameManager>();
 		Make("Touch Manager").AddComponent<TouchManager>();
 		Make("UI Manager").AddComponent<UIManager>();
 		var uiParticle = Make("UI Particle");
@@ -59,6 +57,9 @@ public static class Program {
 		Make("Particle Manager");
 		Make("CoinParticleFX").AddComponent<ParticleSystem>();
 		Make("Skybox", "Untagged", true).AddComponent<PseudoSkybox>();
+		// CameraController.Start reads GameManager.Runner, so GameManager wakes with the scene (its Awake makes the menu),
+		// last: the menu hides the preview tako, which must have woken first.
+		Make("Game Manager").AddComponent<GameManager>();
 	}
 
 	// Screen pixels from the top left, as a player sees them; the engine's touches start at the bottom left.
