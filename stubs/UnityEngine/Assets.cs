@@ -305,14 +305,98 @@ namespace UnityEngine {
 		public void Stop() { playing = false; }
 	}
 
+	// Stand-in behaviour: particles that Emit sends fly from the system in a straight line along its forward (world space)
+	// at startSpeed for startLifetime; one that meets an active solid collider dies, and the system's object gets
+	// OnParticleCollision(that collider's object), as Unity's world collision with collision messages does. Nothing else
+	// (no shape, gravity, bounce; Play only keeps state).
 	public sealed class ParticleSystem : Component {
 		bool playing;
+		readonly List<Vector3> positions = new List<Vector3>();
+		readonly List<Vector3> velocities = new List<Vector3>();
+		readonly List<float> ages = new List<float>();
+
+		public float startSpeed { get; set; } = 5f;
+		public float startSize { get; set; } = 1f;
+		public float startLifetime { get; set; } = 5f;
 		public bool isPlaying { get { return playing; } }
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }
-		public void Clear() { }
-		public void Emit(int count) { }
 		public void Simulate(float t) { playing = true; }
+
+		public void Clear() {
+			positions.Clear();
+			velocities.Clear();
+			ages.Clear();
+		}
+
+		public void Emit(int count) {
+			for (int i = 0; i < count; i++) {
+				positions.Add(transform.position);
+				velocities.Add(transform.forward * startSpeed);
+				ages.Add(0f);
+			}
+			Mover.Track(this);
+		}
+
+		// One fixed step of every particle; false when none is left.
+		bool Step(float dt) {
+			if (destroyed || gameObject.destroyed) {
+				return false;
+			}
+			float r = startSize * 0.5f;
+			List<Physics.Entry> colliders = null;
+			for (int i = positions.Count - 1; i >= 0; i--) {
+				if (i >= positions.Count) {
+					continue;	// a collision message cleared the system
+				}
+				ages[i] += dt;
+				positions[i] = positions[i] + velocities[i] * dt;
+				if (ages[i] >= startLifetime) {
+					Remove(i);
+					continue;
+				}
+				colliders = colliders ?? Physics.Colliders();
+				Vector3 p = positions[i];
+				foreach (var e in colliders) {
+					if (!e.collider.isTrigger && p.x >= e.box.min.x - r && p.x <= e.box.max.x + r && p.y >= e.box.min.y - r
+						&& p.y <= e.box.max.y + r && p.z >= e.box.min.z - r && p.z <= e.box.max.z + r) {
+						Remove(i);
+						gameObject.SendEngineMessage("OnParticleCollision", e.collider.gameObject);
+						break;
+					}
+				}
+			}
+			return positions.Count > 0;
+		}
+
+		void Remove(int i) {
+			positions.RemoveAt(i);
+			velocities.RemoveAt(i);
+			ages.RemoveAt(i);
+		}
+
+		// Moves the particles of every system that has some, each fixed step.
+		sealed class Mover : MonoBehaviour {
+			static Mover instance;
+			readonly List<ParticleSystem> systems = new List<ParticleSystem>();
+
+			internal static void Track(ParticleSystem system) {
+				if (instance == null) {
+					instance = new GameObject("Particles").AddComponent<Mover>();
+				}
+				if (!instance.systems.Contains(system)) {
+					instance.systems.Add(system);
+				}
+			}
+
+			void FixedUpdate() {
+				foreach (var system in systems.ToArray()) {
+					if (!system.Step(Time.fixedDeltaTime)) {
+						systems.Remove(system);
+					}
+				}
+			}
+		}
 	}
 
 	public class Renderer : Component {

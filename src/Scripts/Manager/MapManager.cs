@@ -36,8 +36,42 @@ public class MapManager : Singleton<MapManager> {
 	const float REVIVE_CLEAR_BEHIND = 10f;
 	const float REVIVE_CLEAR_AHEAD = 60f;
 
+	// Side scenery beside the track (ShowScenery hides it)
+	const float SCENERY_X = 11f;
+
+	// Tutorial course (GameManager.DoTutorial): rows of 4 units from z 120, blocks of 30 rows
+	const float TUTORIAL_START = 120f;
+	const float TUTORIAL_ROW = 4f;
+	const int TUTORIAL_BLOCK = 30;
+
+	// Tako jump: platforms a bounce apart (1.7 up, 0.1 down a step: about 15) within the camera's z +/- 8
+	const float TAKO_JUMP_X = -30f;
+	const int TAKO_JUMP_PLATFORMS = 10;
+	const float TAKO_JUMP_STEP_Y = 12f;
+	const float TAKO_JUMP_OFFSET_Z = 5f;
+
+	// Yak ride: sections of one row, a fence to jump in each but the first, YakRideEnd in the last
+	const int YAK_RIDE_SECTIONS = 10;
+	const float FENCE_HEIGHT = 1.5f;
+
+	// Super Tako flight: coins from the lift-off on, Super Tako chips in the dragon's lane
+	const float FLY_COIN_START = 12f;
+	const float FLY_COIN_STEP = 6f;
+	static readonly float[] FLY_CHIPS_Z = { 24f, 48f, 72f };
+
+	// Flappy: columns kept ahead of the rider
+	const int FLAP_COLUMNS = 6;
+	const float FLAP_WIDTH = 4f;
+	const float FLAP_DEPTH = 2f;
+
 	// Valentine: the cupid stretch, then the next world
 	const float CUPID_LENGTH = 800f;
+	const float CUPID_HEART_START = 30f;
+	const float CUPID_HEART_STEP = 12f;
+	const float CUPID_HEART_Y = 5f;		// the flying runner's middle
+
+	// Candy melt: speed lost a step while the fire breath burns Candy ground
+	const float CANDY_MELT = 0.002f;
 	#endregion
 
 	#region Sections
@@ -49,9 +83,13 @@ public class MapManager : Singleton<MapManager> {
 		"bTb", "TbW", "WbT", "RWR|W.W", "YcY", "BRB|bTb", "WRW", "Y.W|.TB", "BBB|RRR|bTb"
 	};
 	static readonly string[] PLAIN = { "...", "..." };
-	static readonly string[] OBSTACLES = { "Bush", "Root", "Wall", "Tree", "YakRun" };
+	static readonly string[] OBSTACLES = { "Bush", "Root", "Wall", "Tree", "YakRun", "Gate", "Fence" };
 	static readonly string[] POWER_UPS = { "Magnet", "CoinX2", "Barrier", "DoubleJump" };
 	static readonly string[] MINI_GAMES = { "PhoneBooth", "YakRide", "TakoJump", "Flap", "JJD" };
+
+	// The tutorial course: z of a row, its lanes (G a gate to slide under)
+	static readonly float[] TUTORIAL_Z = { 128f, 182f, 224f, 280f, 316f, 356f, 396f, 436f, 476f, 530f, 580f };
+	static readonly string[] TUTORIAL_ROWS = { "RRR", "RRR", "RRR", ".WW", "W.W", "WW.", "GGG", "GGG", "GGG", "B.B", "BB." };
 
 	static string[][] rows;
 	static MapGraph graph;		// which kind may follow which
@@ -63,6 +101,7 @@ public class MapManager : Singleton<MapManager> {
 		public BoxCollider groundBox;
 		public WorldObject groundWorld;
 		public Transform group;
+		public GameObject scenery;
 		public readonly List<GameObject> items = new List<GameObject>();
 	}
 	#endregion
@@ -93,21 +132,26 @@ public class MapManager : Singleton<MapManager> {
 	float nextPowerUp, nextEgg, nextChest, nextDiamond, nextMiniGame;
 	bool bunnyBand;
 
-	// Mini-game and special maps (laid by issue "MapManager's mini-game maps")
+	// Mini-game and special maps
 	bool tutorial;
-	int tutorialBurned;
-	float tutorialCheckpoint;
-	int tutorialSection;
+	float tutorialFrom;
 	bool sceneryShown = true;
-	bool takoJumpMap;
-	GameWorld takoJumpWorld;
-	bool yakRideMap;
+	Transform takoJumpGroup;
+	readonly List<Transform> takoJumpPlatforms = new List<Transform>();
+	readonly List<GameObject> takoJumpItems = new List<GameObject>();
+	int yakRideLeft;
+	bool postYakRide;
+	GameObject yakRideEnd;
 	Transform yak;
-	float flyingCoinZ;
 	bool flapMap, flapRunning;
-	GameWorld flapWorld;
+	float nextFlapZ;
+	readonly LinkedList<Transform> flapColumns = new LinkedList<Transform>();
+	readonly Stack<Transform> freeFlapColumns = new Stack<Transform>();
 	bool cupidMap;
-	float cupidDistance, cupidLastZ;
+	float cupidDistance, cupidLastZ, cupidLaid;
+	Transform lastHeart;
+	readonly List<GameObject> hearts = new List<GameObject>();
+	bool candyMelt;
 	#endregion
 
 	#region Property
@@ -196,15 +240,21 @@ public class MapManager : Singleton<MapManager> {
 		RunnerController runner = GameManager.Runner;
 		if(runner == null)
 			return;
-		if(worldChanged && runner.RunnerPosition.z >= worldStart.ground.position.z)
+		if(worldChanged && worldStart != null && runner.RunnerPosition.z >= worldStart.ground.position.z)
 			worldChanged = false;
 		if(cupidMap)
 			UpdateCupid(runner);
+		if(flapRunning)
+			UpdateFlap(runner.RunnerPosition.z);
+		RecycleHearts();
 	}
 
 	void FixedUpdate() {
 		RunnerController runner = GameManager.Runner;
-		if(runner == null || runner.IsStop())
+		if(runner == null)
+			return;
+		UpdateCandyMelt(runner);
+		if(runner.IsStop())
 			return;
 
 		float z = runner.RunnerPosition.z;
@@ -268,6 +318,21 @@ public class MapManager : Singleton<MapManager> {
 			runner.StopCupid();
 			Singleton<GameManager>.Instance.NextWorld();
 		}
+		else
+			LayHearts(z + LAY_AHEAD);
+	}
+
+	// Candy ground melts under the dragon's fire breath: the runner slows (a full stall ends the run) and recovers after
+	void UpdateCandyMelt(RunnerController runner) {
+		Section s = SectionAt(runner.RunnerPosition.z);
+		bool melt = s != null && s.groundWorld.world == GameWorld.Candy && BurnableBehaviour.IsBurnt
+			&& DragonController.UsingFireBreath && !runner.IsStop() && !Singleton<GameManager>.Instance.IsPaused();
+		if(melt != candyMelt) {
+			candyMelt = melt;
+			runner.OnCandyMelt(melt);
+		}
+		if(melt)
+			runner.Accelerate(-CANDY_MELT);
 	}
 	#endregion
 
@@ -278,9 +343,16 @@ public class MapManager : Singleton<MapManager> {
 		bool newWorld = nextWorld != world;
 		world = nextWorld;
 
-		bool plain = laid < SAFE_START || world == GameWorld.Valentine || (tutorial && laid < TUTORIAL_END);
+		if(yakRideLeft > 0) {
+			LayYakRideSection(z, newWorld, prevWorld);
+			return;
+		}
+
+		bool course = tutorial && laid < TUTORIAL_END;
+		bool plain = laid < SAFE_START || world == GameWorld.Valentine || course || postYakRide;
 		int kind = plain ? -1 : ChooseKind();
 		string[] sectionRows = plain ? PLAIN : rows[kind];
+		postYakRide = false;
 
 		Section s = NewSection(z, sectionRows.Length * ROW_LENGTH);
 		s.kind = kind;
@@ -288,21 +360,27 @@ public class MapManager : Singleton<MapManager> {
 			for(int lane = 0; lane < 3; lane++)
 				SpawnCell(s, sectionRows[r], lane, (r + 0.5f) * ROW_LENGTH);
 		}
+		if(course)
+			LayTutorial(s);
 
 		if(world != GameWorld.Valentine) {
 			if(plain && laid > 0f)
 				SpawnCoins(s, Random.Range(0, 3), 1.5f * ROW_LENGTH);
 
 			int lane = FreeLane(sectionRows[0]);
-			string special = lane < 0 ? null : ChooseSpecial();
+			string special = lane < 0 || course ? null : ChooseSpecial();
 			if(special != null)
 				Place(s, Take(special), (lane - 1) * LANE_X, 0.5f * ROW_LENGTH + PICKUP_OFFSET_Z);
 		}
 		else if(newWorld)
 			Place(s, Take("ValentineGate"), 0f, 5f);
 
-		laid += s.length;
 		lastKind = kind;
+		AddSection(s, newWorld, prevWorld);
+	}
+
+	void AddSection(Section s, bool newWorld, GameWorld prevWorld) {
+		laid += s.length;
 		sections.AddLast(s);
 
 		if(newWorld) {
@@ -310,6 +388,40 @@ public class MapManager : Singleton<MapManager> {
 			worldChanged = true;
 			RaiseWorldChanged(prevWorld);
 		}
+		else if(worldChanged && worldStart == null)		// the first section of the world was taken back
+			worldStart = s;
+	}
+
+	// The rows of the tutorial course that fall in this section, from the checkpoint on
+	void LayTutorial(Section s) {
+		float z = s.ground.position.z;
+		for(int i = 0; i < TUTORIAL_Z.Length; i++) {
+			float rowZ = TUTORIAL_Z[i];
+			if(rowZ < tutorialFrom || rowZ < z || rowZ >= z + s.length)
+				continue;
+			for(int lane = 0; lane < 3; lane++)
+				SpawnCell(s, TUTORIAL_ROWS[i], lane, rowZ - z);
+		}
+	}
+
+	// One row of the yak ride: a fence across the track to jump with coins over it, the end in the last
+	void LayYakRideSection(float z, bool newWorld, GameWorld prevWorld) {
+		Section s = NewSection(z, ROW_LENGTH);
+		s.kind = -1;
+		float middle = 0.5f * ROW_LENGTH;
+		yakRideLeft--;
+		if(yakRideLeft == 0) {
+			yakRideEnd = Place(s, Take("YakRideEnd"), 0f, middle);
+			postYakRide = true;
+		}
+		else if(yakRideLeft < YAK_RIDE_SECTIONS - 1) {
+			Place(s, Take("Fence"), 0f, middle);
+			for(int i = -1; i <= 1; i++) {
+				GameObject coin = SpawnCoin(s, 0f, z + middle + i * COIN_STEP);
+				coin.transform.position = new Vector3(0f, COIN_Y + 4f, z + middle + i * COIN_STEP);		// at the top of the jump
+			}
+		}
+		AddSection(s, newWorld, prevWorld);
 	}
 
 	void RaiseWorldChanged(GameWorld prevWorld) {
@@ -372,7 +484,10 @@ public class MapManager : Singleton<MapManager> {
 
 	void SpawnCell(Section s, string row, int lane, float localZ) {
 		float x = (lane - 1) * LANE_X;
-		switch(row[lane]) {
+		char cell = row[lane];
+		if(world == GameWorld.Ruins)		// nothing burns in the ruins: the dragon's fireballs go for the runner
+			cell = cell == 'B' ? 'R' : cell == 'T' ? 'W' : cell == 'b' ? '.' : cell;
+		switch(cell) {
 		case 'c':
 			SpawnCoins(s, lane, localZ);
 			break;
@@ -384,6 +499,9 @@ public class MapManager : Singleton<MapManager> {
 			break;
 		case 'W':
 			Place(s, Take("Wall"), x, localZ);
+			break;
+		case 'G':
+			Place(s, Take("Gate"), x, localZ);
 			break;
 		case 'Y':
 			Place(s, Take("YakRun"), x, localZ).animation.Play("Run");
@@ -411,13 +529,19 @@ public class MapManager : Singleton<MapManager> {
 
 	void SpawnCoins(Section s, int lane, float localZ) {
 		float z = s.ground.position.z + localZ - (COIN_COUNT - 1) * COIN_STEP * 0.5f;
-		for(int i = 0; i < COIN_COUNT; i++) {
-			GameObject coin = Take("Coin");
-			coin.transform.position = new Vector3((lane - 1) * LANE_X, COIN_Y, z + i * COIN_STEP);
-			coin.SetActive(true);
-			coin.GetComponent<CoinController>().ResetState();
+		for(int i = 0; i < COIN_COUNT; i++)
+			SpawnCoin(s, (lane - 1) * LANE_X, z + i * COIN_STEP);
+	}
+
+	// A coin at x, z; it goes back to the pool with the section s (or with the list of a mini-game map)
+	GameObject SpawnCoin(Section s, float x, float z) {
+		GameObject coin = Take("Coin");
+		coin.transform.position = new Vector3(x, COIN_Y, z);
+		coin.SetActive(true);
+		coin.GetComponent<CoinController>().ResetState();
+		if(s != null)
 			s.items.Add(coin);
-		}
+		return coin;
 	}
 
 	// An item two levels below "Object Manager": root / section / item
@@ -447,12 +571,18 @@ public class MapManager : Singleton<MapManager> {
 			s.groundWorld = ground.AddComponent<WorldObject>();
 			s.group = new GameObject("Section").transform;
 			s.group.parent = objectManager;
+			s.scenery = new GameObject("Side Scenery");
+			s.scenery.transform.parent = s.ground;
+			Scenery(s.scenery.transform, -SCENERY_X);
+			Scenery(s.scenery.transform, SCENERY_X);
 		}
 		s.length = length;
 		s.ground.position = new Vector3(0f, 0f, z);
 		s.groundBox.size = new Vector3(TRACK_WIDTH, GROUND_DEPTH, length);
 		s.groundBox.center = new Vector3(0f, -GROUND_DEPTH * 0.5f, length * 0.5f);
 		s.groundWorld.world = world;
+		s.scenery.transform.localPosition = new Vector3(0f, 0f, length * 0.5f);
+		s.scenery.SetActive(sceneryShown);
 		s.ground.gameObject.SetActive(true);
 		s.group.position = new Vector3(0f, 0f, z);
 		s.group.gameObject.SetActive(true);
@@ -462,16 +592,57 @@ public class MapManager : Singleton<MapManager> {
 	void RecycleFirst() {
 		Section s = sections.First.Value;
 		sections.RemoveFirst();
-		foreach(GameObject go in s.items) {
-			go.SetActive(false);
-			Pool(go.name).Push(go);
-		}
-		s.items.Clear();
+		Recycle(s);
+		if(s == worldStart)
+			worldChanged = false;
+	}
+
+	// Takes back the last section (a mini-game map replaces what was laid ahead)
+	void RecycleLast() {
+		Section s = sections.Last.Value;
+		sections.RemoveLast();
+		Recycle(s);
+		laid -= s.length;
+		if(s == worldStart)
+			worldStart = null;
+	}
+
+	void Recycle(Section s) {
+		PutAway(s.items);
 		s.ground.gameObject.SetActive(false);
 		s.group.gameObject.SetActive(false);
 		freeSections.Push(s);
-		if(s == worldStart)
-			worldChanged = false;
+	}
+
+	void PutAway(List<GameObject> items) {
+		foreach(GameObject go in items) {
+			go.SetActive(false);
+			Pool(go.name).Push(go);
+		}
+		items.Clear();
+	}
+
+	// The section under z, or null
+	Section SectionAt(float z) {
+		foreach(Section s in sections) {
+			float start = s.ground.position.z;
+			if(z >= start && z < start + s.length)
+				return s;
+		}
+		return null;
+	}
+
+	// Clears the track ahead of z: later sections go back, obstacles of the section at z ahead of it are put out
+	void ClearAhead(float z) {
+		while(sections.Count > 1 && sections.Last.Value.ground.position.z > z)
+			RecycleLast();
+		Section s = SectionAt(z);
+		if(s == null)
+			return;
+		foreach(GameObject go in s.items) {
+			if(go.transform.position.z > z && System.Array.IndexOf(OBSTACLES, go.name) >= 0)
+				go.SetActive(false);
+		}
 	}
 
 	Stack<GameObject> Pool(string kind) {
@@ -515,6 +686,19 @@ public class MapManager : Singleton<MapManager> {
 			go.AddComponent<TransparentObstacle>();
 			Branch(go, "BranchL", -1f);
 			Branch(go, "BranchR", 1f);
+			break;
+		case "Gate":
+			Obstacle(go, "Branch", new Vector3(LANE_X, 5f, 1.2f), 1.8f, false);
+			break;
+		case "Fence":
+			Obstacle(go, "Untagged", new Vector3(TRACK_WIDTH, FENCE_HEIGHT, 1f), 0f, false);
+			break;
+		case "YakRideEnd":
+			go.tag = "YakRideEnd";
+			Box(go, new Vector3(TRACK_WIDTH, 20f, 1f), 0f);
+			break;
+		case "SuperEmblem":
+			Trigger(go, Vector3.one * 2f, -1f).AddComponent<SuperEmblem>();
 			break;
 		case "YakRun":
 			Obstacle(go, "YakRun", new Vector3(2.6f, 2.6f, 3.6f), 0f, false);
@@ -596,6 +780,14 @@ public class MapManager : Singleton<MapManager> {
 			go.AddComponent<BurnableBehaviour>();
 	}
 
+	// Scenery beside the track at x (nothing reaches it)
+	static void Scenery(Transform parent, float x) {
+		GameObject go = new GameObject("Scenery");
+		go.transform.parent = parent;
+		go.transform.localPosition = new Vector3(x, 0f, 0f);
+		Box(go, new Vector3(4f, 6f, 6f), 0f);
+	}
+
 	// A branch over the lane beside the trunk, high enough to slide under
 	static void Branch(GameObject tree, string branchName, float side) {
 		GameObject branch = new GameObject(branchName);
@@ -613,9 +805,14 @@ public class MapManager : Singleton<MapManager> {
 	// Clears every map and lays the start map of the Normal world; safeStart keeps its first stretch free
 	public void RestartGameMap(bool safeStart) {
 		tutorial = false;
-		takoJumpMap = yakRideMap = flapMap = flapRunning = cupidMap = false;
-		sceneryShown = true;
+		cupidMap = candyMelt = false;
 		yakRunSpeed = YAK_RUN_SPEED;
+		RecycleTakoJumpMap();
+		CleanFlapMap();
+		foreach(GameObject heart in hearts)
+			heart.SetActive(false);
+		lastHeart = null;
+		ShowScenery(true);
 
 		GameWorld prevWorld = world;
 		world = nextWorld = GameWorld.Normal;
@@ -632,6 +829,9 @@ public class MapManager : Singleton<MapManager> {
 			RecycleFirst();
 		if(yak != null)
 			yak.gameObject.SetActive(false);
+		yakRideLeft = 0;
+		postYakRide = false;
+		yakRideEnd = null;
 
 		laid = safeStart ? 0f : SAFE_START;
 		lastKind = -1;
@@ -643,7 +843,7 @@ public class MapManager : Singleton<MapManager> {
 		LayTo(AnchorZ() + LAY_AHEAD);
 	}
 
-	// A safe start position on the ground at the runner's z, clear of what killed it
+	// A safe start position on the ground at the runner's z, clear of what killed it; a yak ride carries on from there
 	public Vector3 LoadReviveMap() {
 		float z = AnchorZ();
 		foreach(Section s in sections) {
@@ -657,6 +857,15 @@ public class MapManager : Singleton<MapManager> {
 			}
 		}
 		LayTo(z + LAY_AHEAD);
+
+		RunnerController runner = GameManager.Runner;
+		if(runner != null && runner.IsYakRide) {
+			// RunnerController.Revive keeps it as ResumeLastYakRide; the runner mounts the yak again here
+			yak.gameObject.SetActive(false);
+			Section s = SectionAt(z + REVIVE_CLEAR_BEHIND);
+			if(s != null)
+				Place(s, Take("YakRide"), 0f, z + REVIVE_CLEAR_BEHIND - s.ground.position.z);
+		}
 		return new Vector3(0f, 0f, z);
 	}
 
@@ -669,43 +878,91 @@ public class MapManager : Singleton<MapManager> {
 	}
 	#endregion
 
-	#region MiniGame
-	// Tutorial: no obstacles to the end of the course
+	#region Tutorial
+	// The course GameManager.DoTutorial walks: jump (z 90-240), lanes (240-360), slide (360-480), burnables (480-600)
 	public void LoadTutorialMap() {
 		tutorial = true;
+		tutorialFrom = 0f;
 		LayStartMap(true);
 	}
 
+	// The course again after a death, from the checkpoint: burned blocks of 30 rows and numSection rows passed
 	public void ResetTutorial(int burned, float zCheckpoint, int numSection) {
-		tutorialBurned = burned;
-		tutorialCheckpoint = zCheckpoint;
-		tutorialSection = numSection;
 		tutorial = true;
+		tutorialFrom = TUTORIAL_START + (burned * TUTORIAL_BLOCK + numSection) * TUTORIAL_ROW;
 		LayStartMap(true);
 		LayTo(zCheckpoint + LAY_AHEAD);
 	}
+	#endregion
 
+	#region TakoJump
 	public void ShowScenery(bool show) {
 		sceneryShown = show;
+		foreach(Section s in sections)
+			s.scenery.SetActive(show);
 	}
 
+	// Platforms up from a base at the runner (x -30, the camera's z), each a bounce above the last and to the other side,
+	// coins over them and the prizes (a chest and a diamond, either ends the jump) on the top one
 	public void LoadTakoJumpMap(GameWorld w) {
-		takoJumpWorld = w;
-		takoJumpMap = true;
+		RecycleTakoJumpMap();
+		if(takoJumpGroup == null) {
+			takoJumpGroup = new GameObject("Tako Jump Map").transform;
+			takoJumpGroup.parent = objectManager;
+			for(int i = 0; i <= TAKO_JUMP_PLATFORMS; i++) {
+				GameObject platform = new GameObject(i == 0 ? "Ground" : "Platform");
+				platform.tag = "Ground";
+				platform.transform.parent = takoJumpGroup;
+				platform.AddComponent<WorldObject>();
+				Box(platform, i == 0 ? new Vector3(4f, GROUND_DEPTH, 18f) : new Vector3(4f, GROUND_DEPTH, 5f), -GROUND_DEPTH);
+				takoJumpPlatforms.Add(platform.transform);
+			}
+		}
+
+		float z = AnchorZ();
+		takoJumpGroup.position = new Vector3(TAKO_JUMP_X, 0f, z);
+		takoJumpGroup.gameObject.SetActive(true);
+		for(int i = 0; i <= TAKO_JUMP_PLATFORMS; i++) {
+			Transform platform = takoJumpPlatforms[i];
+			float dz = i == 0 ? 0f : (i % 2 == 1 ? -TAKO_JUMP_OFFSET_Z : TAKO_JUMP_OFFSET_Z);
+			platform.localPosition = new Vector3(0f, i * TAKO_JUMP_STEP_Y, dz);
+			platform.GetComponent<WorldObject>().world = w;
+			if(i > 0 && i < TAKO_JUMP_PLATFORMS) {
+				GameObject coin = SpawnCoin(null, TAKO_JUMP_X, z + dz);
+				coin.transform.position = platform.position + new Vector3(0f, 2f, 0f);
+				takoJumpItems.Add(coin);
+			}
+		}
+
+		Vector3 top = takoJumpPlatforms[TAKO_JUMP_PLATFORMS].position;
+		TakoJumpPrize("Chest", top + new Vector3(0f, 0f, -1.5f));
+		TakoJumpPrize("Diamond", top + new Vector3(0f, 0f, 1.5f));
+	}
+
+	void TakoJumpPrize(string kind, Vector3 position) {
+		GameObject prize = Take(kind);
+		prize.transform.parent = takoJumpGroup;
+		prize.transform.position = position;
+		prize.SetActive(true);
+		takoJumpItems.Add(prize);
 	}
 
 	public void RecycleTakoJumpMap() {
-		takoJumpMap = false;
+		PutAway(takoJumpItems);
+		if(takoJumpGroup != null)
+			takoJumpGroup.gameObject.SetActive(false);
 	}
+	#endregion
 
+	#region YakRide
 	// The rideable yak: the runner while riding
 	public Transform GetTransformYak() {
 		if(yak == null) {
 			GameObject go = new GameObject("Yak");
 			go.tag = "Player";
 			CharacterController cc = go.AddComponent<CharacterController>();
-			cc.center = new Vector3(0f, 1.3f, 0f);
-			cc.radius = 1f;
+			cc.center = new Vector3(0f, 1.3f, 1.5f);		// the body ahead of the rider's seat
+			cc.radius = 0.6f;
 			cc.height = 2.6f;
 			go.AddComponent<Animation>();
 			GameObject dust = new GameObject("Dust");
@@ -718,26 +975,66 @@ public class MapManager : Singleton<MapManager> {
 		return yak;
 	}
 
+	// The ride replaces what was laid ahead of the runner; after a revive (ResumeLastYakRide) the rest of it still lies ahead
 	public void LoadYakRideMap() {
-		yakRideMap = true;
+		RunnerController runner = GameManager.Runner;
+		if(runner.ResumeLastYakRide && yakRideEnd != null && yakRideEnd.activeSelf)
+			return;
+		ClearAhead(runner.RunnerPosition.z);
+		yakRideLeft = YAK_RIDE_SECTIONS;
+		LayTo(AnchorZ() + LAY_AHEAD);
 	}
 
 	public void LoadMapPostYakRide() {
-		yakRideMap = false;
+		yakRideLeft = 0;
+		if(yakRideEnd != null)
+			yakRideEnd.SetActive(false);
+		yakRideEnd = null;
 	}
+	#endregion
 
+	#region Fly
+	// The Super Tako's flight from z: coins snaking across the lanes and the Super Tako chips on the dragon's line
 	public void SpawnFlyingCoin(float z) {
-		flyingCoinZ = z;
-	}
+		RunnerController runner = GameManager.Runner;
+		float length = RunnerController.FLY_SPEED_Z * runner.GetFlyDuration() / Time.fixedDeltaTime;
+		int count = (int)(length / FLY_COIN_STEP);
+		for(int i = 0; i < count; i++) {
+			float coinZ = z + FLY_COIN_START + i * FLY_COIN_STEP;
+			int lane = (i / 5) % 4;
+			if(lane == 3)
+				lane = 1;
+			if(lane == 1 && System.Array.Exists(FLY_CHIPS_Z, c => Mathf.Abs(z + c - coinZ) < FLY_COIN_STEP))
+				continue;
+			Section s = SectionAt(coinZ);
+			if(s == null)
+				continue;
+			GameObject coin = SpawnCoin(s, (lane - 1) * LANE_X, coinZ);
+			coin.transform.position = new Vector3((lane - 1) * LANE_X, RunnerController.FLY_POSY, coinZ);
+		}
 
+		foreach(float chipZ in FLY_CHIPS_Z) {
+			Section s = SectionAt(z + chipZ);
+			if(s == null)
+				continue;
+			GameObject chip = Place(s, Take("SuperEmblem"), 0f, z + chipZ - s.ground.position.z);
+			chip.transform.position = new Vector3(0f, RunnerController.FLY_POSY, z + chipZ);
+		}
+	}
+	#endregion
+
+	#region Flappy
+	// Columns of FLAP_GROUND_COUNT blocks across the flight line every FLAPMAP_DISTANCE along -z from the rider, each with a
+	// gap of three blocks around RandomGroundCount; the first gap at the rider's height
 	public void LoadFlapMap(GameWorld w) {
-		flapWorld = w;
+		CleanFlapMap();
 		flapMap = true;
-		flapRunning = false;
+		nextFlapZ = AnchorZ() + FlappyManager.FLAP_START_OFFSET_Z;
+		for(int i = 0; i < FLAP_COLUMNS; i++)
+			LayFlapColumn(i == 0);
 	}
 
 	public void StartFlapMap(GameWorld w) {
-		flapWorld = w;
 		flapRunning = flapMap;
 	}
 
@@ -747,13 +1044,97 @@ public class MapManager : Singleton<MapManager> {
 
 	public void CleanFlapMap() {
 		flapMap = flapRunning = false;
+		while(flapColumns.Count > 0) {
+			Transform column = flapColumns.First.Value;
+			flapColumns.RemoveFirst();
+			column.gameObject.SetActive(false);
+			freeFlapColumns.Push(column);
+		}
 	}
 
-	// Valentine: after the cupid stretch the runner lands and the next world follows
+	// Passed columns go back and new ones are laid ahead
+	void UpdateFlap(float z) {
+		while(flapColumns.Count > 0 && flapColumns.First.Value.position.z > z + FlappyManager.RECYCLE_DISTANCE) {
+			Transform column = flapColumns.First.Value;
+			flapColumns.RemoveFirst();
+			column.gameObject.SetActive(false);
+			freeFlapColumns.Push(column);
+			LayFlapColumn(false);
+		}
+	}
+
+	void LayFlapColumn(bool first) {
+		const int n = FlappyManager.FLAP_GROUND_COUNT;
+		float blockHeight = (FlappyManager.FLAP_MAX_Y - FlappyManager.FLAP_MIN_Y) / n;
+		Transform column;
+		if(freeFlapColumns.Count > 0)
+			column = freeFlapColumns.Pop();
+		else {
+			column = new GameObject("Flap Column").transform;
+			column.parent = objectManager;
+			for(int i = 0; i < n; i++) {
+				GameObject block = new GameObject("FlapGround");
+				block.transform.parent = column;
+				block.transform.localPosition = new Vector3(0f, FlappyManager.FLAP_MIN_Y + i * blockHeight, 0f);
+				Box(block, new Vector3(FLAP_WIDTH, blockHeight, FLAP_DEPTH), 0f);
+			}
+		}
+		int gap = first ? (int)((FlappyManager.RIDER_POS_Y - FlappyManager.FLAP_MIN_Y) / blockHeight)
+			: FlappyManager.RandomGroundCount(n);
+		for(int i = 0; i < n; i++)
+			column.GetChild(i).gameObject.SetActive(Mathf.Abs(i - gap) > 1);
+		column.position = new Vector3(FlappyManager.FLAP_START_X, 0f, nextFlapZ);
+		column.gameObject.SetActive(true);
+		flapColumns.AddLast(column);
+		nextFlapZ -= FlappyManager.FLAPMAP_DISTANCE;
+	}
+	#endregion
+
+	#region Cupid
+	// Valentine: CupidHeart targets ahead in the lanes for the cupid stretch; then the runner lands and the next world follows
 	public void LoadCupidMap() {
 		cupidMap = true;
 		cupidDistance = 0f;
 		cupidLastZ = AnchorZ();
+		cupidLaid = CUPID_HEART_START - CUPID_HEART_STEP;
+		lastHeart = null;
+		LayHearts(cupidLastZ + LAY_AHEAD);
+	}
+
+	// Rows of one or two hearts up to front, while the stretch lasts
+	void LayHearts(float front) {
+		float z = lastHeart != null ? lastHeart.position.z : cupidLastZ + cupidLaid - cupidDistance;
+		while(z + CUPID_HEART_STEP < front && cupidLaid + CUPID_HEART_STEP < CUPID_LENGTH) {
+			z += CUPID_HEART_STEP;
+			cupidLaid += CUPID_HEART_STEP;
+			int lane = Random.Range(0, 3);
+			if(Random.Range(0, 2) == 0)
+				Heart(((lane + Random.Range(1, 3)) % 3 - 1) * LANE_X, z);
+			lastHeart = Heart((lane - 1) * LANE_X, z).transform;
+		}
+	}
+
+	// A heart straight under "Object Manager" (GameManager relocates them even when shot)
+	GameObject Heart(float x, float z) {
+		GameObject heart = hearts.Find(h => !h.activeSelf);
+		if(heart == null) {
+			heart = new GameObject("CupidHeart");
+			heart.tag = "CupidHeart";
+			heart.transform.parent = objectManager;
+			Box(heart, new Vector3(2f, 2f, 1f), -1f);
+			hearts.Add(heart);
+		}
+		heart.transform.position = new Vector3(x, CUPID_HEART_Y, z);
+		heart.SetActive(true);
+		return heart;
+	}
+
+	void RecycleHearts() {
+		float back = AnchorZ() - RECYCLE_BEHIND;
+		foreach(GameObject heart in hearts) {
+			if(heart.activeSelf && heart.transform.position.z < back)
+				heart.SetActive(false);
+		}
 	}
 	#endregion
 }

@@ -1,0 +1,308 @@
+using System.IO;
+using System.Linq;
+using GameEnum;
+using UnityEngine;
+using Xunit;
+
+// The special parts of a run that MapManager lays: the tutorial, the mini games and the worlds' hazards.
+public class MiniGameTests : GameTest {
+	static RunnerController Runner { get { return GameManager.Runner; } }
+	static GameManager Game { get { return Singleton<GameManager>.Instance; } }
+	static MapManager Map { get { return Singleton<MapManager>.Instance; } }
+
+	static string Run(string command) {
+		var output = new StringWriter();
+		Program.Execute(command, output);
+		return output.ToString();
+	}
+
+	// The start: loader, menu, Play; the tutorial only on a fresh profile.
+	static void StartRun(bool tutorial = false) {
+		if (!tutorial) {
+			PersonalManager.Instance.FinishTutorial();
+		}
+		Random.seed = 5;
+		Program.RegisterScenes();
+		Host.LoadLevel(0);
+		Run("wait 3");
+		Run("tap 240 605");
+		Run("wait 1");
+	}
+
+	static GameObject[] Active(params string[] names) {
+		return Object.FindObjectsOfType(typeof(Collider)).Cast<Collider>().Select(c => c.gameObject)
+			.Where(go => names.Contains(go.name)).Distinct().ToArray();
+	}
+
+	// As a player would: jumps roots and bushes, slides under branches, changes lane before walls, trees and buffaloes.
+	static void Dodge() {
+		Vector3 r = Runner.RunnerPosition;
+		int lane = Mathf.RoundToInt(r.x / 4f);
+		System.Func<int, float, string[], bool> ahead = (l, range, names) => Active(names).Any(o =>
+			Mathf.RoundToInt(o.transform.position.x / 4f) == l && o.transform.position.z - r.z > -2f && o.transform.position.z - r.z < range);
+		string[] block = { "Wall", "Tree", "YakRun" };
+		if (ahead(lane, 16f, block)) {
+			int free = new[] { lane - 1, lane + 1 }.Where(l => l >= -1 && l <= 1).FirstOrDefault(l => !ahead(l, 18f, block));
+			Run(free > lane ? "swipe right" : "swipe left");
+		} else if (r.y < 0.5f && ahead(lane, 7.5f, new[] { "Root", "Bush" })) {
+			Run("swipe up");
+		} else if (ahead(lane, 7f, new[] { "BranchL", "BranchR" })) {
+			Run("swipe down");
+		}
+	}
+
+	// Runs until the condition holds (false if it does not within the seconds).
+	static bool RunUntil(System.Func<bool> condition, float seconds) {
+		for (int i = 0; i < seconds / 0.02f; i++) {
+			if (condition()) {
+				return true;
+			}
+			Host.Step();
+		}
+		return condition();
+	}
+
+	[Fact]
+	public void TutorialCourseIsJumpedAndRebuiltFromCheckpointAfterDeath() {
+		StartRun(tutorial: true);
+		Assert.True(Game.IsTutorial());
+		Assert.Equal(3, Active("Root").Count(r => r.transform.position.z == 128f));
+
+		// Jump the three roots, then run into the walls of the lane lesson
+		int jumps = 0;
+		RunUntil(() => {
+			float z = Runner.RunnerPosition.z;
+			if (Active("Root").Any(r => r.transform.position.z - z > 0f && r.transform.position.z - z < 7f) && !Runner.IsJump()) {
+				Run("swipe up");
+				jumps++;
+			}
+			return Runner.IsStop();
+		}, 20f);
+		Assert.Equal(3, jumps);
+		Assert.True(RunUntil(() => !Runner.IsStop(), 3f));
+		Host.Step();
+
+		Assert.True(Game.IsTutorial());
+		Assert.InRange(Runner.RunnerPosition.z, 240f, 242f);
+		Assert.Empty(Active("Root"));
+		Assert.Equal(2, Active("Wall").Count(w => w.transform.position.z == 280f));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void TakoJumpPlatformsLeadByTiltToThePrizeAtTheTop() {
+		StartRun();
+		Runner.EnterTakoJump(GameWorld.Normal);		// TakoJumpTrigger's call
+		Run("wait 2.5");
+		Assert.Equal(GameState.TAKO_JUMP, Game.GetMode());
+		Run("tap 230 415");		// closes the mini game's info
+		Assert.Empty(Active("Scenery"));
+		var platforms = Active("Platform").Select(p => p.transform.position).OrderBy(p => p.y).ToArray();
+		Assert.Equal(10, platforms.Length);
+
+		// Tilt onto the next platform up once above it
+		float tilt = 0f, floor = 0f;
+		bool back = RunUntil(() => {
+			Vector3 r = Runner.RunnerPosition;
+			floor = platforms.Where(p => Mathf.Abs(p.y - r.y) < 0.3f && Mathf.Abs(p.z - r.z) < 3.3f).Select(p => p.y).DefaultIfEmpty(floor).Max();
+			int i = System.Array.FindIndex(platforms, p => p.y > floor + 1f);
+			float want = i >= 0 && r.y > platforms[i].y + 0.5f && Mathf.Abs(platforms[i].z - r.z) > 1f
+				? Mathf.Sign(platforms[i].z - r.z) * 0.6f : 0f;
+			if (want != tilt) {
+				Run("tilt " + want.ToString(System.Globalization.CultureInfo.InvariantCulture));
+				tilt = want;
+			}
+			return Game.GetMode() == GameState.NORMAL;
+		}, 30f);
+
+		Assert.True(back);
+		Assert.True(Runner.HasChest() || Runner.GetDiamond() == 1);
+		Assert.Empty(Active("Platform"));
+		Assert.NotEmpty(Active("Scenery"));
+		Assert.Empty(Host.Errors);
+	}
+
+	// Swipes up when one of the named obstacles is close ahead of the runner (or its yak).
+	static void JumpOver(string name) {
+		float z = Runner.RunnerPosition.z;
+		if (!Runner.IsJump() && Active(name).Any(o => o.transform.position.z - z > 0f && o.transform.position.z - z < 8f)) {
+			Run("swipe up");
+		}
+	}
+
+	[Fact]
+	public void YakRideEndsAtYakRideEndAndResumesAfterRevive() {
+		StartRun();
+		var trigger = new GameObject("Yak Ride Trigger").transform;
+		trigger.position = new Vector3(0f, 0f, Runner.RunnerPosition.z);
+		Runner.EnterYakRide(trigger);		// YakRideTrigger's call
+		Run("wait 0.5");
+		Run("tap 230 415");		// closes the mini game's info
+		Assert.Equal(GameState.YAK_RIDE, Game.GetMode());
+		Assert.NotEmpty(Active("Fence"));
+
+		// Into the first fence, then saved: the runner mounts again where it fell
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.GAME_OVER, 10f));
+		Run("wait 1");
+		Run("tap 240 340");		// Save Me
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.YAK_RIDE, 5f));
+		Assert.True(Runner.ResumeLastYakRide);
+		Run("wait 0.5");
+		Run("tap 230 415");
+
+		Assert.True(RunUntil(() => {
+			JumpOver("Fence");
+			return Game.GetMode() != GameState.YAK_RIDE;
+		}, 15f));
+		Assert.Equal(GameState.NORMAL, Game.GetMode());
+		Assert.False(Runner.IsYakRide);
+		Assert.False(Runner.ResumeLastYakRide);
+		Assert.Empty(Active("Yak"));
+		Assert.Empty(Active("YakRideEnd"));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void SuperTakoFliesOverCoinsAndChipsAndCatchesTheDragon() {
+		StartRun();
+		var booth = new GameObject("Phone Booth");
+		booth.AddComponent<Animation>();
+		booth.transform.position = new Vector3(0f, 0f, Runner.RunnerPosition.z);
+		Runner.Fly(booth.transform);		// PhoneBoothBehaviour's call
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.FLY, 5f));
+		Assert.True(Active("SuperEmblem").Length >= 3);
+		Assert.Contains(Active("Coin"), c => c.transform.position.y == RunnerController.FLY_POSY);
+		Run("wait 0.3");
+		Run("tap 230 415");		// closes the mini game's info
+
+		Assert.True(RunUntil(() => Game.Dragon.IsCaught, 6f));
+		Assert.Empty(Active("SuperEmblem"));
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.NORMAL && !Runner.IsFly, 10f));
+		Assert.True(Runner.GetCoin() >= 50);
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void FlappyColumnsAreFlownThroughByTapsAndClearedAfterTheFall() {
+		StartRun();
+		Runner.EnterFlap(GameWorld.Normal);		// FlapTrigger's call
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.FLAP, 3f));
+		Run("tap 230 415");		// closes the mini game's info
+		Assert.True(RunUntil(() => Runner.Flapping, 3f));
+
+		// Tap to keep to the middle of the gap of the next column, for three columns
+		float start = Runner.RunnerPosition.z;
+		RunUntil(() => {
+			Vector3 r = Runner.RunnerPosition;
+			var next = Active("FlapGround").GroupBy(b => b.transform.position.z).Where(c => c.Key < r.z + 1f).OrderBy(c => -c.Key).FirstOrDefault();
+			if (next == null) {
+				return true;
+			}
+			float h = (FlappyManager.FLAP_MAX_Y - FlappyManager.FLAP_MIN_Y) / FlappyManager.FLAP_GROUND_COUNT;
+			var edges = next.Select(b => b.transform.position.y).Concat(new[] { FlappyManager.FLAP_MIN_Y - h, FlappyManager.FLAP_MAX_Y }).OrderBy(y => y).ToArray();
+			int i = Enumerable.Range(0, edges.Length - 1).First(k => edges[k + 1] - edges[k] > h + 0.1f);
+			if (r.y + 0.4f < (edges[i] + h + edges[i + 1]) / 2f - 1f) {
+				Run("tap 240 600");
+			}
+			return start - r.z > 3 * FlappyManager.FLAPMAP_DISTANCE;
+		}, 15f);
+		Assert.True(Runner.Flapping);
+		Assert.True(Runner.GetCoin() >= 30);
+
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.NORMAL, 5f));
+		Assert.Empty(Active("FlapGround"));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void CupidHeartsAreShotByTapsUntilTheNextWorld() {
+		StartRun();
+		Map.NextWorld = GameWorld.Valentine;		// as GameManager.NextWorld
+		Assert.True(RunUntil(() => {
+			Dodge();
+			if (Game.IsPaused()) {
+				Run("wait 0.1");
+				Run("tap 230 415");		// closes the mini game's info
+			}
+			return Active("CupidHeart").Length > 0;
+		}, 20f));
+		Assert.Equal(GameWorld.Valentine, Map.World);
+
+		// A tap on a heart ahead shoots it
+		Run("wait 0.5");
+		var heart = Active("CupidHeart").OrderBy(h => h.transform.position.z).First(h => h.transform.position.z > Runner.RunnerPosition.z + 10f);
+		Vector3 p = Camera.main.WorldToScreenPoint(heart.transform.position);
+		int coins = Runner.GetCoin();
+		Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}", p.x, Screen.height - p.y));
+		Run("wait 0.5");
+		Assert.Equal(1, Runner.ArrowHitCount);
+		Assert.Equal(coins + 10, Runner.GetCoin());
+
+		Assert.True(RunUntil(() => Map.World != GameWorld.Valentine && !Runner.GetComponent<Cupid>().enabled && Runner.RunnerPosition.y < 0.5f, 30f));
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.NORMAL && Runner.GetSpeed() > 0.5f, 5f));
+		Assert.Empty(Host.Errors);
+	}
+
+	static void DoubleTap() {
+		Run("tap 240 600");
+		Run("tap 240 600");
+	}
+
+	[Fact]
+	public void CandyMeltsUnderFireBreathUntilCastOrStall() {
+		StartRun();
+		Map.NextWorld = GameWorld.Candy;
+		Assert.True(RunUntil(() => {
+			Dodge();
+			return Game.IsPaused();		// the Candy world's popup
+		}, 20f));
+		Run("wait 0.1");
+		Run("tap 230 415");
+		var seasons = Singleton<SeasonManager>.Instance;
+		seasons.StartBurn();		// the summer's wildfire now instead of in 15 s (as the tutorial's cast lesson)
+
+		// The fire breath melts the candy: slower; a cast puts the fire out and the speed comes back
+		float speed = Runner.GetSpeed();
+		Assert.True(RunUntil(() => { Dodge(); return Runner.GetSpeed() < speed - 0.1f; }, 15f));
+		Assert.True(DragonController.UsingFireBreath);
+		DoubleTap();
+		Assert.Equal(SeasonType.WINTER, seasons.CurrentSeason);
+		Assert.True(RunUntil(() => { Dodge(); return Runner.GetSpeed() >= speed; }, 5f));
+
+		// Summer again: the candy melts to a stall
+		Assert.True(RunUntil(() => { Dodge(); return Runner.GetMana() >= Runner.GetManaMaximum(); }, 20f));
+		DoubleTap();
+		seasons.StartBurn();
+		Assert.True(RunUntil(() => { Dodge(); return Game.GetMode() == GameState.GAME_OVER; }, 25f));
+		Assert.Equal(GameOverType.FALL_CANDY, Runner.GetGameOverType());
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void RuinsFireballEndsTheRunUnlessABarrierTakesIt() {
+		StartRun();
+		Map.NextWorld = GameWorld.Ruins;
+		Assert.True(RunUntil(() => {
+			Dodge();
+			return Game.IsPaused();		// the Ruins world's popup
+		}, 20f));
+		Run("wait 0.1");
+		Run("tap 230 415");
+		Singleton<SeasonManager>.Instance.StartBurn();		// the summer's wildfire now instead of in 15 s
+
+		Assert.True(RunUntil(() => { Dodge(); return Runner.IsStop(); }, 40f));
+		Assert.Equal(GameOverType.BURNT, Runner.GetGameOverType());
+
+		// Saved, with a barrier: the next fireball breaks it and the run goes on
+		Assert.True(RunUntil(() => Game.GetMode() == GameState.GAME_OVER, 3f));
+		Run("wait 1");
+		Run("tap 240 340");		// Save Me
+		Assert.True(RunUntil(() => Runner.GetSpeed() > 0f, 5f));
+		Runner.SetPowerUp(PowerUp.BARRIER);		// BarrierScript's call
+		var barrierBroken = Runner.transform.Find("BarrierVanishFX").particleSystem;
+		Singleton<SeasonManager>.Instance.StartBurn();
+		Assert.True(RunUntil(() => { Dodge(); return barrierBroken.isPlaying || Runner.IsStop(); }, 40f));
+		Assert.False(Runner.IsStop());
+		Assert.Empty(Host.Errors);
+	}
+}
