@@ -21,12 +21,13 @@ public class MiniGameTests : GameTest {
 		if (!tutorial) {
 			PersonalManager.Instance.FinishTutorial();
 		}
-		Random.seed = 5;
+		Random.seed = 5;		// the same map every time
 		Program.RegisterScenes();
 		Host.LoadLevel(0);
 		Run("wait 3");
 		Run("tap 240 605");
-		Run("wait 1");
+		Assert.True(RunUntil(() => Runner.GetSpeed() > 0f, 5f));
+		Run("wait 0.5");
 	}
 
 	static GameObject[] Active(params string[] names) {
@@ -34,13 +35,14 @@ public class MiniGameTests : GameTest {
 			.Where(go => names.Contains(go.name)).Distinct().ToArray();
 	}
 
-	// As a player would: jumps roots and bushes, slides under branches, changes lane before walls, trees and buffaloes.
+	// As a player would: jumps roots and bushes, slides under branches, changes lane before walls, trees, buffaloes
+	// (and mini games' triggers).
 	static void Dodge() {
 		Vector3 r = Runner.RunnerPosition;
 		int lane = Mathf.RoundToInt(r.x / 4f);
 		System.Func<int, float, string[], bool> ahead = (l, range, names) => Active(names).Any(o =>
 			Mathf.RoundToInt(o.transform.position.x / 4f) == l && o.transform.position.z - r.z > -2f && o.transform.position.z - r.z < range);
-		string[] block = { "Wall", "Tree", "YakRun" };
+		string[] block = { "Wall", "Tree", "YakRun", "PhoneBooth", "YakRide", "TakoJump", "Flap", "JJD" };
 		if (ahead(lane, 16f, block)) {
 			int free = new[] { lane - 1, lane + 1 }.Where(l => l >= -1 && l <= 1).FirstOrDefault(l => !ahead(l, 18f, block));
 			Run(free > lane ? "swipe right" : "swipe left");
@@ -48,6 +50,18 @@ public class MiniGameTests : GameTest {
 			Run("swipe up");
 		} else if (ahead(lane, 7f, new[] { "BranchL", "BranchR" })) {
 			Run("swipe down");
+		}
+	}
+
+	// The close button of a mini game's or a world's info popup (it pauses the run).
+	static void CloseInfo() {
+		Run("tap 433 277");
+	}
+
+	// A barrier whenever the last one broke (BarrierScript's call), so that no obstacle ends a long run.
+	static void KeepBarrier() {
+		if (!Runner.UsingBarrier) {
+			Runner.SetPowerUp(PowerUp.BARRIER);
 		}
 	}
 
@@ -95,7 +109,7 @@ public class MiniGameTests : GameTest {
 		Runner.EnterTakoJump(GameWorld.Normal);		// TakoJumpTrigger's call
 		Run("wait 2.5");
 		Assert.Equal(GameState.TAKO_JUMP, Game.GetMode());
-		Run("tap 230 415");		// closes the mini game's info
+		CloseInfo();
 		Assert.Empty(Active("Scenery"));
 		var platforms = Active("Platform").Select(p => p.transform.position).OrderBy(p => p.y).ToArray();
 		Assert.Equal(10, platforms.Length);
@@ -137,7 +151,7 @@ public class MiniGameTests : GameTest {
 		trigger.position = new Vector3(0f, 0f, Runner.RunnerPosition.z);
 		Runner.EnterYakRide(trigger);		// YakRideTrigger's call
 		Run("wait 0.5");
-		Run("tap 230 415");		// closes the mini game's info
+		CloseInfo();
 		Assert.Equal(GameState.YAK_RIDE, Game.GetMode());
 		Assert.NotEmpty(Active("Fence"));
 
@@ -148,7 +162,7 @@ public class MiniGameTests : GameTest {
 		Assert.True(RunUntil(() => Game.GetMode() == GameState.YAK_RIDE, 5f));
 		Assert.True(Runner.ResumeLastYakRide);
 		Run("wait 0.5");
-		Run("tap 230 415");
+		CloseInfo();
 
 		Assert.True(RunUntil(() => {
 			JumpOver("Fence");
@@ -173,7 +187,7 @@ public class MiniGameTests : GameTest {
 		Assert.True(Active("SuperEmblem").Length >= 3);
 		Assert.Contains(Active("Coin"), c => c.transform.position.y == RunnerController.FLY_POSY);
 		Run("wait 0.3");
-		Run("tap 230 415");		// closes the mini game's info
+		CloseInfo();
 
 		Assert.True(RunUntil(() => Game.Dragon.IsCaught, 6f));
 		Assert.Empty(Active("SuperEmblem"));
@@ -187,7 +201,8 @@ public class MiniGameTests : GameTest {
 		StartRun();
 		Runner.EnterFlap(GameWorld.Normal);		// FlapTrigger's call
 		Assert.True(RunUntil(() => Game.GetMode() == GameState.FLAP, 3f));
-		Run("tap 230 415");		// closes the mini game's info
+
+		CloseInfo();
 		Assert.True(RunUntil(() => Runner.Flapping, 3f));
 
 		// Tap to keep to the middle of the gap of the next column, for three columns
@@ -220,9 +235,10 @@ public class MiniGameTests : GameTest {
 		Map.NextWorld = GameWorld.Valentine;		// as GameManager.NextWorld
 		Assert.True(RunUntil(() => {
 			Dodge();
+			KeepBarrier();
 			if (Game.IsPaused()) {
 				Run("wait 0.1");
-				Run("tap 230 415");		// closes the mini game's info
+				CloseInfo();
 			}
 			return Active("CupidHeart").Length > 0;
 		}, 20f));
@@ -243,9 +259,15 @@ public class MiniGameTests : GameTest {
 		Assert.Empty(Host.Errors);
 	}
 
-	static void DoubleTap() {
-		Run("tap 240 600");
-		Run("tap 240 600");
+	// A double tap casts (the season turns) when the runner may: again until it has.
+	static void Cast(SeasonType to) {
+		Assert.True(RunUntil(() => {
+			if (Singleton<SeasonManager>.Instance.CurrentSeason != to) {
+				Run("tap 240 600");
+				Run("tap 240 600");
+			}
+			return Singleton<SeasonManager>.Instance.CurrentSeason == to;
+		}, 3f));
 	}
 
 	[Fact]
@@ -254,26 +276,26 @@ public class MiniGameTests : GameTest {
 		Map.NextWorld = GameWorld.Candy;
 		Assert.True(RunUntil(() => {
 			Dodge();
+			KeepBarrier();
 			return Game.IsPaused();		// the Candy world's popup
 		}, 20f));
 		Run("wait 0.1");
-		Run("tap 230 415");
+		CloseInfo();
 		var seasons = Singleton<SeasonManager>.Instance;
 		seasons.StartBurn();		// the summer's wildfire now instead of in 15 s (as the tutorial's cast lesson)
 
 		// The fire breath melts the candy: slower; a cast puts the fire out and the speed comes back
 		float speed = Runner.GetSpeed();
-		Assert.True(RunUntil(() => { Dodge(); return Runner.GetSpeed() < speed - 0.1f; }, 15f));
+		Assert.True(RunUntil(() => { Dodge(); KeepBarrier(); return Runner.GetSpeed() < speed - 0.1f; }, 15f));
 		Assert.True(DragonController.UsingFireBreath);
-		DoubleTap();
-		Assert.Equal(SeasonType.WINTER, seasons.CurrentSeason);
-		Assert.True(RunUntil(() => { Dodge(); return Runner.GetSpeed() >= speed; }, 5f));
+		Cast(SeasonType.WINTER);
+		Assert.True(RunUntil(() => { Dodge(); KeepBarrier(); return Runner.GetSpeed() >= speed; }, 5f));
 
 		// Summer again: the candy melts to a stall
-		Assert.True(RunUntil(() => { Dodge(); return Runner.GetMana() >= Runner.GetManaMaximum(); }, 20f));
-		DoubleTap();
+		Assert.True(RunUntil(() => { Dodge(); KeepBarrier(); return Runner.GetMana() >= Runner.GetManaMaximum(); }, 20f));
+		Cast(SeasonType.SUMMER);
 		seasons.StartBurn();
-		Assert.True(RunUntil(() => { Dodge(); return Game.GetMode() == GameState.GAME_OVER; }, 25f));
+		Assert.True(RunUntil(() => { Dodge(); KeepBarrier(); return Game.GetMode() == GameState.GAME_OVER; }, 25f));
 		Assert.Equal(GameOverType.FALL_CANDY, Runner.GetGameOverType());
 		Assert.Empty(Host.Errors);
 	}
@@ -287,7 +309,7 @@ public class MiniGameTests : GameTest {
 			return Game.IsPaused();		// the Ruins world's popup
 		}, 20f));
 		Run("wait 0.1");
-		Run("tap 230 415");
+		CloseInfo();
 		Singleton<SeasonManager>.Instance.StartBurn();		// the summer's wildfire now instead of in 15 s
 
 		Assert.True(RunUntil(() => { Dodge(); return Runner.IsStop(); }, 40f));

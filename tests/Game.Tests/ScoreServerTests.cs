@@ -62,6 +62,7 @@ public class ScoreServerTests : GameTest {
 	public void NewBestScoreAsksNameAndGlobalTabListsIt() {
 		Post("submitscore.php", "id=YOUR_APP_ID&name=Alice&score=90000");
 		Post("submitscore.php", "id=YOUR_APP_ID&name=Bob&score=1");
+		PersonalManager.Instance.FinishTutorial();	// a returning player: a death on the first run's tutorial course restarts it, no Save Me
 		Program.RegisterScenes();
 		Host.LoadLevel(0);
 		Program.Execute("wait 3", TextWriter.Null);

@@ -36,8 +36,9 @@ public class MapManager : Singleton<MapManager> {
 	const float REVIVE_CLEAR_BEHIND = 10f;
 	const float REVIVE_CLEAR_AHEAD = 60f;
 
-	// Side scenery beside the track (ShowScenery hides it)
-	const float SCENERY_X = 11f;
+	// Side scenery: banks along both edges of the track (a runner swiping past the outer lane bumps back); ShowScenery hides them
+	const float SCENERY_WIDTH = 4f;
+	const float SCENERY_X = TRACK_WIDTH * 0.5f + SCENERY_WIDTH * 0.5f;
 
 	// Tutorial course (GameManager.DoTutorial): rows of 4 units from z 120, blocks of 30 rows
 	const float TUTORIAL_START = 120f;
@@ -102,6 +103,7 @@ public class MapManager : Singleton<MapManager> {
 		public WorldObject groundWorld;
 		public Transform group;
 		public GameObject scenery;
+		public BoxCollider[] sceneryBoxes;
 		public readonly List<GameObject> items = new List<GameObject>();
 	}
 	#endregion
@@ -573,14 +575,15 @@ public class MapManager : Singleton<MapManager> {
 			s.group.parent = objectManager;
 			s.scenery = new GameObject("Side Scenery");
 			s.scenery.transform.parent = s.ground;
-			Scenery(s.scenery.transform, -SCENERY_X);
-			Scenery(s.scenery.transform, SCENERY_X);
+			s.sceneryBoxes = new BoxCollider[] { Scenery(s.scenery.transform, -SCENERY_X), Scenery(s.scenery.transform, SCENERY_X) };
 		}
 		s.length = length;
 		s.ground.position = new Vector3(0f, 0f, z);
 		s.groundBox.size = new Vector3(TRACK_WIDTH, GROUND_DEPTH, length);
 		s.groundBox.center = new Vector3(0f, -GROUND_DEPTH * 0.5f, length * 0.5f);
 		s.groundWorld.world = world;
+		foreach(BoxCollider bank in s.sceneryBoxes)
+			bank.size = new Vector3(SCENERY_WIDTH, 6f, length);
 		s.scenery.transform.localPosition = new Vector3(0f, 0f, length * 0.5f);
 		s.scenery.SetActive(sceneryShown);
 		s.ground.gameObject.SetActive(true);
@@ -780,12 +783,12 @@ public class MapManager : Singleton<MapManager> {
 			go.AddComponent<BurnableBehaviour>();
 	}
 
-	// Scenery beside the track at x (nothing reaches it)
-	static void Scenery(Transform parent, float x) {
+	// A bank beside the track at x, as long as its section
+	static BoxCollider Scenery(Transform parent, float x) {
 		GameObject go = new GameObject("Scenery");
 		go.transform.parent = parent;
 		go.transform.localPosition = new Vector3(x, 0f, 0f);
-		Box(go, new Vector3(4f, 6f, 6f), 0f);
+		return Box(go, new Vector3(SCENERY_WIDTH, 6f, 1f), 0f);
 	}
 
 	// A branch over the lane beside the trunk, high enough to slide under
