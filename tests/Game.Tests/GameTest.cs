@@ -23,6 +23,24 @@ public abstract class GameTest : IDisposable {
 		FB.ResetForTest();
 	}
 
+	// A typed command of the start; what it printed.
+	protected static string Run(string command) {
+		var output = new StringWriter();
+		Program.Execute(command, output);
+		return output.ToString();
+	}
+
+	// Runs frames until the condition holds (false if it does not within the seconds).
+	protected static bool RunUntil(Func<bool> condition, float seconds) {
+		for (int i = 0; i < seconds / 0.02f; i++) {
+			if (condition()) {
+				return true;
+			}
+			Host.Step();
+		}
+		return condition();
+	}
+
 	public virtual void Dispose() {
 		Host.Reset();
 		if (Directory.Exists(dataPath)) {

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using GameEnum;
 using UnityEngine;
@@ -6,22 +5,6 @@ using Xunit;
 
 // The box-stacking mini game (JJD) that JJDTrigger starts in a run.
 public class JJDTests : GameTest {
-	static string Run(string command) {
-		var output = new StringWriter();
-		Program.Execute(command, output);
-		return output.ToString();
-	}
-
-	static bool RunUntil(System.Func<bool> condition, float seconds) {
-		for (int i = 0; i < seconds / 0.02f; i++) {
-			if (condition()) {
-				return true;
-			}
-			Host.Step();
-		}
-		return condition();
-	}
-
 	[Fact]
 	public void BoxesFallAndStackTheTakoClimbsThemUntilSquashedThenTheRunGoesOn() {
 		PersonalManager.Instance.FinishTutorial();

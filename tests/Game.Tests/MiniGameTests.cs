@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using GameEnum;
 using UnityEngine;
@@ -9,12 +8,6 @@ public class MiniGameTests : GameTest {
 	static RunnerController Runner { get { return GameManager.Runner; } }
 	static GameManager Game { get { return Singleton<GameManager>.Instance; } }
 	static MapManager Map { get { return Singleton<MapManager>.Instance; } }
-
-	static string Run(string command) {
-		var output = new StringWriter();
-		Program.Execute(command, output);
-		return output.ToString();
-	}
 
 	// The start: loader, menu, Play; the tutorial only on a fresh profile.
 	static void StartRun(bool tutorial = false) {
@@ -63,17 +56,6 @@ public class MiniGameTests : GameTest {
 		if (!Runner.UsingBarrier) {
 			Runner.SetPowerUp(PowerUp.BARRIER);
 		}
-	}
-
-	// Runs until the condition holds (false if it does not within the seconds).
-	static bool RunUntil(System.Func<bool> condition, float seconds) {
-		for (int i = 0; i < seconds / 0.02f; i++) {
-			if (condition()) {
-				return true;
-			}
-			Host.Step();
-		}
-		return condition();
 	}
 
 	[Fact]
