@@ -13,6 +13,7 @@ public abstract class GameTest : IDisposable {
 	protected GameTest() {
 		Host.DataPath = dataPath;
 		Restart();
+		UnityEngine.Random.seed = 1;	// maps are laid at random: each test plays the same one every time
 	}
 
 	// What a restart of the app loses: every object and every static the game keeps in memory.
