@@ -91,7 +91,7 @@ public static class Program {
 			Host.Step();
 			break;
 		case "type":
-			Host.KeyboardText = line.Trim().Substring(5);
+			Host.KeyboardText = line.Trim().Substring(4).TrimStart();
 			Host.Step();	// a frame with the text typed and the keyboard still open: the game reads it until Done
 			Host.KeyboardDone();
 			Host.Step();

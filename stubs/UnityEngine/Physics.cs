@@ -1,4 +1,4 @@
-// Stand-in for the Unity 4 engine (headless): colliders as world axis-aligned boxes, character controller, rigidbodies, triggers, raycasts.
+// Stand-in for the Unity 4 engine (headless): colliders as world axis-aligned boxes (a hit reports the face normal of a rotated box), character controller, rigidbodies, triggers, raycasts.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -451,10 +451,28 @@ namespace UnityEngine {
 					point = Add(point, a, p);
 				}
 				c.point = point;
-				c.normal = normal;
+				c.normal = FaceNormal(c.other, normal);
 				hits.Add(c);
 			}
 			return allowed;
+		}
+
+		// The normal of the face of a (possibly rotated) box that the mover met along the axis normal
+		static Vector3 FaceNormal(Collider other, Vector3 normal) {
+			if (!(other is BoxCollider)) {
+				return normal;
+			}
+			Quaternion r = other.transform.rotation;
+			Vector3 face = normal;
+			float best = -2f;
+			for (int a = 0; a < 6; a++) {
+				Vector3 n = r * Add(Vector3.zero, a % 3, a < 3 ? 1f : -1f);
+				if (Vector3.Dot(n, normal) > best) {
+					best = Vector3.Dot(n, normal);
+					face = n;
+				}
+			}
+			return face;
 		}
 
 		static Bounds FindBox(List<Entry> body, Collider c) {

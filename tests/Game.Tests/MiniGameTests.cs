@@ -41,7 +41,7 @@ public class MiniGameTests : GameTest {
 			Run(free > lane ? "swipe right" : "swipe left");
 		} else if (r.y < 0.5f && ahead(lane, 7.5f, new[] { "Root", "Bush" })) {
 			Run("swipe up");
-		} else if (ahead(lane, 7f, new[] { "BranchL", "BranchR" })) {
+		} else if (ahead(lane, 7f, new[] { "BranchL", "BranchR", "Gate" })) {
 			Run("swipe down");
 		}
 	}
@@ -82,6 +82,10 @@ public class MiniGameTests : GameTest {
 		Assert.InRange(Runner.RunnerPosition.z, 240f, 242f);
 		Assert.Empty(Active("Root"));
 		Assert.Equal(2, Active("Wall").Count(w => w.transform.position.z == 280f));
+
+		// On through the lane and slide lessons to the cast lesson, which shows the double-tap hint
+		Assert.True(RunUntil(() => { Dodge(); return Runner.RunnerPosition.z > 485f; }, 30f));
+		Assert.Contains("guitexture TutorialDoubleTap(Clone) UI/Tutorial/DoubleTap ", Run("screen"));
 		Assert.Empty(Host.Errors);
 	}
 
@@ -160,10 +164,13 @@ public class MiniGameTests : GameTest {
 
 	[Fact]
 	public void SuperTakoFliesOverCoinsAndChipsAndCatchesTheDragon() {
+		PersonalManager.Instance.UnlockDragon(DragonType.DRAGON_EGG0);		// a Dregg, unlocked and chosen in the costume screen
+		PersonalManager.Instance.SetDragonType(DragonType.DRAGON_EGG0);
 		StartRun();
 		var booth = new GameObject("Phone Booth");
 		booth.AddComponent<Animation>();
-		booth.transform.position = new Vector3(0f, 0f, Runner.RunnerPosition.z);
+		float liftOff = Runner.RunnerPosition.z;
+		booth.transform.position = new Vector3(0f, 0f, liftOff);
 		Runner.Fly(booth.transform);		// PhoneBoothBehaviour's call
 		Assert.True(RunUntil(() => Game.GetMode() == GameState.FLY, 5f));
 		Assert.True(Active("SuperEmblem").Length >= 3);
@@ -175,6 +182,11 @@ public class MiniGameTests : GameTest {
 		Assert.Empty(Active("SuperEmblem"));
 		Assert.True(RunUntil(() => Game.GetMode() == GameState.NORMAL && !Runner.IsFly, 10f));
 		Assert.True(Runner.GetCoin() >= 50);
+		// input comes back a second after the landing: the stretch up to there and a little on holds no obstacle
+		Run("wait 1.2");
+		float inputBack = Runner.RunnerPosition.z;
+		Assert.DoesNotContain(Active("Bush", "Root", "Wall", "Tree", "YakRun"), o => o.transform.position.z > liftOff && o.transform.position.z < inputBack + 10f);
+		Assert.False(Runner.IsStop());
 		Assert.Empty(Host.Errors);
 	}
 

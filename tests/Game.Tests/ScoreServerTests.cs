@@ -91,6 +91,23 @@ public class ScoreServerTests : GameTest {
 		Assert.True(Until(() => labels().Contains("\"Ren\"")), string.Join("\n", Host.DrawList));
 		Assert.Equal(new[] { "1st", "Alice", GUIManager.FormatNumber(90000), "2nd", "Ren", GUIManager.FormatNumber(long.Parse(score)), "3rd", "Bob", "1" },
 			labels().SkipWhile(l => l != "\"1st\"").Take(9).Select(l => l.Trim('"')));
+
+		// Play again to a new best (coins count in the score): the global tab, still on top, shows the new score
+		Program.Execute("tap 314 767", TextWriter.Null);
+		Program.Execute("wait 3", TextWriter.Null);
+		GameManager.Runner.AddCoin(5000);
+		for (int i = 0; i < 120 && !OnScreen("SkipSaveMe"); i++) {
+			Program.Execute("wait 1", TextWriter.Null);
+		}
+		Program.Execute("tap 240 482", TextWriter.Null);
+		Program.Execute("wait 8", TextWriter.Null);
+		for (int i = 0; i < 10 && !OnScreen("tab_global"); i++) {
+			Program.Execute("back", TextWriter.Null);
+			Program.Execute("wait 1", TextWriter.Null);
+		}
+		string best = GUIManager.FormatNumber(PersonalManager.Instance.GetBestScore());
+		Assert.NotEqual(GUIManager.FormatNumber(long.Parse(score)), best);
+		Assert.True(Until(() => labels().SkipWhile(l => l != "\"1st\"").Contains("\"" + best + "\"")), string.Join("\n", Host.DrawList));
 		Assert.Empty(Host.Errors);
 	}
 }

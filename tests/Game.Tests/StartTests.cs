@@ -99,7 +99,7 @@ public class StartTests : GameTest {
 			if (ready == 2) {
 				break;
 			}
-			screen = Do(screen.Contains("Input your name:") ? "type Tako" : screen.Contains("btb_close") ? "tap 433 277" : "wait 0.5", "screen");
+			screen = Do(screen.Contains("Input your name:") ? "type" : screen.Contains("btb_close") ? "tap 433 277" : "wait 0.5", "screen");
 		}
 		return screen;
 	}
@@ -152,6 +152,9 @@ public class StartTests : GameTest {
 		int distance = Distance(screen), coins = Coins(screen);
 
 		Assert.Equal(-4f, At(Do("swipe left", "wait 0.3", "screen"), "Runner").x);
+		Assert.Equal(-4f, At(Do("swipe left", "wait 0.3", "screen"), "Runner").x);	// the bank past the outer lane bumps it back
+		Assert.Equal(0f, At(Do("swipe right", "wait 0.3", "screen"), "Runner").x);
+		Assert.Equal(-4f, At(Do("swipe left", "wait 0.3", "screen"), "Runner").x);
 		Assert.True(At(Do("swipe up", "screen"), "Runner").y > 1f, "swipe up jumps");
 		Do("wait 1", "swipe down");
 		Assert.True(GameManager.Runner.IsSlide(), "swipe down slides");
@@ -170,11 +173,17 @@ public class StartTests : GameTest {
 
 		GameManager.Runner.ObtainChest();	// what ChestScript does when the runner touches a chest
 		Assert.Contains("guitext \"You have 4\"", RunIntoObstacle());
-		screen = Do("tap 240 482", "wait 1", "tap 240 400", "wait 1.5", "screen");
-		Assert.Matches("guitext \"(\\d+ Coins|You get 1 crystals)", screen);
+		Assert.Contains("guitexture PopupTapToOpen(Clone) ", Do("tap 240 482", "wait 1", "screen"));
+		screen = Do("tap 240 400", "wait 1.5", "screen");
+		Match reward = Regex.Match(screen, "guitext \"(\\d+ Coins|You get 1 crystals)[^\"]*\" \\[(\\d+),(\\d+),(\\d+),(\\d+)\\]");
+		Assert.True(reward.Success, screen);
+		int[] box = Enumerable.Range(2, 4).Select(g => int.Parse(reward.Groups[g].Value)).ToArray();
+		Assert.True(box[0] + box[2] <= 480 && box[1] + box[3] <= 800, "the reward text is inside the screen");
 		Do("tap 240 400", "wait 1");
 
 		screen = SkipToResult();
+		Assert.Contains("Input name from keyboard", log.ToString());
+		Assert.DoesNotContain("Submit score for", log.ToString());	// an empty name posts nothing
 		Assert.Contains("label \"Run for 200 m in one run\"", screen);
 		screen = Do("tap 314 767", "wait 0.5", "screen");
 		Assert.Contains("texture Textures/NewUI/Buttons/btx_play_continue", screen);
@@ -182,6 +191,21 @@ public class StartTests : GameTest {
 		Assert.DoesNotContain("bg_popup_large", screen);
 		Assert.Contains("guitexture PauseButton(Clone)", screen);
 		Assert.True(Distance(screen) < 50, "a new run starts");
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void FbConnectOnFirstResultShowsFriendsBoardOfPlayerWithNoScore() {
+		PersonalManager.Instance.FinishTutorial();
+		Boot();
+		Do("tap 240 605");
+		RunIntoObstacle();
+		SkipToResult();
+		Assert.Contains("btx_connect", Do("tap 314 767", "wait 0.5", "screen"));
+		string screen = Do("tap 197 597", "wait 4", "screen");
+		Assert.True(FB.IsLoggedIn);
+		Assert.DoesNotContain("btx_connect", screen);
+		Assert.DoesNotContain("Loading", screen);
 		Assert.Empty(Host.Errors);
 	}
 

@@ -36,8 +36,10 @@ public class MapManager : Singleton<MapManager> {
 	const float REVIVE_CLEAR_BEHIND = 10f;
 	const float REVIVE_CLEAR_AHEAD = 60f;
 
-	// Side scenery: banks along both edges of the track (a runner swiping past the outer lane bumps back); ShowScenery hides them
+	// Side scenery: banks along both edges of the track, toed in half a degree: a runner swiping past the outer lane meets
+	// one at 90.5 degrees and bumps back (RunnerController's side hit); ShowScenery hides them
 	const float SCENERY_WIDTH = 4f;
+	const float SCENERY_TOE_IN = 0.5f;
 	const float SCENERY_X = TRACK_WIDTH * 0.5f + SCENERY_WIDTH * 0.5f;
 
 	// Tutorial course (GameManager.DoTutorial): rows of 4 units from z 120, blocks of 30 rows
@@ -55,8 +57,10 @@ public class MapManager : Singleton<MapManager> {
 	const int YAK_RIDE_SECTIONS = 10;
 	const float FENCE_HEIGHT = 1.5f;
 
-	// Super Tako flight: coins from the lift-off on, Super Tako chips in the dragon's lane
+	// Super Tako flight: coins from the lift-off on, Super Tako chips in the dragon's lane; no obstacles from the lift-off
+	// to past the landing, the stop and the second's run before input comes back
 	const float FLY_COIN_START = 12f;
+	const float FLY_LANDING_CLEAR = 60f;
 	const float FLY_COIN_STEP = 6f;
 	static readonly float[] FLY_CHIPS_Z = { 24f, 48f, 72f };
 
@@ -154,6 +158,7 @@ public class MapManager : Singleton<MapManager> {
 	Transform lastHeart;
 	readonly List<GameObject> hearts = new List<GameObject>();
 	bool candyMelt;
+	float flyClearTo = START_Z;
 	#endregion
 
 	#region Property
@@ -351,7 +356,7 @@ public class MapManager : Singleton<MapManager> {
 		}
 
 		bool course = tutorial && laid < TUTORIAL_END;
-		bool plain = laid < SAFE_START || world == GameWorld.Valentine || course || postYakRide;
+		bool plain = laid < SAFE_START || world == GameWorld.Valentine || course || postYakRide || z < flyClearTo;
 		int kind = plain ? -1 : ChooseKind();
 		string[] sectionRows = plain ? PLAIN : rows[kind];
 		postYakRide = false;
@@ -788,6 +793,7 @@ public class MapManager : Singleton<MapManager> {
 		GameObject go = new GameObject("Scenery");
 		go.transform.parent = parent;
 		go.transform.localPosition = new Vector3(x, 0f, 0f);
+		go.transform.localEulerAngles = new Vector3(0f, -Mathf.Sign(x) * SCENERY_TOE_IN, 0f);
 		return Box(go, new Vector3(SCENERY_WIDTH, 6f, 1f), 0f);
 	}
 
@@ -835,6 +841,7 @@ public class MapManager : Singleton<MapManager> {
 		yakRideLeft = 0;
 		postYakRide = false;
 		yakRideEnd = null;
+		flyClearTo = START_Z;
 
 		laid = safeStart ? 0f : SAFE_START;
 		lastKind = -1;
@@ -1002,6 +1009,9 @@ public class MapManager : Singleton<MapManager> {
 		RunnerController runner = GameManager.Runner;
 		float length = RunnerController.FLY_SPEED_Z * runner.GetFlyDuration() / Time.fixedDeltaTime;
 		int count = (int)(length / FLY_COIN_STEP);
+		flyClearTo = z + length + FLY_LANDING_CLEAR;
+		ClearAhead(z);
+		LayTo(z + LAY_AHEAD);
 		for(int i = 0; i < count; i++) {
 			float coinZ = z + FLY_COIN_START + i * FLY_COIN_STEP;
 			int lane = (i / 5) % 4;

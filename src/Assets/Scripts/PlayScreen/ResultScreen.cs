@@ -1010,6 +1010,8 @@ internal class ResultScreen : IScreen
 		//If Facebook connected, check the leaderboard
 		if (fbConnected)
 			gui.StartCoroutine(CShowFBLeaderboard());
+		if (topTab == globalTab)
+			gui.StartCoroutine(CShowGlobalLeaderboard());
 	}
 	
 	public void Draw()
@@ -1295,12 +1297,13 @@ internal class ResultScreen : IScreen
 		List<string> imgURLList = new List<string>(14);
 		int rank = leaderboard.MyRank;
 		List<FBLeaderboard.User> scores = leaderboard.Scores;
-		string name = scores[rank-1].Name;
+		string name = rank > 0 ? scores[rank-1].Name : string.Empty;
 		if (name.Length > MAXCHAR_NAME)
 		{
 			name = name.Substring(0, MAXCHAR_NAME);
 		}
-		personalManager.LeaderboardName = name;
+		if (rank > 0)
+			personalManager.LeaderboardName = name;
 		int maxNonScroll = 9;
 		int start;
 		int end;
@@ -1744,6 +1747,7 @@ internal class ResultScreen : IScreen
 			form.AddField("score", score.ToString());
 
 			WWW submitScore = new WWW(SUBMIT_SCORE_URL, form);
+			yield return submitScore;
 
 			if (fbConnected)
 			{
