@@ -459,16 +459,17 @@ namespace UnityEngine {
 
 		// The normal of the face of a (possibly rotated) box that the mover met along the axis normal
 		static Vector3 FaceNormal(Collider other, Vector3 normal) {
-			if (!(other is BoxCollider)) {
+			Quaternion r = other.transform.rotation;
+			if (!(other is BoxCollider) || (r.x == 0f && r.y == 0f && r.z == 0f)) {
 				return normal;
 			}
-			Quaternion r = other.transform.rotation;
 			Vector3 face = normal;
 			float best = -2f;
 			for (int a = 0; a < 6; a++) {
 				Vector3 n = r * Add(Vector3.zero, a % 3, a < 3 ? 1f : -1f);
-				if (Vector3.Dot(n, normal) > best) {
-					best = Vector3.Dot(n, normal);
+				float d = Vector3.Dot(n, normal);
+				if (d > best) {
+					best = d;
 					face = n;
 				}
 			}
