@@ -58,6 +58,23 @@ public class ScoreServerTests : GameTest {
 		return screen.ToString().Contains(what);
 	}
 
+	// The run goes on until the runner hits something; then Skip on the Save Me popup
+	static void RunToCrashAndSkip() {
+		for (int i = 0; i < 120 && !OnScreen("SkipSaveMe"); i++) {
+			Program.Execute("wait 1", TextWriter.Null);
+		}
+		Program.Execute("tap 240 482", TextWriter.Null);
+	}
+
+	// Past the score count and the missions (their popups close with back) to the leaderboard tabs
+	static void ToLeaderboardTabs() {
+		Program.Execute("wait 8", TextWriter.Null);
+		for (int i = 0; i < 10 && !OnScreen("tab_global"); i++) {
+			Program.Execute("back", TextWriter.Null);
+			Program.Execute("wait 1", TextWriter.Null);
+		}
+	}
+
 	[Fact]
 	public void NewBestScoreAsksNameAndGlobalTabListsIt() {
 		Post("submitscore.php", "id=YOUR_APP_ID&name=Alice&score=90000");
@@ -67,10 +84,7 @@ public class ScoreServerTests : GameTest {
 		Host.LoadLevel(0);
 		Program.Execute("wait 3", TextWriter.Null);
 		Program.Execute("tap 240 605", TextWriter.Null);	// Play
-		for (int i = 0; i < 120 && !OnScreen("SkipSaveMe"); i++) {
-			Program.Execute("wait 1", TextWriter.Null);
-		}
-		Program.Execute("tap 240 482", TextWriter.Null);	// Skip
+		RunToCrashAndSkip();
 		for (int i = 0; i < 50 && TouchScreenKeyboard.Current == null; i++) {
 			Program.Execute("wait 0.1", TextWriter.Null);
 		}
@@ -80,12 +94,7 @@ public class ScoreServerTests : GameTest {
 		Assert.True(Until(() => Post("getscoreboard.php", "id=YOUR_APP_ID&type=all") == "Alice,90000#Ren," + score + "#Bob,1"));
 		Assert.Equal("Ren", PersonalManager.Instance.LeaderboardName);
 
-		// past the score count and the missions (their popups close with back) to the leaderboard tabs
-		Program.Execute("wait 8", TextWriter.Null);
-		for (int i = 0; i < 10 && !OnScreen("tab_global"); i++) {
-			Program.Execute("back", TextWriter.Null);
-			Program.Execute("wait 1", TextWriter.Null);
-		}
+		ToLeaderboardTabs();
 		Program.Execute("tap 270 310", TextWriter.Null);	// the global tab
 		Func<string[]> labels = () => Host.DrawList.Where(d => d.StartsWith("label ")).Select(d => d.Substring(6, d.IndexOf(" [") - 6)).ToArray();
 		Assert.True(Until(() => labels().Contains("\"Ren\"")), string.Join("\n", Host.DrawList));
@@ -96,15 +105,8 @@ public class ScoreServerTests : GameTest {
 		Program.Execute("tap 314 767", TextWriter.Null);
 		Program.Execute("wait 3", TextWriter.Null);
 		GameManager.Runner.AddCoin(5000);
-		for (int i = 0; i < 120 && !OnScreen("SkipSaveMe"); i++) {
-			Program.Execute("wait 1", TextWriter.Null);
-		}
-		Program.Execute("tap 240 482", TextWriter.Null);
-		Program.Execute("wait 8", TextWriter.Null);
-		for (int i = 0; i < 10 && !OnScreen("tab_global"); i++) {
-			Program.Execute("back", TextWriter.Null);
-			Program.Execute("wait 1", TextWriter.Null);
-		}
+		RunToCrashAndSkip();
+		ToLeaderboardTabs();
 		string best = GUIManager.FormatNumber(PersonalManager.Instance.GetBestScore());
 		Assert.NotEqual(GUIManager.FormatNumber(long.Parse(score)), best);
 		Assert.True(Until(() => labels().SkipWhile(l => l != "\"1st\"").Contains("\"" + best + "\"")), string.Join("\n", Host.DrawList));
