@@ -308,7 +308,7 @@ internal class DragonController : MonoBehaviour {
 							fly = !fly;
 							if(!fly && allowGlide) {
 								vy = -0.01f;
-								duration = Random.Range(2, 3);
+								duration = Random.Range(2f, 3f);
 								dragonAnimation.CrossFade("Glide");
 							} else {
 								vy = 0.01f;
@@ -343,6 +343,7 @@ internal class DragonController : MonoBehaviour {
 	}
 	
 	private void OnDisable() {
+		StopAllCoroutines();
 		this.flyStarted = false;
 		this.mainSpitFire = false;
 		MapManager.OnWorldChanged -= OnWorldChanged;
@@ -469,6 +470,7 @@ internal class DragonController : MonoBehaviour {
 		}
 		
 		toEuler = false;
+		toPriority = false;
 	}
 	
 	private void SetWorld(GameEnum.GameWorld w) {

@@ -215,7 +215,7 @@ public class PersonalManager
 			}
 
 			long ticks = playTime.Ticks - data.lastTicks;
-			if (ticks > 0 && playTime.Day != data.lastDay) {
+			if (ticks > 0 && playTime.Date != new DateTime(data.lastTicks).Date) {
 				ResetDailyChallenge();
 				SaveData ();
 			} else {

@@ -405,6 +405,9 @@ namespace UnityEngine {
 		public Material sharedMaterial { get { return material ?? (material = new Material()); } set { material = value; } }
 	}
 
+	public sealed class MeshRenderer : Renderer {
+	}
+
 	public class SkinnedMeshRenderer : Renderer {
 		public Mesh sharedMesh { get; set; }
 	}

@@ -200,7 +200,14 @@ namespace UnityEngine {
 
 		public bool CompareTag(string tag) { return this.tag == tag; }
 
-		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		// Renderer is abstract to the engine: only a concrete renderer (MeshRenderer, ...) can be added.
+		public T AddComponent<T>() where T : Component {
+			if (typeof(T) == typeof(Renderer)) {
+				Debug.LogError("Cannot add component of type 'Renderer' because it is abstract. Add component of a derived class instead.");
+				return null;
+			}
+			return (T)AddComponent(typeof(T));
+		}
 
 		internal Component AddComponent(Type type) {
 			var c = (Component)Activator.CreateInstance(type, true);

@@ -46,7 +46,7 @@ public class MissingClassTests : GameTest {
 	}
 
 	[Fact]
-	public void MapKeepsGroundUnderTheRunnerAndClearsTheStretchItPassed() {
+	public void MapKeepsGroundUnderTheRunnerAndClearsTheStretchItPassedAndARunnerPastItFallsToTheEnd() {
 		RunnerController runner = StartRun();
 		for (int i = 0; i < 2000 && runner.RunnerPosition.z < 600f; i++) {
 			StepShielded(runner);
@@ -61,6 +61,14 @@ public class MissingClassTests : GameTest {
 				Assert.False(Physics.Raycast(new Ray(new Vector3(x, 10f, z), Vector3.down), out hit, 11f), "left at z " + z + ": " + hit.collider);
 			}
 		}
+
+		// With no more laid (the map stops, as for the JJD mini game) the runner runs off the ground and the fall ends the run
+		Singleton<MapManager>.Instance.enabled = false;
+		for (int i = 0; i < 1000 && !runner.IsStop(); i++) {
+			StepShielded(runner);
+		}
+		Assert.Equal(GameOverType.FALL_DOWN, runner.GetGameOverType());
+		Assert.True(RunUntil(() => Singleton<GameManager>.Instance.GetMode() == GameState.GAME_OVER, 2f));
 		Assert.Empty(Host.Errors);
 	}
 
@@ -175,6 +183,7 @@ public class MissingClassTests : GameTest {
 		object screen = typeof(GUIManager).GetField("missionScreen", Private).GetValue(Singleton<GUIManager>.Instance);
 		MethodInfo giveReward = screen.GetType().GetMethod("GiveReward", Private);
 		PersonalManager pm = PersonalManager.Instance;
+		pm.AddSuperTako(151);	// as after runs: past the targets of the Super Tako dragon missions
 
 		for (int dragon = 1; dragon < PersonalManager.NDRAGONS; dragon++) {
 			Assert.Equal(dragon, pm.FirstLockedDragon());
@@ -184,6 +193,7 @@ public class MissingClassTests : GameTest {
 			GameManager.NextDragonMission();
 		}
 		Assert.Null(GameManager.GetMission(3));
+		Assert.False(pm.IsLevelMissionCompleted(2));
 		Assert.Empty(Host.Errors);
 	}
 }

@@ -97,6 +97,6 @@ public class CameraJJD : MonoBehaviour
 			targetPos.z = limitRight;
 		}
 
-		targetSize = TRANSITION_SPEED;
+		targetSize = ORTHO_SIZE_ZOOM;
 	}
 }

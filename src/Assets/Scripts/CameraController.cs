@@ -253,7 +253,7 @@ public class CameraController : Singleton<CameraController>
                     }
                     else if (!isChangeView)
                     {
-                        c.y = normalPos.y;
+                        c.y = runnerTransform.position.y + SLIDE_OFFSET_Y;
                     }
                 }
                 else if (slide)
@@ -413,7 +413,7 @@ public class CameraController : Singleton<CameraController>
             cameraTransform.position = Vector3.Lerp(fromPos, targetPos, r);
 
             Vector3 dir = runnerTransform.position - cameraTransform.position;
-            cameraTransform.forward = Vector3.Lerp(fromDir, dir, t);
+            cameraTransform.forward = Vector3.Lerp(fromDir, dir, r);
         }
 
         fromPos = cameraTransform.position;

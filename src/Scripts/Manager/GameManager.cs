@@ -337,7 +337,7 @@ class GameManager : Singleton<GameManager>
 		tutorial = true;
 		Singleton<MapManager>.Instance.LoadTutorialMap();
 		
-		StartCoroutine(DoTutorial());
+		StartCoroutine("DoTutorial", 0f);
 	}
 	
 	void ExitTutorial()
@@ -771,6 +771,7 @@ class GameManager : Singleton<GameManager>
 		
 		Singleton<SoundManager>.Instance.PlayBGM(1);
 		
+		StopCoroutine("DoTutorial");
 		if (zCheckpoint > 150)
 		{
 			int burned = 0;
@@ -783,14 +784,14 @@ class GameManager : Singleton<GameManager>
 			}
 			tutorial = true;
 			Singleton<MapManager>.Instance.ResetTutorial(burned, zCheckpoint, numSection);
-			StartCoroutine(DoTutorial(zCheckpoint));
+			StartCoroutine("DoTutorial", zCheckpoint);
 		}
 		else
 		{
 			tutorial = true;
 			Singleton<MapManager>.Instance.ResetTutorial(4, 0f, 0);
 			Singleton<MapManager>.Instance.LoadTutorialMap();
-			StartCoroutine(DoTutorial());
+			StartCoroutine("DoTutorial", 0f);
 		}
 	}
 
@@ -1142,7 +1143,6 @@ class GameManager : Singleton<GameManager>
 					if (count > currDragonMission.missionCount)
 					{
 						count = currDragonMission.missionCount;
-						personalManager.SetLevelMissionCompleted(2);
 					}
 					personalManager.SetMissionCount(3, count);
 					SetMissionCount(3, count);

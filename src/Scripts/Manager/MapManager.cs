@@ -674,7 +674,7 @@ public class MapManager : Singleton<MapManager> {
 		switch(kind) {
 		case "Coin":
 			go.transform.parent = coinManager;
-			go.AddComponent<Renderer>();
+			go.AddComponent<MeshRenderer>();
 			Trigger(go, new Vector3(2f, 2f, 2f), -1f);
 			go.AddComponent<CoinController>();
 			break;
@@ -690,7 +690,7 @@ public class MapManager : Singleton<MapManager> {
 		case "Tree":
 			Obstacle(go, "Tree", new Vector3(2f, 8f, 2f), 0f, true);
 			go.AddComponent<WorldTree>();
-			go.AddComponent<Renderer>();
+			go.AddComponent<MeshRenderer>();
 			go.AddComponent<TransparentObstacle>();
 			Branch(go, "BranchL", -1f);
 			Branch(go, "BranchR", 1f);

@@ -888,7 +888,7 @@ public class RunnerController : MonoBehaviour {
 
 		// Death by fall
 		if(takoTransform.position.y < LIMIT_Y &&
-			this.GetGameOverType() != GameEnum.GameOverType.UNKNOWN) {
+			this.GetGameOverType() == GameEnum.GameOverType.UNKNOWN) {
 			SetGameOverType(GameEnum.GameOverType.FALL_DOWN);
 			soundManager.PlaySFX(fallSFX, CHANNEL_JUMP);		
 			if(!this.isStop && !this.crash) {
