@@ -284,7 +284,7 @@ internal class GUIManager : Singleton<GUIManager> {
             } else {
                 int triliun = 1000000000;
                 if (n >= triliun) {
-                    long millions = n / triliun;
+                    long millions = n / mil;
                     strMil = FormatNumber(millions);
                 } else {
                     int millions = (int)(n / mil);
@@ -348,9 +348,8 @@ internal class GUIManager : Singleton<GUIManager> {
 
     private void ShowTakoJumpUI() {
         ShowManaBar(false);
+        StartCoroutine(EnterFromLeft(timerLabel));
         if (IsPreferenceActive("TAKO_JUMP_INFO")) {
-            StartCoroutine(EnterFromLeft(timerLabel));
-
             if (takoJumpTex == null) {
                 takoJumpTex = LoadTextureNew("Mini Game/disp_takojump");
             }
@@ -457,7 +456,7 @@ internal class GUIManager : Singleton<GUIManager> {
             pauseButton.SetEnabled(false);
             revived = revival = false;
             if (tutorialMode) {
-                ShowGameOverUI();
+                StartCoroutine(ShowGameOverUI());
             } else {
                 StartCoroutine(GameOverCoroutine());
             }
@@ -1638,7 +1637,7 @@ internal class GUIManager : Singleton<GUIManager> {
         Vector3 pos = temp;
         float elapsedTime = 0;
         while (elapsedTime < time) {
-            pos.x = Mathf.Lerp(temp.y, OVER_SCREEN_RIGHT, elapsedTime / time);
+            pos.x = Mathf.Lerp(temp.x, OVER_SCREEN_RIGHT, elapsedTime / time);
             guiTransform.position = pos;
             yield return null;
             elapsedTime += Time.deltaTime;

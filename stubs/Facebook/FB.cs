@@ -1,4 +1,5 @@
 // Stand-in for the Facebook Unity SDK: FB (init, login, Graph API answers for permissions and scores kept in this process), FBResult, delegates, HttpMethod.
+// The login dialog grants every permission asked for, but those a test has the player decline.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,7 @@ public static class FB {
 	internal const string PlayerName = "Player";
 	static bool initialized, loggedIn;
 	static readonly List<string> granted = new List<string>();
+	static readonly List<string> refused = new List<string>(), declined = new List<string>();
 	static long? score;
 
 	public static string AppId { get { return appId; } }
@@ -38,7 +40,8 @@ public static class FB {
 	public static void Login(string scope = "", FacebookDelegate callback = null) {
 		if (!initialized) { Answer(callback, null, "FB.Login() called before FB.Init()"); return; }
 		foreach (var p in new[] { "public_profile" }.Concat((scope ?? "").Split(',')).Select(s => s.Trim()))
-			if (p.Length > 0 && !granted.Contains(p)) granted.Add(p);
+			if (refused.Contains(p)) { if (!declined.Contains(p)) declined.Add(p); }
+			else if (p.Length > 0 && !granted.Contains(p)) granted.Add(p);
 		loggedIn = true;
 		Answer(callback, Json(new Dictionary<string, object> { { "is_logged_in", true }, { "user_id", PlayerId }, { "granted_scopes", string.Join(",", granted) } }), null);
 	}
@@ -48,7 +51,8 @@ public static class FB {
 		if (!loggedIn) { Answer(callback, null, "An active access token must be used to query information about the current user."); return; }
 		string path = (query ?? "").Split('?')[0].Trim('/');
 		if (path == "me/permissions" && method == HttpMethod.GET) {
-			Answer(callback, Data(granted.Select(p => (object)new Dictionary<string, object> { { "permission", p }, { "status", "granted" } })), null);
+			Answer(callback, Data(granted.Select(p => (object)new Dictionary<string, object> { { "permission", p }, { "status", "granted" } })
+				.Concat(declined.Select(p => (object)new Dictionary<string, object> { { "permission", p }, { "status", "declined" } }))), null);
 		} else if ((path == "me/scores" || path == appId + "/scores") && method == HttpMethod.GET) {
 			Answer(callback, Data(score.HasValue ? new object[] { ScoreEntry(score.Value) } : new object[0]), null);
 		} else if (path == "me/scores" && method == HttpMethod.POST) {
@@ -61,9 +65,16 @@ public static class FB {
 		}
 	}
 
+	// The player unticks this permission in the login dialog.
+	internal static void DeclineForTest(string permission) {
+		refused.Add(permission);
+	}
+
 	internal static void ResetForTest() {
 		initialized = loggedIn = false;
 		granted.Clear();
+		refused.Clear();
+		declined.Clear();
 		score = null;
 	}
 

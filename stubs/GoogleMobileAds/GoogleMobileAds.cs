@@ -1,4 +1,5 @@
-// Stand-in for the Google Mobile Ads Unity plugin: AdRequest, AdSize and an InterstitialAd that loads at once and closes as soon as it is shown.
+// Stand-in for the Google Mobile Ads Unity plugin: AdRequest, AdSize and an InterstitialAd that loads at once (or fails to, while a test
+// says there is no fill) and closes as soon as it is shown.
 using System;
 using UnityEngine;
 
@@ -9,17 +10,27 @@ namespace GoogleMobileAds.Api {
 		internal AdSize() { }
 	}
 
+	public class AdFailedToLoadEventArgs : EventArgs { }
+
 	public class InterstitialAd {
+		static bool noFill;
 		readonly string adUnitId;
 		bool loaded, destroyed;
 
 		public event EventHandler<EventArgs> AdLoaded;
+		public event EventHandler<AdFailedToLoadEventArgs> AdFailedToLoad;
 		public event EventHandler<EventArgs> AdClosed;
+
+		internal static void NoFillForTest(bool on) { noFill = on; }
 
 		public InterstitialAd(string adUnitId) { this.adUnitId = adUnitId; }
 
 		public void LoadAd(AdRequest request) {
 			if (destroyed) return;
+			if (noFill) {
+				if (AdFailedToLoad != null) AdFailedToLoad(this, new AdFailedToLoadEventArgs());
+				return;
+			}
 			loaded = true;
 			if (AdLoaded != null) AdLoaded(this, EventArgs.Empty);
 		}

@@ -95,6 +95,7 @@ public class MiniGameTests : GameTest {
 		Runner.EnterTakoJump(GameWorld.Normal);		// TakoJumpTrigger's call
 		Run("wait 2.5");
 		Assert.Equal(GameState.TAKO_JUMP, Game.GetMode());
+		Run("tap 100 533");		// "Don't show this again"
 		CloseInfo();
 		Assert.Empty(Active("Scenery"));
 		var platforms = Active("Platform").Select(p => p.transform.position).OrderBy(p => p.y).ToArray();
@@ -119,6 +120,13 @@ public class MiniGameTests : GameTest {
 		Assert.True(Runner.HasChest() || Runner.GetDiamond() == 1);
 		Assert.Empty(Active("Platform"));
 		Assert.NotEmpty(Active("Scenery"));
+
+		// The next tako jump starts without its info popup, the countdown on screen
+		Runner.EnterTakoJump(GameWorld.Normal);
+		Run("wait 2.5");
+		Assert.Equal(GameState.TAKO_JUMP, Game.GetMode());
+		Assert.False(Game.IsPaused());
+		Assert.Contains("guitexture Timer Board ", Run("screen"));
 		Assert.Empty(Host.Errors);
 	}
 

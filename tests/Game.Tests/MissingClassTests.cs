@@ -149,12 +149,18 @@ public class MissingClassTests : GameTest {
 
 	[Fact]
 	public void MenuShowsAnInterstitialOnEveryReturnAndResumesWhenItCloses() {
+		GoogleMobileAds.Api.InterstitialAd.NoFillForTest(true);	// the first request, at the start, fails to load
 		LoadMenu();
+		GoogleMobileAds.Api.InterstitialAd.NoFillForTest(false);
 		var menu = Singleton<GameMainMenu>.Instance;
 		var log = new StringWriter();
 		TextWriter stderr = Console.Error;
 		Console.SetError(log);
 		try {
+			Singleton<GameManager>.Instance.ShowMainMenu();	// no ad to show: the menu is back at once
+			Host.Run(1f);
+			Assert.True(menu.enabled);
+			Assert.DoesNotContain("shown and closed", log.ToString());
 			for (int shown = 1; shown <= 2; shown++) {
 				Singleton<GameManager>.Instance.ShowMainMenu();	// back to the menu after a run
 				Host.Run(1f);

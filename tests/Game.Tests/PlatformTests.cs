@@ -61,6 +61,18 @@ public class PlatformTests : GameTest {
 	}
 
 	[Fact]
+	public void DeclinedPermissionFailsThePermissionCheck() {
+		FacebookManager.Init("app");
+		FB.DeclineForTest("publish_actions");	// the player unticks it in the login dialog
+		FacebookManager.Login("user_friends,publish_actions");
+		Assert.True(FacebookManager.IsSuccess);
+		FacebookManager.CheckPermissions("user_friends");
+		Assert.True(FacebookManager.IsSuccess);
+		FacebookManager.CheckPermissions("user_friends,publish_actions");
+		Assert.False(FacebookManager.IsSuccess);
+	}
+
+	[Fact]
 	public void SoundMuteSurvivesRestart() {
 		var sound = Singleton<SoundManager>.Instance;
 		sound.MuteSFX(true);

@@ -87,6 +87,7 @@ public class SoundManager : Singleton<SoundManager> {
 		bgmMute = mute;
 		bgmAudio.mute = bgmMute;
 		bgmMiniGameAudio.mute = bgmMute;
+		SetBGMVolume(bgmVolume);
 
 		PlayerPrefs.SetInt("BGM", bgmMute ? 0 : 1);
 	}

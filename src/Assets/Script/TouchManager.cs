@@ -23,7 +23,7 @@ public class TouchManager : Singleton<TouchManager> {
 
 	static TouchManager()	{
 		float scale = Screen.width / 480f;
-		SQR_DISTANCE_SWIPE = scale * 400f;
+		SQR_DISTANCE_SWIPE = scale * scale * 400f;
 		MIN_DISTANCE_SWIPE = scale * 20f;
 	}
 

@@ -389,7 +389,7 @@ internal class IAPScreen : IScreen
 
             focusOnScroll = false;
 
-            float speed = (lastPosY - pos.y) / ((Time.time - startTouchTime) * 5);
+            float speed = (startPosY - pos.y) / ((Time.time - startTouchTime) * 5);
 
             gui.StartCoroutine(CScrollY(speed));
 

@@ -237,7 +237,7 @@ internal class InventoryScreen : IScreen
 
             focusOnScroll = false;
 
-            float speed = (lastPosY - pos.y) / ((Time.time - startTouchTime) * 5);
+            float speed = (startPosY - pos.y) / ((Time.time - startTouchTime) * 5);
 
             gui.StartCoroutine(CScrollY(speed));
 

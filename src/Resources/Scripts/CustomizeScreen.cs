@@ -1439,7 +1439,7 @@ internal class CustomizeScreen : IScreen
         pos.y = Screen.height - pos.y;
         if (focusOnScroll && scrollRect.Contains(pos))
         {
-            float dx = (lastPosX - pos.x)/1;
+            float dx = (lastPosX - pos.x) * in_uiScale;
             float scrollX = activeScrollPanel.GetScrollX();
             float newScrollX = scrollX + dx;
 

@@ -107,7 +107,7 @@ public class FacebookManager
 			Debug.Log("Permission Granted: " + permission);
 			for(int j=0; j<arrParam.Length; ++j) 
 			{
-				if(permission.Equals(arrParam[j]))
+				if(permission.Equals(arrParam[j]) && "granted".Equals(entry["status"]))
 				  --nCount;
 			}
 		}

@@ -21,7 +21,7 @@ public class GScrollPanel : GContainer {
 		} else if (contentRect.width == 0f) {
 			hMax = true;
 		} else {
-			float max = contentRect.width - bounding.width;
+			float max = Mathf.Max(contentRect.width - bounding.width, 0f);
 			if (value >= max) {
 				value = max;
 				hMax = true;
@@ -49,7 +49,7 @@ public class GScrollPanel : GContainer {
 		if (value < 0f) {
 			value = 0f;
 		} else {
-			float max = contentRect.height - bounding.height;
+			float max = Mathf.Max(contentRect.height - bounding.height, 0f);
 			if (value >= max || max == 0) {
 				value = max;
 				vMax = true;

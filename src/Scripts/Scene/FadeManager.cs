@@ -92,6 +92,10 @@ public class FadeManager : Singleton<FadeManager>
 			yield return null;
 		}
 
+		// a duration of zero never enters the loop: the end value is set here.
+		overlayColor.a = (fadeIn == true) ? 1 : 0;
+		fadeTexture.color = overlayColor;
+
 		// now isFading flag off.
 		isFading = false;
 

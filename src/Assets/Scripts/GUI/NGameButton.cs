@@ -52,6 +52,10 @@ public class NGameButton : MonoBehaviour, MovableGUI {
         }
     }
 
+    private void OnDestroy() {
+        SetTouchEnabled(false);
+    }
+
     private void OnDisable() {
         animStarted = false;
 

@@ -399,6 +399,10 @@ internal class ResultScreen : IScreen
 		{
 			totalScoreStyle.fontSize = (int)((1-(nChar-9)*0.1f)*SCORE_FONT_SIZE);
 		}
+		else
+		{
+			totalScoreStyle.fontSize = SCORE_FONT_SIZE;
+		}
 	}
 	
 	private void UpdateMission()
@@ -1524,6 +1528,10 @@ internal class ResultScreen : IScreen
 						fbMessageLabel.Text = string.Empty;
 						fbMessageLabel.Visible = false;
 					}
+				}
+				else
+				{
+					fbMessageLabel.Text = "Failed to get Friends Leaderboard";
 				}
 			}
 			else

@@ -106,14 +106,22 @@ internal class GameGUI : MonoBehaviour {
 		iapScreen.IAPClosed = HideIAP;
 		iapScreen.Enter();
 		showIAP = true;
+		if (!enabled) {
+			enabled = true;
+		}
 	}
 
 	internal void HideIAP() {
+		if (screen == null) {
+			enabled = false;
+		}
+
 		iapScreen.Exit();
 		showIAP = false;
-		if (IAPClosed != null) {
-			IAPClosed();
-			IAPClosed = null;
+		Action closed = IAPClosed;
+		IAPClosed = null;
+		if (closed != null) {
+			closed();
 		}
 	}
 
@@ -172,15 +180,16 @@ internal class GameGUI : MonoBehaviour {
 	}
 	
 	internal void ClosePopup() {
-		if (screen == null) {
+		if (screen == null && !showIAP) {
 			enabled = false;
 		}
 
 		popup.Exit();
 		anyPopup = false;
-		if (PopupClosed != null) {
-			PopupClosed();
-			PopupClosed = null;
+		Action closed = PopupClosed;
+		PopupClosed = null;
+		if (closed != null) {
+			closed();
 		}
 	}
 

@@ -26,6 +26,7 @@ namespace OwnPlugin.GoogleSDK
 			}
 			interstitial = new InterstitialAd(AD_UNIT_ID);
 			interstitial.AdLoaded += OnAdLoaded;
+			interstitial.AdFailedToLoad += OnAdFailedToLoad;
 			interstitial.AdClosed += OnAdClosed;
 
 			loadingAd = true;
@@ -37,10 +38,17 @@ namespace OwnPlugin.GoogleSDK
 			if (IsLoaded()) {
 				adShown = true;
 				interstitial.Show();
+			} else if (!loadingAd) {
+				RequestInterstitial();	// the last request failed: one for the next return to the menu
 			}
 		}
 
 		private void OnAdLoaded(object sender, EventArgs args)
+		{
+			loadingAd = false;
+		}
+
+		private void OnAdFailedToLoad(object sender, AdFailedToLoadEventArgs args)
 		{
 			loadingAd = false;
 		}

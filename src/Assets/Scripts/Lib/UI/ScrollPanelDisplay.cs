@@ -27,6 +27,8 @@ class ScrollPanelDisplay : GScrollPanel
 	float dur;
 
 	float mod;
+
+	float target;
 	
 	public ScrollPanelDisplay(Vector2 contentSize) : base(contentSize)
 	{
@@ -133,6 +135,8 @@ class ScrollPanelDisplay : GScrollPanel
 	{
 		startScrollX = scrollPos.x;
 
+		target = value;
+
 		elapsedTime = 0;
 
 		dur = Mathf.Abs(value - startScrollX) / scrollSpeed;
@@ -151,7 +155,7 @@ class ScrollPanelDisplay : GScrollPanel
 			
 			var t = elapsedTime * mod;
 			
-			SetScrollX(Mathf.Lerp(startScrollX, value, t));
+			SetScrollX(Mathf.Lerp(startScrollX, target, t));
 		}
 		
 		scrolling = false;
