@@ -22,6 +22,7 @@ public abstract class GameTest : IDisposable {
 		typeof(PersonalManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		OnePF.OpenIAB.ResetForTest();
 		FB.ResetForTest();
+		GoogleMobileAds.Api.InterstitialAd.NoFillForTest(false);
 	}
 
 	// A typed command of the start; what it printed.
