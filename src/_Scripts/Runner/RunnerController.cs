@@ -584,11 +584,11 @@ public class RunnerController : MonoBehaviour {
 		this.takoFaceMat.mainTexture = this.takoFaceTex[FACE_NORMAL];
 		ResetState();
 
-		base.StartCoroutine(this.RegenMana());
+		StartCoroutine(this.RegenMana());
 
 		if(this.isCandyGround) {
-			base.StopCoroutine("CCheckCandy");
-			base.StartCoroutine("CCheckCandy");
+			StopCoroutine("CCheckCandy");
+			StartCoroutine("CCheckCandy");
 		}
 
 		MapManager.OnWorldChanged -= this.OnWorldChanged;
@@ -658,7 +658,7 @@ public class RunnerController : MonoBehaviour {
 		ChangeStaff(pm.GetStaffType());
 		ChangeCostume(pm.GetCostumeType());
 
-		base.StartCoroutine(this.RegenMana());
+		StartCoroutine(this.RegenMana());
 
 		MapManager.OnWorldChanged -= this.OnWorldChanged;
 		MapManager.OnWorldChanged += this.OnWorldChanged;
@@ -695,7 +695,7 @@ public class RunnerController : MonoBehaviour {
 				this.dx--;
 				this.changeLane = true;
 				soundManager.PlaySFX(changeLaneSFX, CHANNEL_CHANGE_LANE);
-				base.StartCoroutine(this.AnimateSwipe(true));
+				StartCoroutine(this.AnimateSwipe(true));
 			}
 		}
 		else {
@@ -704,7 +704,7 @@ public class RunnerController : MonoBehaviour {
 				this.dx++;
 				this.changeLane = true;
 				soundManager.PlaySFX(changeLaneSFX, CHANNEL_CHANGE_LANE);
-				base.StartCoroutine(this.AnimateSwipe(false));
+				StartCoroutine(this.AnimateSwipe(false));
 			}
 		}
 	}
@@ -779,7 +779,7 @@ public class RunnerController : MonoBehaviour {
 		if(this.velocity.z < 0) {
 			this.velocity.z += DELAY_MANA_RATE;
 			if(this.velocity.z >= 0)
-				base.StartCoroutine(this.StopMovement());
+				StartCoroutine(this.StopMovement());
 		}
 
 		Vector3 pos = this.runnerTransform.position;
@@ -832,7 +832,7 @@ public class RunnerController : MonoBehaviour {
 			if(this.isCollideBelow) {
 				if(this.isLanding) {										
 					this.isLanding = false;
-					base.StartCoroutine(this.CChangeToTako());
+					StartCoroutine(this.CChangeToTako());
 				}
 				else if(this.isJump) {
 					this.isJump = false;
@@ -893,7 +893,7 @@ public class RunnerController : MonoBehaviour {
 			soundManager.PlaySFX(fallSFX, CHANNEL_JUMP);		
 			if(!this.isStop && !this.crash) {
 				this.UpdateLastVelocity();
-				base.StartCoroutine(this.StopMovement());
+				StartCoroutine(this.StopMovement());
 			}
 		}
 	}
@@ -942,7 +942,7 @@ public class RunnerController : MonoBehaviour {
 
 		if(gameManager.GetMode() == GameEnum.GameState.NORMAL && !this.isJump &&
 			!this.IsFly && !this.isSliding && this.isCollideBelow && !this.isCasting) {
-			base.StartCoroutine(this.AnimateSlide());
+			StartCoroutine(this.AnimateSlide());
 		}
 	}
 
@@ -969,7 +969,7 @@ public class RunnerController : MonoBehaviour {
 			
 			if(doubleJump) {
 				this.doubleJump = true;
-				base.StopCoroutine("AnimateJump");
+				StopCoroutine("AnimateJump");
 				this.doubleJumpFX.Play();
 			}
 
@@ -1047,7 +1047,7 @@ public class RunnerController : MonoBehaviour {
 		}
 		lastPos = this.runnerTransform.position;
 		this.UpdateLastVelocity();
-		base.StartCoroutine(this.PreTakoJump(world));
+		StartCoroutine(this.PreTakoJump(world));
 		GameManager.OnMissionUpdate(GameEnum.ChallengeType.TAKO_JUMP, 1);
 		this.ShowBarrierFX(false);
 	}
@@ -1097,7 +1097,7 @@ public class RunnerController : MonoBehaviour {
 		yield return new WaitForSeconds(halfDelay);
 
 		this.enabled = true;
-		base.StartCoroutine(this.TakoJumpCoroutine());
+		StartCoroutine(this.TakoJumpCoroutine());
 	}
 
 
@@ -1142,7 +1142,7 @@ public class RunnerController : MonoBehaviour {
 		this.takoController.radius = DEFAULT_RADIUS;
 		this.takoController.height = DEFAULT_HEIGHT;
 
-		base.StartCoroutine(this.ExitTakoJumpCoroutine());
+		StartCoroutine(this.ExitTakoJumpCoroutine());
 
 		if(this.BarrierCount > 0)
 			this.ShowBarrierFX(true);
@@ -1296,7 +1296,7 @@ public class RunnerController : MonoBehaviour {
 						this.isCandyGround = (newWorld == GameEnum.GameWorld.Candy);
 						if(isCandyGround) {
 							this.preCandySpeedZ = velocity.z;
-							base.StartCoroutine("CCheckCandy");
+							StartCoroutine("CCheckCandy");
 						}
 						else if(!wasCandyGround)
 							this.preCandySpeedZ = 0;	// because we start running on the normal world
@@ -1357,7 +1357,7 @@ public class RunnerController : MonoBehaviour {
 							bool burning = bush != null;
 							this.SetGameOverTreeCrash(bush);
 							if(!burning || !bush.IsBurnStarted) {
-								this.StartCoroutine(this.FallFront2());
+								StartCoroutine(this.FallFront2());
 								return;
 							}
 						}
@@ -1560,13 +1560,13 @@ public class RunnerController : MonoBehaviour {
 
 			CoinController.SetMagnet(true);
 
-			base.StartCoroutine(this.UsePowerUp(p));
+			StartCoroutine(this.UsePowerUp(p));
 			break;
 
 		case GameEnum.PowerUp.COIN_X2:
 			GUIManager.Instance.ShowPowerUp(p, true);
 
-			base.StartCoroutine(this.UsePowerUp(p));
+			StartCoroutine(this.UsePowerUp(p));
 			break;
 
 		case GameEnum.PowerUp.BARRIER:
@@ -1804,7 +1804,7 @@ public class RunnerController : MonoBehaviour {
 				this.castParticleFX.Play();
 				if(Singleton<SeasonManager>.Instance.CurrentSeason == GameEnum.SeasonType.WINTER)
 					this.castSnowParticleFX.Play();
-				base.StartCoroutine(this.AnimateCast());
+				StartCoroutine(this.AnimateCast());
 			}
 		}
 		else {
@@ -1857,7 +1857,7 @@ public class RunnerController : MonoBehaviour {
 
 		EnableInput(false);
 
-		yield return base.StartCoroutine(this.ChangeToSuperTako(phoneTransform));
+		yield return StartCoroutine(this.ChangeToSuperTako(phoneTransform));
 
 		this.superTakoAnimation.Play("Start Fly");
 		yield return new WaitForSeconds(FLY_SPEED_Z);
@@ -1930,7 +1930,7 @@ public class RunnerController : MonoBehaviour {
 
 			if(this.isFlying && !this.isStop) {
 				ShowFlyFX(false, false);
-				base.StartCoroutine(this.CCatchDragon());
+				StartCoroutine(this.CCatchDragon());
 			}
 		}
 		else if(this.isFlying && !this.isStop) {
@@ -2397,7 +2397,7 @@ public class RunnerController : MonoBehaviour {
 		this.takoAnimation.Play("Fall Front");
 		this.soundManager.PlaySFX(crashSFX, CHANNEL_JUMP);
 
-		base.StartCoroutine(this.StopMovement());
+		StartCoroutine(this.StopMovement());
 	}
 
 	IEnumerator FallFront() {
@@ -2414,7 +2414,7 @@ public class RunnerController : MonoBehaviour {
 		yield return new WaitForSeconds(DELAY_MANA_RATE);
 		while(!this.isCollideBelow && RunnerPosition.y > 0)
 			yield return null;
-		base.StartCoroutine(this.StopMovement());
+		StartCoroutine(this.StopMovement());
 	}
 
 	IEnumerator FallFront2() {
@@ -2450,7 +2450,7 @@ public class RunnerController : MonoBehaviour {
 			yield return new WaitForFixedUpdate();
 		}
 
-		base.StartCoroutine(this.StopMovement());
+		StartCoroutine(this.StopMovement());
 	}
 
 
@@ -2619,7 +2619,7 @@ public class RunnerController : MonoBehaviour {
 		}
 		lastPos = this.runnerTransform.position;
 		this.UpdateLastVelocity();
-		base.StartCoroutine(this.PreFlap(world));
+		StartCoroutine(this.PreFlap(world));
 		this.ShowBarrierFX(false);
 	}
 
@@ -2696,7 +2696,7 @@ public class RunnerController : MonoBehaviour {
 
 		MapManager.Instance.CleanFlapMap();
 
-		base.StartCoroutine(this.ExitFlapCoroutine());
+		StartCoroutine(this.ExitFlapCoroutine());
 
 		if(this.BarrierCount > 0)
 			this.ShowBarrierFX(true);
@@ -2770,7 +2770,7 @@ public class RunnerController : MonoBehaviour {
 	}
 
 	void ShowPlusObject(GameObject plusObject) {
-		base.StartCoroutine(CShowPlusObject(
+		StartCoroutine(CShowPlusObject(
 			plusObject, this.defaultPlusPos, 0.8f));
 	}
 
@@ -2799,7 +2799,7 @@ public class RunnerController : MonoBehaviour {
 		this.soundManager.PlaySFX(this.crashSFX, CHANNEL_JUMP);
 		MapManager.Instance.StopFlapMap();
 
-		base.StartCoroutine(StartStopFlap());
+		StartCoroutine(StartStopFlap());
 	}
 
 	IEnumerator StartStopFlap() {
@@ -2836,7 +2836,7 @@ public class RunnerController : MonoBehaviour {
 		}
 		lastPos = this.runnerTransform.position;
 		this.UpdateLastVelocity();
-		base.StartCoroutine(this.PreJJD());
+		StartCoroutine(this.PreJJD());
 		this.ShowBarrierFX(false);
 	}
 
@@ -2942,7 +2942,7 @@ public class RunnerController : MonoBehaviour {
 		this.takoController.radius = RunnerController.DEFAULT_RADIUS;
 		this.takoController.height = RunnerController.DEFAULT_HEIGHT;
 		
-		base.StartCoroutine(this.ExitJJDCoroutine());
+		StartCoroutine(this.ExitJJDCoroutine());
 		
 		if(this.BarrierCount > 0)
 			this.ShowBarrierFX(true);
@@ -2974,13 +2974,13 @@ public class RunnerController : MonoBehaviour {
 			if(isCandyGround && velocity.z < preCandySpeedZ) {
 				if(!this.allowChangeLane)
 					EnableInput(true);
-				yield return base.StartCoroutine(CRestoreSpeed());
+				yield return StartCoroutine(CRestoreSpeed());
 			}
 			while(isCandyGround && !BurnableBehaviour.IsBurnt)	// wait than burn stopped
 				yield return null;
 		}
 		if(velocity.z < preCandySpeedZ)
-			base.StartCoroutine(CRestoreSpeed());
+			StartCoroutine(CRestoreSpeed());
 	}
 
 
@@ -3283,7 +3283,7 @@ public class RunnerController : MonoBehaviour {
 
 	public void StopCupid() {
 		this.cupid.enabled = false;
-		this.StartCoroutine(this.CStopCupid());
+		StartCoroutine(this.CStopCupid());
 		this.soundManager.BGMPitch = 1f;
 	}
 
@@ -3329,7 +3329,7 @@ public class RunnerController : MonoBehaviour {
 		AddCoin(10);
 
 		Vector3 viewPortP = UnityEngine.Camera.main.WorldToViewportPoint(other.position);
-		base.StartCoroutine(this.CShowPlusObject(this.plus10Object, viewPortP, 1f));
+		StartCoroutine(this.CShowPlusObject(this.plus10Object, viewPortP, 1f));
 
 		if(this.heartShotSFX == null)
 			this.heartShotSFX = SoundManager.LoadSFX("hit hati");
