@@ -35,7 +35,7 @@ public class RunnerController : MonoBehaviour {
 
 	// Movement	
 	internal const Single FLY_SPEED_Z = 0.6f;
-	internal static readonly Vector3 NORMAL_VELOCITY = new Vector3(FLY_SPEED_Z, -0.1f, 0.7f);
+	internal static readonly Vector3 NORMAL_VELOCITY = new Vector3(0.6f, -0.1f, 0.7f);
 	public const Single MAX_SPEEDZ = 0.9f;
 	const float JUMP_SPEED_NORMAL = 0.90000004f;
 
@@ -727,7 +727,7 @@ public class RunnerController : MonoBehaviour {
 			else {
 				this.takoAnimation.Play("Swipe Right");
 			}
-			yield return new WaitForSeconds(DEFAULT_MANA_RATE);
+			yield return new WaitForSeconds(0.4f);
 		}
 		if(this.cupidMiniGame || velocity.z == 0)
 			yield break;
@@ -777,7 +777,7 @@ public class RunnerController : MonoBehaviour {
 			return;
 		
 		if(this.velocity.z < 0) {
-			this.velocity.z += DELAY_MANA_RATE;
+			this.velocity.z += 0.2f;
 			if(this.velocity.z >= 0)
 				StartCoroutine(this.StopMovement());
 		}
@@ -1091,7 +1091,7 @@ public class RunnerController : MonoBehaviour {
 
 		EnableInput(false);
 
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 
 		fm.StartFade(false, Color.white, DELAY_TAKO_JUMP);
 		yield return new WaitForSeconds(halfDelay);
@@ -1695,7 +1695,7 @@ public class RunnerController : MonoBehaviour {
 
 	IEnumerator CDisableCollider(Collider c) {
 		c.enabled = false;
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 		c.enabled = true;
 	}
 
@@ -1817,7 +1817,7 @@ public class RunnerController : MonoBehaviour {
 	IEnumerator AnimateCast() {
 		this.isCasting = true;		
 		this.takoAnimation.Play("Cast");
-		yield return new WaitForSeconds(FLY_SPEED_Z);
+		yield return new WaitForSeconds(0.6f);
 		this.isCasting = false;		
 			
 		if(!this.isStop) {
@@ -1860,7 +1860,7 @@ public class RunnerController : MonoBehaviour {
 		yield return StartCoroutine(this.ChangeToSuperTako(phoneTransform));
 
 		this.superTakoAnimation.Play("Start Fly");
-		yield return new WaitForSeconds(FLY_SPEED_Z);
+		yield return new WaitForSeconds(0.6f);
 
 		yield return new WaitForFixedUpdate();
 
@@ -2005,7 +2005,7 @@ public class RunnerController : MonoBehaviour {
 		this.lastVelocity.z = speed;
 
 		SetTakoFace(FACE_PANIC);
-		takoAnimation.CrossFade("Run Start", DELAY_MANA_RATE);
+		takoAnimation.CrossFade("Run Start", 0.2f);
 		
 		float startSpeed = velocity.z;
 		float targetSpeed = speed;
@@ -2086,7 +2086,7 @@ public class RunnerController : MonoBehaviour {
 
 			soundManager.StopBGM();
 			soundManager.PlaySFX(dragonEscapeSFX, 0);
-			dragonAnimation.CrossFade("Caught Escape", DELAY_MANA_RATE);
+			dragonAnimation.CrossFade("Caught Escape", 0.2f);
 			yield return new WaitForSeconds(dragonAnimation["Caught Escape"].length);
 
 			seasonManager.PauseSeasonTime();
@@ -2098,7 +2098,7 @@ public class RunnerController : MonoBehaviour {
 			dragonAnimation.CrossFade("Fly Up");
 			dragon.Escape();
 
-			takoAnimation.CrossFade("Carry Knockback", DELAY_MANA_RATE);
+			takoAnimation.CrossFade("Carry Knockback", 0.2f);
 			SetTakoFace(FACE_HURT);
 			// Knockback
 			Vector3 takoPos = takoTransform.position;
@@ -2411,7 +2411,7 @@ public class RunnerController : MonoBehaviour {
 		this.takoAnimation.Play("Fall Front");
 		soundManager.PlaySFX(crashSFX, CHANNEL_JUMP);
 
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 		while(!this.isCollideBelow && RunnerPosition.y > 0)
 			yield return null;
 		StartCoroutine(this.StopMovement());
@@ -2428,7 +2428,7 @@ public class RunnerController : MonoBehaviour {
 		this.takoAnimation.Play("Fall Front");
 		soundManager.PlaySFX(crashSFX, CHANNEL_JUMP);
 
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 		while(!this.isCollideBelow && RunnerPosition.y > 0)
 			yield return null;
 		StartCoroutine(this.StopMovement());
@@ -2446,7 +2446,7 @@ public class RunnerController : MonoBehaviour {
 		soundManager.PlaySFX(crashSFX, CHANNEL_JUMP);
 		while(v.z < 0) {
 			rController.Move(v);
-			v.z = v.z + DELAY_MANA_RATE;
+			v.z = v.z + 0.2f;
 			yield return new WaitForFixedUpdate();
 		}
 
@@ -2657,7 +2657,7 @@ public class RunnerController : MonoBehaviour {
 
 		EnableInput(false);
 
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 
 		this.enabled = true;
 		this.firstFlap = true;
@@ -2746,7 +2746,7 @@ public class RunnerController : MonoBehaviour {
 				this.ExitFlap();
 			}
 		}
-		else if(runnerTransform.position.y > RunnerController.FLAP_HEIGHT * 1.5f) {
+		else if(runnerTransform.position.y > 6f) {
 			velocity.y += -0.2f;
 
 			Vector3 m = this.velocity;
@@ -2754,15 +2754,15 @@ public class RunnerController : MonoBehaviour {
 			this.runnerController.Move(m);
 		}
 
-		if(runnerTransform.position.y > RunnerController.FLAP_HEIGHT * 22.25f) {
+		if(runnerTransform.position.y > 89f) {
 			Vector3 p = runnerTransform.position;
-			p.y = RunnerController.FLAP_HEIGHT * 22.25f;
+			p.y = 89f;
 			runnerTransform.position = p;
 		}
 
 		float z = runnerTransform.position.z;
 		if(z < this.zCheckpoint) {
-			zCheckpoint = zCheckpoint - RunnerController.FLY_POSY;
+			zCheckpoint = zCheckpoint - 20f;
 			Singleton<SoundManager>.Instance.PlaySFX(CoinController.CoinSFX, 1);
 			ShowPlusObject(plus10Object);
 			AddCoin(10);
@@ -2874,7 +2874,7 @@ public class RunnerController : MonoBehaviour {
 		
 		this.EnableInput(false);
 		
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 		
 		this.enabled = false;
 		this.isPreJJD = false;
@@ -2891,7 +2891,7 @@ public class RunnerController : MonoBehaviour {
 		jjdManager.OnJJDJump += OnJJDJump;
 		jjdManager.OnJJDEnd += OnJJDEnd;
 		jtako.enabled = true;
-		yield return new WaitForSeconds(DELAY_MANA_RATE);
+		yield return new WaitForSeconds(0.2f);
 		jjdManager.StartJJD();
 	}
 
@@ -3043,7 +3043,7 @@ public class RunnerController : MonoBehaviour {
 	#endregion
 
 	internal void BoostSuperSpeed() {
-		this.velocity.z += DELAY_MANA_RATE;
+		this.velocity.z += 0.2f;
 	}
 
 
@@ -3268,10 +3268,10 @@ public class RunnerController : MonoBehaviour {
 		this.soundManager.BGMPitch = 1f;
 		while(this.cupid.enabled) {
 			this.velocity.z += 0.002f;
-			if(this.velocity.z > ANIM_RUN_SPEED)
-				this.velocity.z = ANIM_RUN_SPEED;
+			if(this.velocity.z > 1.5f)
+				this.velocity.z = 1.5f;
 			
-			float pitch = this.soundManager.BGMPitch + DELAY_MANA_RATE;
+			float pitch = this.soundManager.BGMPitch + 0.2f;
 			if(pitch <= 2f)
 				this.soundManager.BGMPitch = pitch;
 			yield return new WaitForFixedUpdate();
@@ -3404,7 +3404,7 @@ public class RunnerController : MonoBehaviour {
 	IEnumerator CShowFlyFX() {
 		if(!this.flyFX.activeSelf)
 			this.flyFX.SetActive(true);
-		float dur = RunnerController.MIN_SPEED;
+		float dur = 0.3f;
 		var mod = 1f / dur;
 		bool fadeIn = false;
 		Color c = this.flyFXTexture.color;
@@ -3412,7 +3412,7 @@ public class RunnerController : MonoBehaviour {
 			fadeIn = !fadeIn;
 
 			float fromAlpha = c.a;
-			float targetAlpha = fadeIn ? 0.5f : DELAY_MANA_RATE;
+			float targetAlpha = fadeIn ? 0.5f : 0.2f;
 			float elapsedTime = 0f;
 			
 			while(elapsedTime < dur && this.flyFX.activeSelf) {
