@@ -1354,9 +1354,9 @@ public class RunnerController : MonoBehaviour {
 					else {
 						if(other.CompareTag("Bush")) {
 							var bush = other.GetComponent<BurnableBehaviour>();
-							bool burning = bush != null;
+							bool burnable = bush != null;
 							this.SetGameOverTreeCrash(bush);
-							if(!burning || !bush.IsBurnStarted) {
+							if(!burnable || !bush.IsBurnStarted) {
 								StartCoroutine(this.FallFront2());
 								return;
 							}
