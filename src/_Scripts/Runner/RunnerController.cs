@@ -1065,7 +1065,7 @@ public class RunnerController : MonoBehaviour {
 
 		// Init takojump position
 		this.takoJump_startY = -3.0f;
-		float takoJump_posZ = UnityEngine.Camera.main.transform.position.z;
+		float takoJump_posZ = Camera.main.transform.position.z;
 		this.takoJump_startZ = takoJump_posZ - 8f;
 		this.takoJump_endZ = takoJump_posZ + 8f;
 		this.runnerTransform.position = new Vector3(-30f, 0.1f, takoJump_posZ);
@@ -3328,7 +3328,7 @@ public class RunnerController : MonoBehaviour {
 	void OnArrowHit(Transform other) {
 		AddCoin(10);
 
-		Vector3 viewPortP = UnityEngine.Camera.main.WorldToViewportPoint(other.position);
+		Vector3 viewPortP = Camera.main.WorldToViewportPoint(other.position);
 		StartCoroutine(this.CShowPlusObject(this.plus10Object, viewPortP, 1f));
 
 		if(this.heartShotSFX == null)
