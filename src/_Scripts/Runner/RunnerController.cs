@@ -1886,8 +1886,7 @@ public class RunnerController : MonoBehaviour {
 			yield return new WaitForFixedUpdate();
 
             var r = runnerTransform.position.y / FLY_POSY;
-            var euler = Vector3.Lerp(startEuler, endEuler, r);
-            runnerTransform.eulerAngles = euler;
+            runnerTransform.eulerAngles = Vector3.Lerp(startEuler, endEuler, r);
 
 			seasonManager.PauseSeasonTime();
 		}
@@ -2108,8 +2107,7 @@ public class RunnerController : MonoBehaviour {
 			float mod = 1f / dur;
 			while(elapsedTime < dur) {
 				yield return new WaitForFixedUpdate();
-				float dt = Time.fixedDeltaTime; 
-				elapsedTime += dt;
+				elapsedTime += Time.fixedDeltaTime;
 				float r = elapsedTime * mod;
 				takoPos.z -= Mathf.Lerp(knockbackSpeed, 0f, r);
 				takoTransform.position = takoPos;
