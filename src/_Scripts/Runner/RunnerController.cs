@@ -414,8 +414,8 @@ public class RunnerController : MonoBehaviour {
 		this.runnerTransform = takoTransform;
 		this.runnerController = this.takoController;
 		this.runnerAnimation = this.takoAnimation;
-		this.runnerTransform.position = RunnerController.START_POS;
-		this.runnerTransform.eulerAngles = RunnerController.DEFAULT_EULER;
+		this.runnerTransform.position = START_POS;
+		this.runnerTransform.eulerAngles = DEFAULT_EULER;
 
 		jumpSFX = SoundManager.LoadSFX("Jump");
 		takoJumpSFX = SoundManager.LoadSFX("Tako Jump");
@@ -544,7 +544,7 @@ public class RunnerController : MonoBehaviour {
 		this.runnerController = this.takoController;
 		this.runnerAnimation = this.takoAnimation;
 		this.runnerTransform.position = startPos;
-		this.runnerTransform.eulerAngles = RunnerController.DEFAULT_EULER;
+		this.runnerTransform.eulerAngles = DEFAULT_EULER;
 		if(this.lastVelocity.z < NORMAL_VELOCITY.z) {
 			if(this.preCandySpeedZ > NORMAL_VELOCITY.z)
 				this.lastVelocity.z = this.preCandySpeedZ;
@@ -562,7 +562,7 @@ public class RunnerController : MonoBehaviour {
 		this.takoAnimation["Run"].speed = ANIM_RUN_SPEED *
 			(this.velocity.z / NORMAL_VELOCITY.z);
 
-		this.takoController.center = RunnerController.DEFAULT_CENTER;
+		this.takoController.center = DEFAULT_CENTER;
 		this.takoController.radius = DEFAULT_RADIUS;
 		this.takoController.height = DEFAULT_HEIGHT;
 		this.takoController.stepOffset = DEFAULT_STEPOFFSET;
@@ -606,9 +606,9 @@ public class RunnerController : MonoBehaviour {
 		this.runnerTransform = this.takoTransform;
 		this.runnerController = this.takoController;
 		this.runnerAnimation = this.takoAnimation;
-		this.runnerTransform.position = RunnerController.START_POS;
-		this.runnerTransform.eulerAngles = RunnerController.DEFAULT_EULER;
-		this.takoController.center = RunnerController.DEFAULT_CENTER;
+		this.runnerTransform.position = START_POS;
+		this.runnerTransform.eulerAngles = DEFAULT_EULER;
+		this.takoController.center = DEFAULT_CENTER;
 		this.takoController.radius = DEFAULT_RADIUS;
 		this.takoController.height = DEFAULT_HEIGHT;
 		this.takoController.stepOffset = DEFAULT_STEPOFFSET;
@@ -878,7 +878,7 @@ public class RunnerController : MonoBehaviour {
 			else if(this.dx == 0) {
 				if((this.dxLast < 0 && pos2.x >= 0) ||			
 					(this.dxLast > 0 && pos2.x <= 0) ||
-					(this.dxLast == 0 && GameUtils.IsApproximately(pos2.x, 0, RunnerController.EPSILON))) {
+					(this.dxLast == 0 && GameUtils.IsApproximately(pos2.x, 0, EPSILON))) {
 					pos2.x = 0;
 					this.changeLane = false;					
 					this.runnerTransform.position = pos2;
@@ -1138,7 +1138,7 @@ public class RunnerController : MonoBehaviour {
 		this.staffs[(int)staff].SetActive(true);
 		this.pogoObject.SetActive(false);
 		
-		this.takoController.center = RunnerController.DEFAULT_CENTER;
+		this.takoController.center = DEFAULT_CENTER;
 		this.takoController.radius = DEFAULT_RADIUS;
 		this.takoController.height = DEFAULT_HEIGHT;
 
@@ -1196,7 +1196,7 @@ public class RunnerController : MonoBehaviour {
 		if(this.restoringSpeed) {
 			this.velocity.z = this.preCandySpeedZ;
 			this.takoAnimation["Run"].speed = ANIM_RUN_SPEED *
-				(this.velocity.z / RunnerController.NORMAL_VELOCITY.z);
+				(this.velocity.z / NORMAL_VELOCITY.z);
 			this.restoringSpeed = false;
 		}
 		this.lastVelocity.z = this.velocity.z;
@@ -1424,7 +1424,7 @@ public class RunnerController : MonoBehaviour {
 
 		this.TutorialJump();
 
-		velocity.y = RunnerController.NORMAL_VELOCITY.y;
+		velocity.y = NORMAL_VELOCITY.y;
 		this.isYakRide = true;
 		this.isRidingYak = true;
 		takoController.center = YAKRIDE_CENTER;
@@ -1443,7 +1443,7 @@ public class RunnerController : MonoBehaviour {
 	}
 
 	void ResetSpeed() {
-		float normalZ = RunnerController.NORMAL_VELOCITY.z;
+		float normalZ = NORMAL_VELOCITY.z;
 		if(this.velocity.z < normalZ) {
 			if(preCandySpeedZ > normalZ)
 				velocity.z = preCandySpeedZ;
@@ -1882,7 +1882,7 @@ public class RunnerController : MonoBehaviour {
 		Vector3 startEuler = this.runnerTransform.eulerAngles;
 		Vector3 endEuler = new Vector3(90, 0, 0);
 
-		while(this.runnerTransform.position.y < RunnerController.FLY_POSY) {
+		while(this.runnerTransform.position.y < FLY_POSY) {
 			yield return new WaitForFixedUpdate();
 
             var r = runnerTransform.position.y / FLY_POSY;
@@ -1894,10 +1894,10 @@ public class RunnerController : MonoBehaviour {
 		this.isChangeSuit = false;
 
 		Vector3 newPos = this.runnerTransform.position;
-		newPos.y = RunnerController.FLY_POSY;
+		newPos.y = FLY_POSY;
 		this.runnerTransform.position = newPos;
 		this.velocity.y = 0;
-		this.velocity.z = RunnerController.FLY_SPEED_Z;
+		this.velocity.z = FLY_SPEED_Z;
 
 		// Catch dragon
 		DragonController dragon = this.gameManager.Dragon;
@@ -1937,7 +1937,7 @@ public class RunnerController : MonoBehaviour {
 
 			this.runnerTransform.eulerAngles = Vector3.zero;
 			this.velocity.y = LANDING_SPEED_Y;
-			this.velocity.z = RunnerController.FLY_SPEED_Z * 0.8f;
+			this.velocity.z = FLY_SPEED_Z * 0.8f;
 
 			this.isFlying = false;
 			this.isLanding = true;
@@ -1969,7 +1969,7 @@ public class RunnerController : MonoBehaviour {
 		dragonTransform.localEulerAngles = new Vector3(0, 0, 90);
 
 		this.velocity.y = LANDING_SPEED_Y;
-		this.velocity.z = RunnerController.MIN_SPEED;
+		this.velocity.z = MIN_SPEED;
 
 		this.isFlying = false;
 		this.isLanding = true;
@@ -2322,9 +2322,9 @@ public class RunnerController : MonoBehaviour {
 	IEnumerator AnimateSlide() {
 		this.isSliding = true;
 
-		this.takoController.center = RunnerController.SLIDE_CENTER;
-		this.takoController.radius = RunnerController.SLIDE_RADIUS;
-		this.takoController.height = RunnerController.SLIDE_HEIGHT;
+		this.takoController.center = SLIDE_CENTER;
+		this.takoController.radius = SLIDE_RADIUS;
+		this.takoController.height = SLIDE_HEIGHT;
 
 		if(!this.isCasting && !this.isJump && !this.isYakRide && !this.isTakoJump
 			&& !this.isFlap && !this.isJJD && !this.isStop) {
@@ -2346,9 +2346,9 @@ public class RunnerController : MonoBehaviour {
 			}
 		}
 
-		this.takoController.center = RunnerController.DEFAULT_CENTER;
-		this.takoController.radius = RunnerController.DEFAULT_RADIUS;
-		this.takoController.height = RunnerController.DEFAULT_HEIGHT;
+		this.takoController.center = DEFAULT_CENTER;
+		this.takoController.radius = DEFAULT_RADIUS;
+		this.takoController.height = DEFAULT_HEIGHT;
 		
 		this.isSliding = false;
 	}
@@ -2507,7 +2507,7 @@ public class RunnerController : MonoBehaviour {
 	public void StartRun(bool accelerate = false) {
 		if(accelerate) {
 			this.velocity.z = 0f;
-			this.AccelerateTo(RunnerController.NORMAL_VELOCITY.z, 1f);
+			this.AccelerateTo(NORMAL_VELOCITY.z, 1f);
 		}
 		else {
 			takoAnimation.CrossFade("Run", 0.1f);
@@ -2648,7 +2648,7 @@ public class RunnerController : MonoBehaviour {
 		this.flappyObject.SetActive(true);
 		this.flappyAnimation.Play("Glide");
 		this.takoAnimation.Play("Flappy Ride");
-		this.takoController.center = RunnerController.FLAP_CENTER;
+		this.takoController.center = FLAP_CENTER;
 		this.takoController.height = FLAP_HEIGHT;
 		this.takoController.stepOffset = 0f;
 		this.takoTransform.eulerAngles = new Vector3(0, 180f, 0);
@@ -2687,9 +2687,9 @@ public class RunnerController : MonoBehaviour {
 		this.flappyAnimation.Stop();
 		this.flappyObject.SetActive(false);
 		this.plus10Object.SetActive(false);
-		this.takoController.center = RunnerController.DEFAULT_CENTER;
-		this.takoController.height = RunnerController.DEFAULT_HEIGHT;
-		this.takoController.stepOffset = RunnerController.DEFAULT_STEPOFFSET;
+		this.takoController.center = DEFAULT_CENTER;
+		this.takoController.height = DEFAULT_HEIGHT;
+		this.takoController.stepOffset = DEFAULT_STEPOFFSET;
 		this.takoTransform.eulerAngles = new Vector3(0, 0, 0);
 
 		MapManager.Instance.CleanFlapMap();
@@ -2726,10 +2726,10 @@ public class RunnerController : MonoBehaviour {
 			return;
 
 		if(this.flapping) {
-			if(velocity.y > -RunnerController.FLY_SPEED_Y) {
+			if(velocity.y > -FLY_SPEED_Y) {
 				velocity.y += -0.2f;
-				if(velocity.y < -RunnerController.FLY_SPEED_Y)
-					velocity.y = -RunnerController.FLY_SPEED_Y;
+				if(velocity.y < -FLY_SPEED_Y)
+					velocity.y = -FLY_SPEED_Y;
 			}
 			else if(!this.flappyAnimation.IsPlaying("Glide"))
 				this.flappyAnimation.Play("Glide");
@@ -2936,9 +2936,9 @@ public class RunnerController : MonoBehaviour {
 		
 		BurnableBehaviour.SetEnableSFX(true);
 		
-		this.takoController.center = RunnerController.DEFAULT_CENTER;
-		this.takoController.radius = RunnerController.DEFAULT_RADIUS;
-		this.takoController.height = RunnerController.DEFAULT_HEIGHT;
+		this.takoController.center = DEFAULT_CENTER;
+		this.takoController.radius = DEFAULT_RADIUS;
+		this.takoController.height = DEFAULT_HEIGHT;
 		
 		StartCoroutine(this.ExitJJDCoroutine());
 		
@@ -2986,13 +2986,13 @@ public class RunnerController : MonoBehaviour {
 		if(restoringSpeed)
 			yield break;
 
-		this.velocity.x = RunnerController.NORMAL_VELOCITY.x;
+		this.velocity.x = NORMAL_VELOCITY.x;
 		this.jumpSpeed = JUMP_SPEED_NORMAL;
 		this.lastVelocity.z = this.preCandySpeedZ;
 
 		if(this.newWorld == GameEnum.GameWorld.Valentine) {
 			this.takoAnimation["Run"].speed = ANIM_RUN_SPEED *
-				(this.preCandySpeedZ / RunnerController.NORMAL_VELOCITY.z);
+				(this.preCandySpeedZ / NORMAL_VELOCITY.z);
 			yield break;
 		}
 
@@ -3011,11 +3011,11 @@ public class RunnerController : MonoBehaviour {
 			float r = elapsedTime * mod;
 			this.velocity.z = Mathf.Lerp(this.velocity.z, this.preCandySpeedZ, r);
 			this.takoAnimation["Run"].speed = ANIM_RUN_SPEED *
-				(this.velocity.z / RunnerController.NORMAL_VELOCITY.z);
+				(this.velocity.z / NORMAL_VELOCITY.z);
 			yield return null;
 		}
 		
-		this.velocity.x = RunnerController.NORMAL_VELOCITY.x;
+		this.velocity.x = NORMAL_VELOCITY.x;
 		this.jumpSpeed = JUMP_SPEED_NORMAL;
 		this.restoringSpeed = false;
 	}
