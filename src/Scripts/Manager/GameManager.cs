@@ -152,14 +152,14 @@ class GameManager : Singleton<GameManager>
 		if (mode != GameEnum.GameState.TAKO_JUMP && mode != GameEnum.GameState.FLAP && mode != GameEnum.GameState.JJD
 			&& mode != GameEnum.GameState.GAME_OVER && Runner.GetSpeed() > 0)
 		{
-			float bowlX = runnerTransform.position.z;
+			float runnerZ = runnerTransform.position.z;
 			
-			float dist = (bowlX - lastZ) * distMultiplier * DIST_MOD;
+			float dist = (runnerZ - lastZ) * distMultiplier * DIST_MOD;
 
-			if (bowlX > DISTANCE_LIMIT)
+			if (runnerZ > DISTANCE_LIMIT)
 			{
-				Relocate(bowlX);
-				bowlX = runnerTransform.position.z;
+				Relocate(runnerZ);
+				runnerZ = runnerTransform.position.z;
 			}
 
 			totalDistance += dist;
@@ -185,7 +185,7 @@ class GameManager : Singleton<GameManager>
 				currentDistance -= DISTANCE_ACCELERATION_LIMIT;
 			}
 
-			lastZ = bowlX;
+			lastZ = runnerZ;
 			
 			if (newWorld && totalDistance > nextWorldDistance)
 			{
