@@ -254,18 +254,18 @@ class GameManager : Singleton<GameManager>
 		Runner.ResetPosition();
 		
 		// Camera
-		Vector3 cameraPosition = cameraTransform.position;
-		cameraPosition.z -= dist;
-		cameraTransform.position = cameraPosition;
+		Vector3 position = cameraTransform.position;
+		position.z -= dist;
+		cameraTransform.position = position;
 		
 		// Map
 		foreach (Transform tile in mapManagerTransform)
 		{
 			if (tile.gameObject.activeSelf)
 			{
-				cameraPosition = tile.position;
-				cameraPosition.z -= dist;
-				tile.position = cameraPosition;
+				position = tile.position;
+				position.z -= dist;
+				tile.position = position;
 			}
 		}
 		
@@ -274,9 +274,9 @@ class GameManager : Singleton<GameManager>
 		{
 			if (obj.gameObject.activeSelf || obj.CompareTag("CupidHeart"))
 			{
-				cameraPosition = obj.position;
-				cameraPosition.z -= dist;
-				obj.position = cameraPosition;
+				position = obj.position;
+				position.z -= dist;
+				obj.position = position;
 			}
 		}
 		
@@ -285,9 +285,9 @@ class GameManager : Singleton<GameManager>
 		{
 			if (coin.gameObject.activeSelf)
 			{
-				cameraPosition = coin.position;
-				cameraPosition.z -= dist;
-				coin.position = cameraPosition;
+				position = coin.position;
+				position.z -= dist;
+				coin.position = position;
 			}
 		}
 	}
