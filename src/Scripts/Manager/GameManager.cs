@@ -1219,8 +1219,8 @@ class GameManager : Singleton<GameManager>
 
 	public static bool CheckMissionCompleted(int levelMissionId)
 	{
-		bool changed = IsLevelMissionCompleted(levelMissionId);
-		if (!changed)
+		bool completed = IsLevelMissionCompleted(levelMissionId);
+		if (!completed)
 		{
 			GameMission mission = GetMission(levelMissionId);
 			if (mission != null)
@@ -1231,11 +1231,11 @@ class GameManager : Singleton<GameManager>
 					currCount = mission.missionCount;
 					SetMissionCount(levelMissionId, currCount);
 					SetLevelMissionCompleted(levelMissionId);
-					changed = true;
+					completed = true;
 				}
 			}
 		}
-		return changed;
+		return completed;
 	}
 
 	public static bool CheckDragonMissionCompleted()
