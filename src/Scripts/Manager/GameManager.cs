@@ -53,7 +53,7 @@ class GameManager : Singleton<GameManager>
 			else { NextPatternDistance = int.MaxValue; } } }
 	int NextPatternDistance { get; set; }
 	int Multiplier { get { return distMultiplier; } }
-	float MultiplierProgress { get { float progress = (float)eggsCollected / (float)nextEggsRequired; return progress; } }
+	float MultiplierProgress { get { return (float)eggsCollected / nextEggsRequired; } }
 	public static bool IsHighRAMDevice {
 		get {
 			int memory = SystemInfo.systemMemorySize;
@@ -102,7 +102,7 @@ class GameManager : Singleton<GameManager>
 		
 		gameOver = false;
 		isPaused = false;
-		this.enabled = false;
+		enabled = false;
 		tutorial = false;
 		
 		personalManager = PersonalManager.Instance;
@@ -716,7 +716,7 @@ class GameManager : Singleton<GameManager>
 		runner.HaltRun();
 
 		float elapsedTime = 0;
-		while (this.enabled && elapsedTime < 2f)
+		while (enabled && elapsedTime < 2f)
 		{
 			yield return null;
 			elapsedTime += Time.deltaTime;
@@ -724,7 +724,7 @@ class GameManager : Singleton<GameManager>
 
 		SetPseudoPaused(false);
 		
-		if (this.enabled)
+		if (enabled)
 		{
 			runner.StartRun(lastSpeed);
 			guiManager.EnableInputGameplay(true);
@@ -864,7 +864,7 @@ class GameManager : Singleton<GameManager>
 		{
 			if (!isPaused)
 			{
-				if (this.enabled)
+				if (enabled)
 				{
 					if (mode != GameEnum.GameState.GAME_OVER)
 					{
@@ -878,7 +878,7 @@ class GameManager : Singleton<GameManager>
 				}
 			}
 		}
-		else if (isPaused && !this.enabled)
+		else if (isPaused && !enabled)
 		{
 			SetPaused(false);
 		}
@@ -1101,8 +1101,7 @@ class GameManager : Singleton<GameManager>
 		{
 			return null;
 		}
-		GameMission[] levelMissions = GetLevelMissions(levelMissionStrings[lv - 1]);
-		return levelMissions;
+		return GetLevelMissions(levelMissionStrings[lv - 1]);
 	}
 
 	static void UpdateDragonMission()
@@ -1213,8 +1212,7 @@ class GameManager : Singleton<GameManager>
 		{
 			return null;
 		}
-		GameMission mission = dragonMissions[dragonIdx];
-		return mission;
+		return dragonMissions[dragonIdx];
 	}
 
 	public static bool CheckMissionCompleted(int levelMissionId)
@@ -1504,10 +1502,10 @@ class GameManager : Singleton<GameManager>
 			}
 		}
 
-		float currMult = numMult + (float)currCount / (float)mult;
+		float currMult = numMult + (float)currCount / mult;
 		
 		float prevMult = StartMultiplier;
-		prevMult += (float)startEggsCollected / (float)startEggsRequired;
+		prevMult += (float)startEggsCollected / startEggsRequired;
 
 		return currMult - prevMult;
 	}
