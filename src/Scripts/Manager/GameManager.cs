@@ -1097,7 +1097,7 @@ class GameManager : Singleton<GameManager>
 
 	public static GameMission[] GetLevelMissions(int lv)
 	{
-		if (lv >= 71)
+		if (lv >= PersonalManager.MAX_MISSION_LEVEL)
 		{
 			return null;
 		}
