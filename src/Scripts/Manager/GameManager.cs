@@ -1513,12 +1513,12 @@ class GameManager : Singleton<GameManager>
 	static GameMission[] GetLevelMissions(string strLevelMissions)
 	{
 		GameMission[] levelMissions = new GameMission[3];
-		char[] v1 = {'|'};
-		char[] v2 = {','};
-		string[] strMissions = strLevelMissions.Split(v1);
+		char[] missionSeparator = {'|'};
+		char[] fieldSeparator = {','};
+		string[] strMissions = strLevelMissions.Split(missionSeparator);
 		for (int i = 0; i < strMissions.Length; i++)
 		{
-			string[] strMission = strMissions[i].Split(v2);
+			string[] strMission = strMissions[i].Split(fieldSeparator);
 			levelMissions[i] = new GameMission((GameEnum.ChallengeType)(int.Parse(strMission[0])),
 						int.Parse(strMission[1]), (GameEnum.ChallengeItem)(1 + int.Parse(strMission[2])),
 						int.Parse(strMission[3]), int.Parse(strMission[4]) > 0, int.Parse(strMission[5]) > 0,
