@@ -299,7 +299,7 @@ public class SeasonManager : Singleton<SeasonManager>	{
 			startBurn = NORMAL_START_BURN;
 			break;
 		default:
-			startFreeze = 5.0f;
+			startFreeze = NORMAL_START_FREEZE;
 			startBurn = NORMAL_START_BURN;
 			break;
 		}
