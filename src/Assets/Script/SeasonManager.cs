@@ -130,12 +130,12 @@ public class SeasonManager : Singleton<SeasonManager>	{
 	}
 
 
-	public bool ChangeSeason(bool r = false)	{
+	public bool ChangeSeason(bool reverse = false)	{
 		if(isTransition)	{
 			return false;
 		}
 
-		if (r) {
+		if (reverse) {
 			ToSeasonBefore();
 		} else {
 			ToSeasonAfter();
