@@ -16,8 +16,8 @@ public class StoryLoader : MonoBehaviour {
 		int wd = Screen.width;
 		int hg = Screen.height;
 		
-		if(((float)wd / (float)hg) < 0.6f)	{
-			scale = (float)hg / 800.0f;
+		if(((float)wd / hg) < 0.6f)	{
+			scale = hg / 800.0f;
 
 			width = scale * 480.0f;
 			height = hg;
@@ -25,7 +25,7 @@ public class StoryLoader : MonoBehaviour {
 			x = -((width - wd) / 2.0f);
 		}
 		else	{
-			scale = (float)wd / 480.0f;
+			scale = wd / 480.0f;
 			
 			width = wd;
 			height = scale * 800.0f;
