@@ -964,8 +964,7 @@ public class PersonalManager
 			byte[] personalBytes = Convert.FromBase64String(xml);
 			using (MemoryStream memoryStream = new MemoryStream(personalBytes)) {
 				XmlSerializer oXmlSerializer = new XmlSerializer(typeof(PersonalData));
-				PersonalData data = (PersonalData) oXmlSerializer.Deserialize(memoryStream);
-				return data;
+				return (PersonalData) oXmlSerializer.Deserialize(memoryStream);
 			}
 		}
 	}
