@@ -130,12 +130,12 @@ public class SeasonManager : Singleton<SeasonManager>	{
 	}
 
 
-	public bool ChangeSeason(bool r = false)	{
+	public bool ChangeSeason(bool reverse = false)	{
 		if(isTransition)	{
 			return false;
 		}
 
-		if (r) {
+		if (reverse) {
 			ToSeasonBefore();
 		} else {
 			ToSeasonAfter();
@@ -299,7 +299,7 @@ public class SeasonManager : Singleton<SeasonManager>	{
 			startBurn = NORMAL_START_BURN;
 			break;
 		default:
-			startFreeze = 5.0f;
+			startFreeze = NORMAL_START_FREEZE;
 			startBurn = NORMAL_START_BURN;
 			break;
 		}

@@ -53,7 +53,7 @@ class GameManager : Singleton<GameManager>
 			else { NextPatternDistance = int.MaxValue; } } }
 	int NextPatternDistance { get; set; }
 	int Multiplier { get { return distMultiplier; } }
-	float MultiplierProgress { get { float progress = (float)eggsCollected / (float)nextEggsRequired; return progress; } }
+	float MultiplierProgress { get { return (float)eggsCollected / nextEggsRequired; } }
 	public static bool IsHighRAMDevice {
 		get {
 			int memory = SystemInfo.systemMemorySize;
@@ -102,7 +102,7 @@ class GameManager : Singleton<GameManager>
 		
 		gameOver = false;
 		isPaused = false;
-		this.enabled = false;
+		enabled = false;
 		tutorial = false;
 		
 		personalManager = PersonalManager.Instance;
@@ -152,14 +152,14 @@ class GameManager : Singleton<GameManager>
 		if (mode != GameEnum.GameState.TAKO_JUMP && mode != GameEnum.GameState.FLAP && mode != GameEnum.GameState.JJD
 			&& mode != GameEnum.GameState.GAME_OVER && Runner.GetSpeed() > 0)
 		{
-			float bowlX = runnerTransform.position.z;
+			float runnerZ = runnerTransform.position.z;
 			
-			float dist = (bowlX - lastZ) * distMultiplier * DIST_MOD;
+			float dist = (runnerZ - lastZ) * distMultiplier * DIST_MOD;
 
-			if (bowlX > DISTANCE_LIMIT)
+			if (runnerZ > DISTANCE_LIMIT)
 			{
-				Relocate(bowlX);
-				bowlX = runnerTransform.position.z;
+				Relocate(runnerZ);
+				runnerZ = runnerTransform.position.z;
 			}
 
 			totalDistance += dist;
@@ -185,7 +185,7 @@ class GameManager : Singleton<GameManager>
 				currentDistance -= DISTANCE_ACCELERATION_LIMIT;
 			}
 
-			lastZ = bowlX;
+			lastZ = runnerZ;
 			
 			if (newWorld && totalDistance > nextWorldDistance)
 			{
@@ -254,18 +254,18 @@ class GameManager : Singleton<GameManager>
 		Runner.ResetPosition();
 		
 		// Camera
-		Vector3 cameraPosition = cameraTransform.position;
-		cameraPosition.z -= dist;
-		cameraTransform.position = cameraPosition;
+		Vector3 position = cameraTransform.position;
+		position.z -= dist;
+		cameraTransform.position = position;
 		
 		// Map
 		foreach (Transform tile in mapManagerTransform)
 		{
 			if (tile.gameObject.activeSelf)
 			{
-				cameraPosition = tile.position;
-				cameraPosition.z -= dist;
-				tile.position = cameraPosition;
+				position = tile.position;
+				position.z -= dist;
+				tile.position = position;
 			}
 		}
 		
@@ -274,9 +274,9 @@ class GameManager : Singleton<GameManager>
 		{
 			if (obj.gameObject.activeSelf || obj.CompareTag("CupidHeart"))
 			{
-				cameraPosition = obj.position;
-				cameraPosition.z -= dist;
-				obj.position = cameraPosition;
+				position = obj.position;
+				position.z -= dist;
+				obj.position = position;
 			}
 		}
 		
@@ -285,9 +285,9 @@ class GameManager : Singleton<GameManager>
 		{
 			if (coin.gameObject.activeSelf)
 			{
-				cameraPosition = coin.position;
-				cameraPosition.z -= dist;
-				coin.position = cameraPosition;
+				position = coin.position;
+				position.z -= dist;
+				coin.position = position;
 			}
 		}
 	}
@@ -716,7 +716,7 @@ class GameManager : Singleton<GameManager>
 		runner.HaltRun();
 
 		float elapsedTime = 0;
-		while (this.enabled && elapsedTime < 2f)
+		while (enabled && elapsedTime < 2f)
 		{
 			yield return null;
 			elapsedTime += Time.deltaTime;
@@ -724,7 +724,7 @@ class GameManager : Singleton<GameManager>
 
 		SetPseudoPaused(false);
 		
-		if (this.enabled)
+		if (enabled)
 		{
 			runner.StartRun(lastSpeed);
 			guiManager.EnableInputGameplay(true);
@@ -864,7 +864,7 @@ class GameManager : Singleton<GameManager>
 		{
 			if (!isPaused)
 			{
-				if (this.enabled)
+				if (enabled)
 				{
 					if (mode != GameEnum.GameState.GAME_OVER)
 					{
@@ -878,7 +878,7 @@ class GameManager : Singleton<GameManager>
 				}
 			}
 		}
-		else if (isPaused && !this.enabled)
+		else if (isPaused && !enabled)
 		{
 			SetPaused(false);
 		}
@@ -1097,12 +1097,11 @@ class GameManager : Singleton<GameManager>
 
 	public static GameMission[] GetLevelMissions(int lv)
 	{
-		if (lv >= 71)
+		if (lv >= PersonalManager.MAX_MISSION_LEVEL)
 		{
 			return null;
 		}
-		GameMission[] levelMissions = GetLevelMissions(levelMissionStrings[lv - 1]);
-		return levelMissions;
+		return GetLevelMissions(levelMissionStrings[lv - 1]);
 	}
 
 	static void UpdateDragonMission()
@@ -1213,14 +1212,13 @@ class GameManager : Singleton<GameManager>
 		{
 			return null;
 		}
-		GameMission mission = dragonMissions[dragonIdx];
-		return mission;
+		return dragonMissions[dragonIdx];
 	}
 
 	public static bool CheckMissionCompleted(int levelMissionId)
 	{
-		bool changed = IsLevelMissionCompleted(levelMissionId);
-		if (!changed)
+		bool completed = IsLevelMissionCompleted(levelMissionId);
+		if (!completed)
 		{
 			GameMission mission = GetMission(levelMissionId);
 			if (mission != null)
@@ -1231,11 +1229,11 @@ class GameManager : Singleton<GameManager>
 					currCount = mission.missionCount;
 					SetMissionCount(levelMissionId, currCount);
 					SetLevelMissionCompleted(levelMissionId);
-					changed = true;
+					completed = true;
 				}
 			}
 		}
-		return changed;
+		return completed;
 	}
 
 	public static bool CheckDragonMissionCompleted()
@@ -1504,10 +1502,10 @@ class GameManager : Singleton<GameManager>
 			}
 		}
 
-		float currMult = numMult + (float)currCount / (float)mult;
+		float currMult = numMult + (float)currCount / mult;
 		
 		float prevMult = StartMultiplier;
-		prevMult += (float)startEggsCollected / (float)startEggsRequired;
+		prevMult += (float)startEggsCollected / startEggsRequired;
 
 		return currMult - prevMult;
 	}
@@ -1515,12 +1513,12 @@ class GameManager : Singleton<GameManager>
 	static GameMission[] GetLevelMissions(string strLevelMissions)
 	{
 		GameMission[] levelMissions = new GameMission[3];
-		char[] v1 = {'|'};
-		char[] v2 = {','};
-		string[] strMissions = strLevelMissions.Split(v1);
+		char[] missionSeparator = {'|'};
+		char[] fieldSeparator = {','};
+		string[] strMissions = strLevelMissions.Split(missionSeparator);
 		for (int i = 0; i < strMissions.Length; i++)
 		{
-			string[] strMission = strMissions[i].Split(v2);
+			string[] strMission = strMissions[i].Split(fieldSeparator);
 			levelMissions[i] = new GameMission((GameEnum.ChallengeType)(int.Parse(strMission[0])),
 						int.Parse(strMission[1]), (GameEnum.ChallengeItem)(1 + int.Parse(strMission[2])),
 						int.Parse(strMission[3]), int.Parse(strMission[4]) > 0, int.Parse(strMission[5]) > 0,
