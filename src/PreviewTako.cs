@@ -32,7 +32,7 @@ internal class PreviewTako : MonoBehaviour {
 	#region Animation
 	private string idleAnim = "CostumeIdle";
 	private string[] oneShotIdleAnimations = new string[] { "CostumeBored", "CostumeFlirt", "CostumeHi" };
-	private string[] loopIdlepAnimations = new string[] { "CostumeSleepy" };
+	private string[] loopIdleAnimations = new string[] { "CostumeSleepy" };
 	private string staffChangedAnim = "CostumeStaffChanged";
 	private string[] staffPreviewAnims = new string[] { "CostumeStaffPreview", "CostumeStaffPreview2" };
 	private string[] startledAnims = new string[] { "CostumeStartled", "CostumeStartled2" };
@@ -206,7 +206,7 @@ internal class PreviewTako : MonoBehaviour {
 				yield return null;
 			}
 
-			int idx = Random.Range(0, oneShotIdleAnimations.Length + loopIdlepAnimations.Length);
+			int idx = Random.Range(0, oneShotIdleAnimations.Length + loopIdleAnimations.Length);
 			if (idx < oneShotIdleAnimations.Length) {
 				string anim = oneShotIdleAnimations[idx];
 				TakoFace = oneShotIdleFaces[idx];
@@ -215,7 +215,7 @@ internal class PreviewTako : MonoBehaviour {
 				float delay = takoAnimation[anim].length + Random.Range(3, 8);
 				yield return new WaitForSeconds(delay);
 			} else {
-				string anim = loopIdlepAnimations[idx - oneShotIdleAnimations.Length];
+				string anim = loopIdleAnimations[idx - oneShotIdleAnimations.Length];
 				takoAnimation.CrossFade(anim);
 				if (anim.Equals("CostumeSleepy")) {
 					TakoFace = takoFaceSleep;
