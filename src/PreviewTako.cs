@@ -413,20 +413,20 @@ internal class PreviewTako : MonoBehaviour {
 		float startY = 10;
 		float targetY = finalPos.y - 0.4f;
 		LocalPosition = new Vector3(finalPos.x, startY, finalPos.z);
-		yield return StartCoroutine(CLerpMatrixPosY(startY, targetY, 0.3f));
+		yield return StartCoroutine(CLerpLocalPosY(startY, targetY, 0.3f));
 
 		startY = targetY;
 		targetY = finalPos.y + 0.8f;
-		yield return StartCoroutine(CLerpMatrixPosY(startY, targetY, 0.1f));
+		yield return StartCoroutine(CLerpLocalPosY(startY, targetY, 0.1f));
 
 		startY = targetY;
 		targetY = finalPos.y;
-		yield return StartCoroutine(CLerpMatrixPosY(startY, targetY, 0.1f));
+		yield return StartCoroutine(CLerpLocalPosY(startY, targetY, 0.1f));
 
 		LocalPosition = finalPos;
 	}
 
-	private IEnumerator CLerpMatrixPosY(float startY, float targetY, float dur) {
+	private IEnumerator CLerpLocalPosY(float startY, float targetY, float dur) {
 		Vector3 pos = LocalPosition;
 
 		float currTime = Time.realtimeSinceStartup;
