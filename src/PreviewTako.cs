@@ -317,9 +317,9 @@ internal class PreviewTako : MonoBehaviour {
 	private void ShowBirthdayHat(bool show) {
 		if (show) {
 			if (bdayHatObject == null) {
-				GameObject nyHat = Resources.Load<GameObject>("Prefabs/Preview/PreviewBdayHat");
-				bdayHatObject = (GameObject)Instantiate(nyHat);
-				Transform putriHatTransform = nyHat.transform;
+				GameObject bdayHat = Resources.Load<GameObject>("Prefabs/Preview/PreviewBdayHat");
+				bdayHatObject = (GameObject)Instantiate(bdayHat);
+				Transform putriHatTransform = bdayHat.transform;
 				Transform tHatTransform = bdayHatObject.transform;
 				tHatTransform.parent = takoHeadTransform;
 				tHatTransform.localPosition = putriHatTransform.localPosition;
