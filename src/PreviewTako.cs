@@ -341,7 +341,7 @@ internal class PreviewTako : MonoBehaviour {
 		}
 	}
 	#endregion ShowHat
-	#region SetCustomer
+	#region SetCostume
 	private void OnCostumeChanged(GameEnum.CostumeType c) {
 		if (c != currCostume) {
 			takoAnimation.CrossFade("CostumeChanged");
