@@ -76,15 +76,15 @@ internal class PreviewDragon : MonoBehaviour {
 	#endregion
 	#region UpdateDragon
 	private void UpdateDragon(GameEnum.DragonType type) {
-		const int iDregg0 = (int)GameEnum.DragonType.DRAGON3;
-		const int iDreggOp0 = (int)GameEnum.DragonType.DRAGON_EGG3;
+		const int iLastDragon = (int)GameEnum.DragonType.DRAGON3;
+		const int iLastDregg = (int)GameEnum.DragonType.DRAGON_EGG3;
 
 		int iType = (int)type;
-		if (iType <= iDregg0) {
+		if (iType <= iLastDragon) {
 			dragon = dragonModel;
 			headTransform = dragon.transform.Find("ArmaDragon/Base/Body2/Body1/Neck/Head");
 			oneShotIdleAnimations = oneShotIdleAnimationsDragon;
-		} else if (iType <= iDreggOp0) {
+		} else if (iType <= iLastDregg) {
 			dragon = dreggModel;
 			headTransform = dragon.transform.Find("ArmaDregg/Base/Body2/Body1");
 			oneShotIdleAnimations = oneShotIdleAnimationsDregg;
@@ -119,7 +119,7 @@ internal class PreviewDragon : MonoBehaviour {
 		dragonTransform = dragon.GetComponent<Transform>();
 		dragonAnimation = dragon.GetComponent<Animation>();
 
-		if (iType <= iDreggOp0) {
+		if (iType <= iLastDregg) {
 			if (mainMenu == null) mainMenu = Singleton<GameMainMenu>.Instance;
 
 			SkinnedMeshRenderer previewDragonSMR = dragonTransform.Find(dragon.name).GetComponent<SkinnedMeshRenderer>();
