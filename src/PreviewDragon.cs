@@ -169,7 +169,7 @@ internal class PreviewDragon : MonoBehaviour {
 			AttachAcc(type, currAccType, headTransform, accTransform);
 			dragon.SetActive(true);
 
-			if (this.gameObject.activeSelf) {
+			if (gameObject.activeSelf) {
 				StopCoroutine("CIdle");
 				StartCoroutine("CIdle");
 			}
@@ -189,7 +189,7 @@ internal class PreviewDragon : MonoBehaviour {
 	public bool SetDragonAcc(GameEnum.DragonAccType type) {
 		if (currAccType != type) {
 			UpdateDragonAcc(type);
-			if (this.gameObject.activeSelf) {
+			if (gameObject.activeSelf) {
 				StopCoroutine("CIdle");
 				StartCoroutine("CIdle");
 			}
@@ -275,7 +275,7 @@ internal class PreviewDragon : MonoBehaviour {
 	}
 
 	private void OnEnable() {
-		if (this.gameObject.activeSelf) {
+		if (gameObject.activeSelf) {
 			StartCoroutine("CIdle");
 		}
 	}
