@@ -292,16 +292,16 @@ internal class DragonController : MonoBehaviour {
 	}
 	
 	private IEnumerator AnimateFly() {
-		if(this.flyStarted) { yield break; }
+		if(flyStarted) { yield break; }
 		
 		bool fly = true;
 		float duration = 1f;
 		float elapsedTime = 0f;
-		this.flyStarted = true;
+		flyStarted = true;
 		while(!cageMode && mode != GameEnum.GameState.GAME_OVER) {
 			if(elapsedTime > duration) {
 				if(!caught) {
-					if(this.paused) {
+					if(paused) {
 						duration = 1f; 
 					} else {
 						if(dragonTransform.eulerAngles.y == 0f) {
@@ -329,7 +329,7 @@ internal class DragonController : MonoBehaviour {
 	}
 	
 	public void PauseAnim(bool flag) {
-		this.paused = flag;
+		paused = flag;
 		if(flag) {
 			dragonAnimation.Stop();
 		} else {
@@ -344,8 +344,8 @@ internal class DragonController : MonoBehaviour {
 	
 	private void OnDisable() {
 		StopAllCoroutines();
-		this.flyStarted = false;
-		this.mainSpitFire = false;
+		flyStarted = false;
+		mainSpitFire = false;
 		MapManager.OnWorldChanged -= OnWorldChanged;
 	}
 	
@@ -366,7 +366,7 @@ internal class DragonController : MonoBehaviour {
 				if(bb.transform.position.z < dragonZ) {
 					if(BurnableBehaviour.IsBurnt) {
 						toBurnList.AddLast(bb);
-						if(!this.spittingFire) {
+						if(!spittingFire) {
 							StartCoroutine(CSpitFire());
 						}
 					}
