@@ -560,8 +560,7 @@ internal class DragonController : MonoBehaviour {
 						if(fireDelay > 0f) {
 							--fireDelay;
 						} else if(!fireBreath.isPlaying) {
-							Vector3 eulerAngles = dragonTransform.eulerAngles;
-							if(eulerAngles.y != 180f) {
+							if(dragonTransform.eulerAngles.y != 180f) {
 								yield return StartCoroutine(ToEuler(new Vector3(0f, 180f, 0f)));
 							}
 							if(!dragonAnimation.IsPlaying("Fire Breath")) {
@@ -630,8 +629,7 @@ internal class DragonController : MonoBehaviour {
 						if(fireDelay > 0f) {
 							--fireDelay;
 						} else {
-							Vector3 eulerAngles = dragonTransform.eulerAngles;
-							if(eulerAngles.y != 180f) {
+							if(dragonTransform.eulerAngles.y != 180f) {
 								yield return StartCoroutine(ToEuler(new Vector3(0f, 180f, 0f)));
 							}
 							
