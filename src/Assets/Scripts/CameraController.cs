@@ -149,7 +149,7 @@ public class CameraController : Singleton<CameraController>
 
         Quaternion fromRot = cameraTransform.localRotation;
         Vector3 from = cameraTransform.position;
-        targetPos = new Vector3(normalPos.x, normalPos.y, normalPos.z);
+        targetPos = normalPos;
         elapsedT = 0f;
         dur = 0.5f; mod = 1f/dur;
         while (mode == GameEnum.GameState.ENTER_NORMAL && elapsedT < dur)
