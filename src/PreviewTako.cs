@@ -32,7 +32,7 @@ internal class PreviewTako : MonoBehaviour {
 	#region Animation
 	private string idleAnim = "CostumeIdle";
 	private string[] oneShotIdleAnimations = new string[] { "CostumeBored", "CostumeFlirt", "CostumeHi" };
-	private string[] loopIdlepAnimations = new string[] { "CostumeSleepy" };
+	private string[] loopIdleAnimations = new string[] { "CostumeSleepy" };
 	private string staffChangedAnim = "CostumeStaffChanged";
 	private string[] staffPreviewAnims = new string[] { "CostumeStaffPreview", "CostumeStaffPreview2" };
 	private string[] startledAnims = new string[] { "CostumeStartled", "CostumeStartled2" };
@@ -206,7 +206,7 @@ internal class PreviewTako : MonoBehaviour {
 				yield return null;
 			}
 
-			int idx = Random.Range(0, oneShotIdleAnimations.Length + loopIdlepAnimations.Length);
+			int idx = Random.Range(0, oneShotIdleAnimations.Length + loopIdleAnimations.Length);
 			if (idx < oneShotIdleAnimations.Length) {
 				string anim = oneShotIdleAnimations[idx];
 				TakoFace = oneShotIdleFaces[idx];
@@ -215,7 +215,7 @@ internal class PreviewTako : MonoBehaviour {
 				float delay = takoAnimation[anim].length + Random.Range(3, 8);
 				yield return new WaitForSeconds(delay);
 			} else {
-				string anim = loopIdlepAnimations[idx - oneShotIdleAnimations.Length];
+				string anim = loopIdleAnimations[idx - oneShotIdleAnimations.Length];
 				takoAnimation.CrossFade(anim);
 				if (anim.Equals("CostumeSleepy")) {
 					TakoFace = takoFaceSleep;
@@ -317,9 +317,9 @@ internal class PreviewTako : MonoBehaviour {
 	private void ShowBirthdayHat(bool show) {
 		if (show) {
 			if (bdayHatObject == null) {
-				GameObject nyHat = Resources.Load<GameObject>("Prefabs/Preview/PreviewBdayHat");
-				bdayHatObject = (GameObject)Instantiate(nyHat);
-				Transform putriHatTransform = nyHat.transform;
+				GameObject bdayHat = Resources.Load<GameObject>("Prefabs/Preview/PreviewBdayHat");
+				bdayHatObject = (GameObject)Instantiate(bdayHat);
+				Transform putriHatTransform = bdayHat.transform;
 				Transform tHatTransform = bdayHatObject.transform;
 				tHatTransform.parent = takoHeadTransform;
 				tHatTransform.localPosition = putriHatTransform.localPosition;
@@ -341,7 +341,7 @@ internal class PreviewTako : MonoBehaviour {
 		}
 	}
 	#endregion ShowHat
-	#region SetCustomer
+	#region SetCostume
 	private void OnCostumeChanged(GameEnum.CostumeType c) {
 		if (c != currCostume) {
 			takoAnimation.CrossFade("CostumeChanged");
@@ -413,20 +413,20 @@ internal class PreviewTako : MonoBehaviour {
 		float startY = 10;
 		float targetY = finalPos.y - 0.4f;
 		LocalPosition = new Vector3(finalPos.x, startY, finalPos.z);
-		yield return StartCoroutine(CLerpMatrixPosY(startY, targetY, 0.3f));
+		yield return StartCoroutine(CLerpLocalPosY(startY, targetY, 0.3f));
 
 		startY = targetY;
 		targetY = finalPos.y + 0.8f;
-		yield return StartCoroutine(CLerpMatrixPosY(startY, targetY, 0.1f));
+		yield return StartCoroutine(CLerpLocalPosY(startY, targetY, 0.1f));
 
 		startY = targetY;
 		targetY = finalPos.y;
-		yield return StartCoroutine(CLerpMatrixPosY(startY, targetY, 0.1f));
+		yield return StartCoroutine(CLerpLocalPosY(startY, targetY, 0.1f));
 
 		LocalPosition = finalPos;
 	}
 
-	private IEnumerator CLerpMatrixPosY(float startY, float targetY, float dur) {
+	private IEnumerator CLerpLocalPosY(float startY, float targetY, float dur) {
 		Vector3 pos = LocalPosition;
 
 		float currTime = Time.realtimeSinceStartup;
