@@ -61,7 +61,7 @@ public class JJDBox : MonoBehaviour
 			{
 				if (point.otherCollider.CompareTag("Player"))
 				{
-					JJDManager.JJDPlayer.Dzigh();
+					JJDManager.JJDPlayer.Squash();
 					
 					// Hide the box
 					gameObject.SetActive(false);

@@ -15,7 +15,7 @@ public class JJDBoxBottom : MonoBehaviour
 		GameObject other = c.gameObject;
 		if (other.CompareTag("Player"))
 		{
-			JJDManager.JJDPlayer.Dzigh();
+			JJDManager.JJDPlayer.Squash();
 			gameObject.SetActive(false);
 		}
 	}

@@ -59,7 +59,7 @@ public class JJDManager : Singleton<JJDManager>
     ParticleSystem boxDestroyedFX;
     int nJump;
 
-    AudioClip jumpClip, dzighClip;
+    AudioClip jumpClip, squashClip;
 
     float startGravityY;
 
@@ -78,7 +78,7 @@ public class JJDManager : Singleton<JJDManager>
         boxPrefabs[1] = Resources.Load<GameObject>("Prefabs/JJD/JJDBox2");
 
         jumpClip = SoundManager.LoadSFX("Jump");
-        dzighClip = SoundManager.LoadSFX("dzigh");
+        squashClip = SoundManager.LoadSFX("dzigh");
 
         startGravityY = Physics.gravity.y;
     }
@@ -143,16 +143,16 @@ public class JJDManager : Singleton<JJDManager>
         }
     }
 
-    // event OnDzigh in jjdplayer
+    // event OnSquashed in jjdplayer
     void EndJJD()
     {
         nJump = 0;
         DisableBoxShadow();
-        Singleton<SoundManager>.Instance.PlaySFX(dzighClip, 0);
+        Singleton<SoundManager>.Instance.PlaySFX(squashClip, 0);
 
         player.OnJumped -= new System.Action(OnJumped);
         player.OnJumpEnded -= new System.Action(OnNextRow);
-        player.OnDzighed -= new System.Action(EndJJD);
+        player.OnSquashed -= new System.Action(EndJJD);
 
         // play box destroyed fx
         Transform gTr = boxDestroyedFX.transform;
@@ -195,7 +195,7 @@ public class JJDManager : Singleton<JJDManager>
 
         player.OnJumped += OnJumped;
         player.OnJumpEnded += OnNextRow;
-        player.OnDzighed += EndJJD;
+        player.OnSquashed += EndJJD;
 
         startGravityY = Physics.gravity.y;
         nJump = 0;
@@ -355,7 +355,7 @@ public class JJDManager : Singleton<JJDManager>
         {
             player.OnJumped -= OnJumped;
             player.OnJumpEnded -= OnNextRow;
-            player.OnDzighed -= EndJJD;
+            player.OnSquashed -= EndJJD;
         }
 
         foreach (JJDBox box in activeBoxes)

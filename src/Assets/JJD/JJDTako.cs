@@ -10,7 +10,7 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
     const float LIMIT_Z = 8f;
     
     Transform pTransform;
-    public event System.Action OnDzighed;
+    public event System.Action OnSquashed;
     public event System.Action OnJumped;
     public event System.Action OnJumpEnded;
     Animation anim;
@@ -203,13 +203,13 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
         }
     }
 
-    public void Dzigh()
+    public void Squash()
     {
         if (enabled)
         {
             safe = false;
             danger = true;
-            StartCoroutine(CDzigh());
+            StartCoroutine(CSquash());
             enabled = false;
 
             charController.center = new Vector3(0, 0.5f, 1);
@@ -218,12 +218,12 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
             
             Time.timeScale = 1; // *** fixed game speed
 
-            if (OnDzighed != null)
-                OnDzighed();
+            if (OnSquashed != null)
+                OnSquashed();
         }
     }
 
-    IEnumerator CDzigh()
+    IEnumerator CSquash()
     {
         runner.SetTakoFace(4);
         AnimationState squashedState = anim["Squashed"];

@@ -3,14 +3,14 @@ using System;
 
 public interface IJJDPlayer{
 	
-	event Action OnDzighed;
+	event Action OnSquashed;
 	event Action OnJumped;
 	event Action OnJumpEnded;
 	
 	Vector3 Position { get;}
 	void OnDanger();
 	void OnSafe();
-	void Dzigh();
+	void Squash();
 	void Jump();
 	
 	
