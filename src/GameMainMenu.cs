@@ -72,7 +72,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
 
         UpdateDragonAcc();
         
-        this.enabled = false;
+        enabled = false;
 
         #if UNITY_ANDROID && !UNITY_EDITOR
         Debug.Log("Request Interstitial");
@@ -134,7 +134,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
     private IEnumerator DelayTapAction() {
         yield return new WaitForEndOfFrame();
         if (enabled && allowPlay) {
-            this.enabled = false;
+            enabled = false;
             StartCoroutine(LoadGame());
         }
     }

@@ -98,7 +98,7 @@ public class JJDManager : Singleton<JJDManager>
 
         for (int i = 0; i < NBOX_H; ++i)
         {
-            this.activeBoxes[lastRowIdx, i].Position = boxPos;
+            activeBoxes[lastRowIdx, i].Position = boxPos;
             activeBoxes[lastRowIdx, i].IsEmpty = false;
             boxPos.z += BOX_SIZE;
         }
@@ -150,9 +150,9 @@ public class JJDManager : Singleton<JJDManager>
         DisableBoxShadow();
         Singleton<SoundManager>.Instance.PlaySFX(squashClip, 0);
 
-        player.OnJumped -= new System.Action(OnJumped);
-        player.OnJumpEnded -= new System.Action(OnNextRow);
-        player.OnSquashed -= new System.Action(EndJJD);
+        player.OnJumped -= OnJumped;
+        player.OnJumpEnded -= OnNextRow;
+        player.OnSquashed -= EndJJD;
 
         // play box destroyed fx
         Transform gTr = boxDestroyedFX.transform;

@@ -40,9 +40,9 @@ public class CoinController : MonoBehaviour
     public static void InitStaticResources()
     {
         coinMats = new Material[3];
-        coinMats[0] = (Material)UnityEngine.Resources.Load("Materials/CoinBronze");
-        coinMats[1] = (Material)UnityEngine.Resources.Load("Materials/CoinSilver");
-        coinMats[2] = (Material)UnityEngine.Resources.Load("Materials/CoinGold");
+        coinMats[0] = (Material)Resources.Load("Materials/CoinBronze");
+        coinMats[1] = (Material)Resources.Load("Materials/CoinSilver");
+        coinMats[2] = (Material)Resources.Load("Materials/CoinGold");
 
         coinSFX = SoundManager.LoadSFX("Coin");
         coinFrozenSFX = SoundManager.LoadSFX("Coin Frozen");
@@ -166,7 +166,7 @@ public class CoinController : MonoBehaviour
         {
             if (frozen)
             {
-                int n = UnityEngine.Random.Range(0, 4);
+                int n = Random.Range(0, 4);
                 if (n == 0)
                     movingDirection = direction;
                 else if (n == 1)

@@ -64,7 +64,7 @@ public class CupidArrow : MonoBehaviour {
 
 			other.gameObject.SetActive(false);
 
-			this.gameObject.SetActive(false);
+			gameObject.SetActive(false);
 		}
 	}
 
