@@ -164,7 +164,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
         gameManager.OnRunnerWorldChanged(Singleton<MapManager>.Instance.World);
         
         StartCoroutine(AnimateDragonEscape());
-        takoController.SetTakoFace(2);
+        takoController.SetTakoFace(RunnerController.FACE_SHOCK);
         takoAnimation.CrossFade("Chest Knockback");
         
         yield return new WaitForSeconds(takoAnimation["Chest Knockback"].length);

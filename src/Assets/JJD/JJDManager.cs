@@ -233,9 +233,9 @@ public class JJDManager : Singleton<JJDManager>
         Vector3 colPos = startPos;
         colPos.y += START_DROP_Y;
         Vector3 shadowPos = startPos;
-        shadowPos.y += 3;
+        shadowPos.y += BOX_SIZE;
 
-        int emptyIdx = Random.Range(0, 6);
+        int emptyIdx = Random.Range(0, NBOX_H);
         for (int i = 0; i < NBOX_H; ++i)
         {
             bool isEmpty = i == emptyIdx;

@@ -182,7 +182,7 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
         {
             anim.CrossFade("Look Up", 0.1f);
             LookToCamera();
-            runner.SetTakoFace(3);
+            runner.SetTakoFace(RunnerController.FACE_PANIC);
         }
         danger = true;
     }
@@ -199,7 +199,7 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
                 anim.CrossFade("JJD Idle", 0.1f);
 
             LookToCamera();
-            runner.SetTakoFace(0);
+            runner.SetTakoFace(RunnerController.FACE_NORMAL);
         }
     }
 
@@ -225,7 +225,7 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
 
     IEnumerator CSquash()
     {
-        runner.SetTakoFace(4);
+        runner.SetTakoFace(RunnerController.FACE_HURT);
         AnimationState squashedState = anim["Squashed"];
         squashedState.speed = 0.5f;
         anim.Play("Squashed");
