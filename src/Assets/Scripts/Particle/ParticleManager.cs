@@ -43,7 +43,7 @@ public class ParticleManager : Singleton<ParticleManager> {
 
     // Update is called once per frame
     private void Update() {
-        float ztime = runnerTransform.position.z;
+        float runnerZ = runnerTransform.position.z;
 
         bool recycleFX = (gameManager.GetMode() != GameEnum.GameState.FLAP);
 
@@ -54,7 +54,7 @@ public class ParticleManager : Singleton<ParticleManager> {
             listFireParticleFX.RemoveFirst();
 
             if (recycleFX) {
-                if (ztime - pfx.transform.position.z > 4) {
+                if (runnerZ - pfx.transform.position.z > 4) {
                     AddPoolParticleFX(pfx);
                 } else {
                     listFireParticleFX.AddLast(pfx);
@@ -72,7 +72,7 @@ public class ParticleManager : Singleton<ParticleManager> {
             listFireTreeParticleFX.RemoveFirst();
 
             if (recycleFX) {
-                if (ztime - pfx.transform.position.z > 4) {
+                if (runnerZ - pfx.transform.position.z > 4) {
                     AddPoolTreeParticleFX(pfx);
                 } else {
                     listFireTreeParticleFX.AddLast(pfx);
