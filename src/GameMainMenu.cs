@@ -362,14 +362,14 @@ public class GameMainMenu : Singleton<GameMainMenu>
         DragonType type = PersonalManager.Instance.GetDragonType();
         
         var normalDragonTypeEnd = 3;
-        var lastDreggTypeStart = 7;
+        var dreggTypeEnd = 7;
         
         int typeIdx = (int)type;
         if (typeIdx <= normalDragonTypeEnd) {
             dragon = dragonModel;
             headTransform = dragon.transform.Find("ArmaDragon/Base/Body2/Body1/Neck/Head");
         }
-        else if (typeIdx <= lastDreggTypeStart) {
+        else if (typeIdx <= dreggTypeEnd) {
             dragon = dreggModel;
             headTransform = dragon.transform.Find("ArmaDregg/Base/Body2/Body1");
         }
@@ -406,7 +406,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
         dragonAnimation = dragon.GetComponent<Animation>();
         dragonController = dragon.GetComponent<DragonController>();
         
-        if (typeIdx <= lastDreggTypeStart) {
+        if (typeIdx <= dreggTypeEnd) {
             var renderer = dragonTransform.Find(dragon.name).GetComponent<SkinnedMeshRenderer>();
             var currRenderer = GetDragonRenderer(typeIdx);
             renderer.sharedMesh = currRenderer.sharedMesh;
