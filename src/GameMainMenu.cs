@@ -72,7 +72,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
 
         UpdateDragonAcc();
         
-        this.enabled = false;
+        enabled = false;
 
         #if UNITY_ANDROID && !UNITY_EDITOR
         Debug.Log("Request Interstitial");
@@ -134,7 +134,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
     private IEnumerator DelayTapAction() {
         yield return new WaitForEndOfFrame();
         if (enabled && allowPlay) {
-            this.enabled = false;
+            enabled = false;
             StartCoroutine(LoadGame());
         }
     }
@@ -164,7 +164,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
         gameManager.OnRunnerWorldChanged(Singleton<MapManager>.Instance.World);
         
         StartCoroutine(AnimateDragonEscape());
-        takoController.SetTakoFace(2);
+        takoController.SetTakoFace(RunnerController.FACE_SHOCK);
         takoAnimation.CrossFade("Chest Knockback");
         
         yield return new WaitForSeconds(takoAnimation["Chest Knockback"].length);
@@ -362,14 +362,14 @@ public class GameMainMenu : Singleton<GameMainMenu>
         DragonType type = PersonalManager.Instance.GetDragonType();
         
         var normalDragonTypeEnd = 3;
-        var lastDreggTypeStart = 7;
+        var dreggTypeEnd = 7;
         
         int typeIdx = (int)type;
         if (typeIdx <= normalDragonTypeEnd) {
             dragon = dragonModel;
             headTransform = dragon.transform.Find("ArmaDragon/Base/Body2/Body1/Neck/Head");
         }
-        else if (typeIdx <= lastDreggTypeStart) {
+        else if (typeIdx <= dreggTypeEnd) {
             dragon = dreggModel;
             headTransform = dragon.transform.Find("ArmaDregg/Base/Body2/Body1");
         }
@@ -406,7 +406,7 @@ public class GameMainMenu : Singleton<GameMainMenu>
         dragonAnimation = dragon.GetComponent<Animation>();
         dragonController = dragon.GetComponent<DragonController>();
         
-        if (typeIdx <= lastDreggTypeStart) {
+        if (typeIdx <= dreggTypeEnd) {
             var renderer = dragonTransform.Find(dragon.name).GetComponent<SkinnedMeshRenderer>();
             var currRenderer = GetDragonRenderer(typeIdx);
             renderer.sharedMesh = currRenderer.sharedMesh;

@@ -10,7 +10,7 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
     const float LIMIT_Z = 8f;
     
     Transform pTransform;
-    public event System.Action OnDzighed;
+    public event System.Action OnSquashed;
     public event System.Action OnJumped;
     public event System.Action OnJumpEnded;
     Animation anim;
@@ -182,7 +182,7 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
         {
             anim.CrossFade("Look Up", 0.1f);
             LookToCamera();
-            runner.SetTakoFace(3);
+            runner.SetTakoFace(RunnerController.FACE_PANIC);
         }
         danger = true;
     }
@@ -199,17 +199,17 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
                 anim.CrossFade("JJD Idle", 0.1f);
 
             LookToCamera();
-            runner.SetTakoFace(0);
+            runner.SetTakoFace(RunnerController.FACE_NORMAL);
         }
     }
 
-    public void Dzigh()
+    public void Squash()
     {
         if (enabled)
         {
             safe = false;
             danger = true;
-            StartCoroutine(CDzigh());
+            StartCoroutine(CSquash());
             enabled = false;
 
             charController.center = new Vector3(0, 0.5f, 1);
@@ -218,14 +218,14 @@ public class JJDTako : MonoBehaviour, IJJDPlayer
             
             Time.timeScale = 1; // *** fixed game speed
 
-            if (OnDzighed != null)
-                OnDzighed();
+            if (OnSquashed != null)
+                OnSquashed();
         }
     }
 
-    IEnumerator CDzigh()
+    IEnumerator CSquash()
     {
-        runner.SetTakoFace(4);
+        runner.SetTakoFace(RunnerController.FACE_HURT);
         AnimationState squashedState = anim["Squashed"];
         squashedState.speed = 0.5f;
         anim.Play("Squashed");
