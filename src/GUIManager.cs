@@ -1144,7 +1144,7 @@ internal class GUIManager : Singleton<GUIManager> {
                 Animation chestAnimation = chestTransform.GetComponent<Animation>();
                 chestTransform.gameObject.SetActive(true);
                 chestAnimation.Play("Default");
-                Transform cameraTransform = ((Camera)Camera.main).GetComponent<Transform>();
+                Transform cameraTransform = Camera.main.GetComponent<Transform>();
                 Vector3 chestPos = cameraTransform.position - cameraTransform.up * EXIT_OVER_SCREEN_TOP + cameraTransform.forward * 7f;
                 chestTransform.position = chestPos;
                 Quaternion chestRot = chestTransform.rotation;
@@ -1282,7 +1282,7 @@ internal class GUIManager : Singleton<GUIManager> {
         Transform chestTransform = chestRed.transform;
         chestTransform.gameObject.SetActive(true);
         chestAnimation.Play("Default");
-        Transform cameraTransform = ((Camera)Camera.main).GetComponent<Transform>();
+        Transform cameraTransform = Camera.main.GetComponent<Transform>();
         Vector3 chestPos = cameraTransform.position - cameraTransform.up * EXIT_OVER_SCREEN_TOP + cameraTransform.forward * 7f;
         chestTransform.position = chestPos;
         Quaternion chestRot = chestTransform.rotation;
@@ -2540,7 +2540,7 @@ internal class GUIManager : Singleton<GUIManager> {
         flyingEgg.FlyEgg(screenPos);
     }
 
-    internal UnityEngine.Texture GetDragonTexture(GameEnum.DragonType t) {
+    internal Texture GetDragonTexture(GameEnum.DragonType t) {
         return dragonTextures[(int)t];
     }
 
