@@ -29,7 +29,7 @@ public class FadeManager : Singleton<FadeManager>
 		DontDestroyOnLoad(gameObject);
 
 		// create fade object.		
-		fadeObject		  		   = this.gameObject;						    // set parent object.
+		fadeObject		  		   = gameObject;						    // set parent object.
 			fadeObject.transform.position 	   = new Vector3(0.5f, 0.5f, 15.0f);	// set this object's parameter default.
 			fadeObject.name		   = "Fade Manager";
 

@@ -9,8 +9,8 @@ public class UIParticle : MonoBehaviour
 
 	void Start()
 	{
-		particleTransform = this.transform;
-		uiParticle = this.particleSystem;
+		particleTransform = transform;
+		uiParticle = particleSystem;
 
 		previewCamera = Singleton<GUIManager>.Instance.CameraPreview;
 	}
