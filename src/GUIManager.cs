@@ -1166,25 +1166,25 @@ internal class GUIManager : Singleton<GUIManager> {
                 int chance = UnityEngine.Random.Range(0, 10);
                 GameObject reward;
                 if (chance > 3) {
-                    reward = chestBrownRewards[0];
+                    reward = chestBrownRewards[MONEY_REWARD_ID];
                 } else {
                     chance++;
                     reward = chestBrownRewards[chance];
                     if (chance == 1) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL2)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     } else if (chance == 2) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL3)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     } else if (chance == 3) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL4)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     } else if (chance == 4) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL5)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     }
                 }
@@ -2486,7 +2486,7 @@ internal class GUIManager : Singleton<GUIManager> {
         chestRedRewards[i].transform.parent = managerTransform;
         chestRedRewards[i].SetActive(false);
         i = 1;
-        chestRedRewards[i] = chestBrownRewards[0];
+        chestRedRewards[i] = chestBrownRewards[MONEY_REWARD_ID];
     }
 
     public static Texture LoadTextureNew(string fileName) {
