@@ -282,8 +282,8 @@ internal class GUIManager : Singleton<GUIManager> {
                     strMil = strMil.Substring(0, stripIdx + 2);
                 }
             } else {
-                int triliun = 1000000000;
-                if (n >= triliun) {
+                int billion = 1000000000;
+                if (n >= billion) {
                     long millions = n / mil;
                     strMil = FormatNumber(millions);
                 } else {
