@@ -2203,11 +2203,11 @@ internal class GUIManager : Singleton<GUIManager> {
             }
             guiScreen.enabled = false;
 
-            Color shadowColor = DefaultLabelStyle2.normal.textColor;
+            Color labelColor = DefaultLabelStyle2.normal.textColor;
 
-            personalHScoreLabel.SetFontColor(shadowColor);
-            personalCoinLabel.SetFontColor(shadowColor);
-            personalDiamondLabel.SetFontColor(shadowColor);
+            personalHScoreLabel.SetFontColor(labelColor);
+            personalCoinLabel.SetFontColor(labelColor);
+            personalDiamondLabel.SetFontColor(labelColor);
 
             Color fontColor = new Color32(255, 247, 153, 255);
             timerLabel.SetFontColor(fontColor);
