@@ -934,13 +934,13 @@ internal class GUIManager : Singleton<GUIManager> {
                     usingPowerUp[idx] = true;
 
                     if (idx == 0) {
-                        Vector3 coinX2Pos = itemBars[0].GetGUIPosition();
+                        Vector3 magnetPos = itemBars[0].GetGUIPosition();
                         if (usingPowerUp[1]) {
-                            coinX2Pos.y = 0.12f;
+                            magnetPos.y = 0.12f;
                         } else {
-                            coinX2Pos.y = 0f;
+                            magnetPos.y = 0f;
                         }
-                        itemBars[0].SetGUIPosition(coinX2Pos);
+                        itemBars[0].SetGUIPosition(magnetPos);
                     } else {
                         if (usingPowerUp[0]) {
                             Vector3 magnetPos = itemBars[0].GetGUIPosition();
