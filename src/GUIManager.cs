@@ -194,8 +194,8 @@ internal class GUIManager : Singleton<GUIManager> {
         int num = int.Parse(n, CultureInfo.InvariantCulture);
         int mil = 1000000;
         if (num >= mil) {
-            int remain = num / mil;
-            string numStr = FormatNumber(remain);
+            int millions = num / mil;
+            string numStr = FormatNumber(millions);
             return numStr + " M";
         }
         return FormatNumber(num);
