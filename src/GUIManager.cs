@@ -194,8 +194,8 @@ internal class GUIManager : Singleton<GUIManager> {
         int num = int.Parse(n, CultureInfo.InvariantCulture);
         int mil = 1000000;
         if (num >= mil) {
-            int remain = num / mil;
-            string numStr = FormatNumber(remain);
+            int millions = num / mil;
+            string numStr = FormatNumber(millions);
             return numStr + " M";
         }
         return FormatNumber(num);
@@ -282,8 +282,8 @@ internal class GUIManager : Singleton<GUIManager> {
                     strMil = strMil.Substring(0, stripIdx + 2);
                 }
             } else {
-                int triliun = 1000000000;
-                if (n >= triliun) {
+                int billion = 1000000000;
+                if (n >= billion) {
                     long millions = n / mil;
                     strMil = FormatNumber(millions);
                 } else {
@@ -934,13 +934,13 @@ internal class GUIManager : Singleton<GUIManager> {
                     usingPowerUp[idx] = true;
 
                     if (idx == 0) {
-                        Vector3 coinX2Pos = itemBars[0].GetGUIPosition();
+                        Vector3 magnetPos = itemBars[0].GetGUIPosition();
                         if (usingPowerUp[1]) {
-                            coinX2Pos.y = 0.12f;
+                            magnetPos.y = 0.12f;
                         } else {
-                            coinX2Pos.y = 0f;
+                            magnetPos.y = 0f;
                         }
-                        itemBars[0].SetGUIPosition(coinX2Pos);
+                        itemBars[0].SetGUIPosition(magnetPos);
                     } else {
                         if (usingPowerUp[0]) {
                             Vector3 magnetPos = itemBars[0].GetGUIPosition();
@@ -1144,7 +1144,7 @@ internal class GUIManager : Singleton<GUIManager> {
                 Animation chestAnimation = chestTransform.GetComponent<Animation>();
                 chestTransform.gameObject.SetActive(true);
                 chestAnimation.Play("Default");
-                Transform cameraTransform = ((Camera)Camera.main).GetComponent<Transform>();
+                Transform cameraTransform = Camera.main.GetComponent<Transform>();
                 Vector3 chestPos = cameraTransform.position - cameraTransform.up * EXIT_OVER_SCREEN_TOP + cameraTransform.forward * 7f;
                 chestTransform.position = chestPos;
                 Quaternion chestRot = chestTransform.rotation;
@@ -1166,25 +1166,25 @@ internal class GUIManager : Singleton<GUIManager> {
                 int chance = UnityEngine.Random.Range(0, 10);
                 GameObject reward;
                 if (chance > 3) {
-                    reward = chestBrownRewards[0];
+                    reward = chestBrownRewards[MONEY_REWARD_ID];
                 } else {
                     chance++;
                     reward = chestBrownRewards[chance];
                     if (chance == 1) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL2)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     } else if (chance == 2) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL3)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     } else if (chance == 3) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL4)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     } else if (chance == 4) {
                         if (personalManager.HasStaff(GameEnum.StaffType.LEVEL5)) {
-                            reward = chestBrownRewards[0];
+                            reward = chestBrownRewards[MONEY_REWARD_ID];
                         }
                     }
                 }
@@ -1282,7 +1282,7 @@ internal class GUIManager : Singleton<GUIManager> {
         Transform chestTransform = chestRed.transform;
         chestTransform.gameObject.SetActive(true);
         chestAnimation.Play("Default");
-        Transform cameraTransform = ((Camera)Camera.main).GetComponent<Transform>();
+        Transform cameraTransform = Camera.main.GetComponent<Transform>();
         Vector3 chestPos = cameraTransform.position - cameraTransform.up * EXIT_OVER_SCREEN_TOP + cameraTransform.forward * 7f;
         chestTransform.position = chestPos;
         Quaternion chestRot = chestTransform.rotation;
@@ -2203,11 +2203,11 @@ internal class GUIManager : Singleton<GUIManager> {
             }
             guiScreen.enabled = false;
 
-            Color shadowColor = DefaultLabelStyle2.normal.textColor;
+            Color labelColor = DefaultLabelStyle2.normal.textColor;
 
-            personalHScoreLabel.SetFontColor(shadowColor);
-            personalCoinLabel.SetFontColor(shadowColor);
-            personalDiamondLabel.SetFontColor(shadowColor);
+            personalHScoreLabel.SetFontColor(labelColor);
+            personalCoinLabel.SetFontColor(labelColor);
+            personalDiamondLabel.SetFontColor(labelColor);
 
             Color fontColor = new Color32(255, 247, 153, 255);
             timerLabel.SetFontColor(fontColor);
@@ -2486,7 +2486,7 @@ internal class GUIManager : Singleton<GUIManager> {
         chestRedRewards[i].transform.parent = managerTransform;
         chestRedRewards[i].SetActive(false);
         i = 1;
-        chestRedRewards[i] = chestBrownRewards[0];
+        chestRedRewards[i] = chestBrownRewards[MONEY_REWARD_ID];
     }
 
     public static Texture LoadTextureNew(string fileName) {
@@ -2540,7 +2540,7 @@ internal class GUIManager : Singleton<GUIManager> {
         flyingEgg.FlyEgg(screenPos);
     }
 
-    internal UnityEngine.Texture GetDragonTexture(GameEnum.DragonType t) {
+    internal Texture GetDragonTexture(GameEnum.DragonType t) {
         return dragonTextures[(int)t];
     }
 
