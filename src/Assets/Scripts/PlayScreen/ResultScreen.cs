@@ -1912,17 +1912,17 @@ internal class ResultScreen : IScreen
 	private void TryUnlock()
 	{
 		PersonalManager pm = PersonalManager.Instance;
-		bool nohappy;
+		bool paid;
 		if (costCoin)
 		{
-			nohappy = pm.UseCoins(unlockCost);
+			paid = pm.UseCoins(unlockCost);
 		}
 		else
 		{
-			nohappy = pm.UseDiamonds(unlockCost);
+			paid = pm.UseDiamonds(unlockCost);
 		}
 		
-		if (nohappy)
+		if (paid)
 		{
 			GameMission mission = GameManager.GetMission(unlockMissionId);
 			int missing = mission.missionCount - pm.GetMissionCount(unlockMissionId);
