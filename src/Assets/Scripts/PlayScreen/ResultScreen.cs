@@ -166,11 +166,11 @@ internal class ResultScreen : IScreen
 		globalMessageLabel.SetBounding(37, 130, 315, 160);
 		
 		//Normal buttons
-		var normalRombeng = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+		var roundBg = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 		float buttonY = 730;
 		normalButton = GUIManager.LoadTextureNew("Buttons/base_button_bulat_merah");
 		var normalImage = GUIManager.LoadTextureNew("Buttons/btb_home");
-		homeButton = new MenuButton(normalButton, normalImage, normalRombeng, null);
+		homeButton = new MenuButton(normalButton, normalImage, roundBg, null);
 		homeButton.SetBounding(20, buttonY, normalButton.width, normalButton.height);
 		homeButton.OnPressed = OnPressed;
 
