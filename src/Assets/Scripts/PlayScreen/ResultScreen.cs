@@ -320,7 +320,7 @@ internal class ResultScreen : IScreen
 		Rect scrollRect = originalScrollRect;
 		scrollRect.x -= containerRect.x;
 		scrollRect.y -= containerRect.y;
-		globalScrollPanel = new GScrollPanel(new Vector2(360, 700));
+		globalScrollPanel = new GScrollPanel(new Vector2(PANEL_WIDTH, 700));
 		globalScrollPanel.SetBounding(scrollRect);
 		
 		globalTab.Add(globalScrollPanel);
@@ -790,7 +790,7 @@ internal class ResultScreen : IScreen
 		int count = 0;
 		int remaining = distance;
 		int step = 5;
-		int mul = 1;
+		int mul = DISTANCE_SCORE;
 		int sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -823,7 +823,7 @@ internal class ResultScreen : IScreen
 		count = 0;
 		remaining = bonusDistance;
 		step = 5;
-		mul = 1;
+		mul = DISTANCE_SCORE;
 		sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -857,7 +857,7 @@ internal class ResultScreen : IScreen
 		count = 0;
 		remaining = coins;
 		step = 5;
-		mul = 2;
+		mul = COIN_SCORE;
 		sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -890,7 +890,7 @@ internal class ResultScreen : IScreen
 		count = 0;
 		remaining = bonusCoins;
 		step = 5;
-		mul = 2;
+		mul = COIN_SCORE;
 		sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -2071,7 +2071,7 @@ internal class ResultScreen : IScreen
 		
 		public MissionItem(Texture img, string name, int y)
 		{
-			int x = 0;
+			int x = MISSION_ITEM_STARTX;
 			int yOffset = y;
 			
 			Rect itemImageRect = new Rect(x+15, yOffset, 47, 53);
