@@ -1999,7 +1999,7 @@ internal class ResultScreen : IScreen
 		missionItems = new MissionItem[n];
 		var lineTex = GUIManager.LoadTextureNew("garis_batas_popup");
 		//Mission item height = 66
-		int yOffset = FBSCOREBOX_DISTANCE;
+		int yOffset = 80;
 		for (int i=0; i<n; i++)
 		{
 			var itemComp = new MissionItem(null, string.Empty, yOffset);
@@ -2019,7 +2019,7 @@ internal class ResultScreen : IScreen
 		}
 		
 		copyMissionItems = new MissionItem[n];
-		yOffset = FBSCOREBOX_DISTANCE;
+		yOffset = 80;
 		for (int i=0; i<n; i++)
 		{
 			var itemComp = new MissionItem(null, string.Empty, yOffset);
@@ -2082,7 +2082,7 @@ internal class ResultScreen : IScreen
 			var guiStyle = new GUIStyle(GUIManager.DefaultCaptionStyle);
 			guiStyle.alignment = TextAnchor.MiddleLeft;
 			missionLabel = new GLabel(name, guiStyle);
-			missionLabel.SetBounding(x+FBSCOREBOX_DISTANCE, yOffset, 230, 60);
+			missionLabel.SetBounding(x+80, yOffset, 230, 60);
 			
 			var normalButton = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
 			var normalImage = GUIManager.LoadTextureNew("Buttons/btb_unlock");
