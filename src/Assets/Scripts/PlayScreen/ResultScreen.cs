@@ -4,7 +4,7 @@ using UnityEngine;
 
 internal class ResultScreen : IScreen
 {
-	private UnityEngine.Camera previewCamera;
+	private Camera previewCamera;
 	private PreviewTako previewTako;
 	private Vector3 defaultTakoPosition = new Vector3(-299.3f, 5f, -302f);
 	
@@ -2069,10 +2069,9 @@ internal class ResultScreen : IScreen
 			set { unlockButton.OnPressed = value; }
 		}
 		
-		public MissionItem(Texture img, string name, int y)
+		public MissionItem(Texture img, string name, int yOffset)
 		{
 			int x = MISSION_ITEM_STARTX;
-			int yOffset = y;
 			
 			Rect itemImageRect = new Rect(x+15, yOffset, 47, 53);
 			itemImage = new GImage(img);
