@@ -38,12 +38,12 @@ class MissionScreen : IScreen {
 		InitMissionPanel();
 
 		float ypos = 730;
-		Texture baseTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
-		Texture baseTex2 = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
+		Texture bubbleTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+		Texture baseTex = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
 		
-		backButton = new MenuButton(baseTex2, GUIManager.LoadTextureNew("Buttons/btb_back"),
-			baseTex, null);
-		backButton.SetBounding(20f, ypos, baseTex2.width, baseTex2.height);
+		backButton = new MenuButton(baseTex, GUIManager.LoadTextureNew("Buttons/btb_back"),
+			bubbleTex, null);
+		backButton.SetBounding(20f, ypos, baseTex.width, baseTex.height);
 		backButton.OnPressed = OnPressed;
 	}
 	
@@ -586,9 +586,9 @@ class MissionScreen : IScreen {
 			missionLabel.SetBounding(x+80, ypos, 230, 60);
 			
 			Texture baseTex = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
-			Texture baseLabTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+			Texture bubbleTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 			unlockButton = new MenuButton(baseTex, 
-				GUIManager.LoadTextureNew("Buttons/btb_unlock"), baseLabTex, null);
+				GUIManager.LoadTextureNew("Buttons/btb_unlock"), bubbleTex, null);
 			unlockButton.SetBounding(x+315, ypos, baseTex.width, baseTex.height);
 			
 			base.SetBounding(new Rect(x, ypos, MISSION_ITEM_WIDTH, MISSION_ITEM_HEIGHT));
