@@ -568,9 +568,8 @@ class MissionScreen : IScreen {
 		Rect checkRect;
 		static Texture checkIcon = GUIManager.LoadTextureNew("mission_completed");
 		
-		public MissionItem(Texture img, string name, int y) {
-			const int x = MISSION_ITEM_STARTX + 0;
-			int ypos = y;
+		public MissionItem(Texture img, string name, int ypos) {
+			const int x = MISSION_ITEM_STARTX;
 			
 			Rect imgRect = new Rect(x+15, ypos, 47, 53);
 			itemImage = new GImage(img);
