@@ -369,7 +369,7 @@ class MissionScreen : IScreen {
 		int t = (int) itemType;
 		if (t >= (int)GameEnum.ChallengeItem.MAGNET && 
 		    t <= (int)GameEnum.ChallengeItem.BARRIER) {
-			PersonalManager.Instance.AddBoostItem((GameEnum.PowerUp)(t-1), count);
+			PersonalManager.Instance.AddBoostItem((GameEnum.PowerUp)(t-(int)GameEnum.ChallengeItem.MAGNET), count);
 		} else if (t >= (int)GameEnum.ChallengeItem.DRAGON1 && t <= (int)GameEnum.ChallengeItem.DRAGON_OP3) {
 			int selId = (int)GameEnum.DragonType.DRAGON1 + (t - (int)GameEnum.ChallengeItem.DRAGON1);
 			PersonalManager.Instance.UnlockDragon((GameEnum.DragonType)(selId));
