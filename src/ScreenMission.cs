@@ -38,12 +38,12 @@ class MissionScreen : IScreen {
 		InitMissionPanel();
 
 		float ypos = 730;
-		Texture baseTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
-		Texture baseTex2 = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
+		Texture bubbleTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+		Texture baseTex = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
 		
-		backButton = new MenuButton(baseTex2, GUIManager.LoadTextureNew("Buttons/btb_back"),
-			baseTex, null);
-		backButton.SetBounding(20f, ypos, baseTex2.width, baseTex2.height);
+		backButton = new MenuButton(baseTex, GUIManager.LoadTextureNew("Buttons/btb_back"),
+			bubbleTex, null);
+		backButton.SetBounding(20f, ypos, baseTex.width, baseTex.height);
 		backButton.OnPressed = OnPressed;
 	}
 	
@@ -369,7 +369,7 @@ class MissionScreen : IScreen {
 		int t = (int) itemType;
 		if (t >= (int)GameEnum.ChallengeItem.MAGNET && 
 		    t <= (int)GameEnum.ChallengeItem.BARRIER) {
-			PersonalManager.Instance.AddBoostItem((GameEnum.PowerUp)(t-1), count);
+			PersonalManager.Instance.AddBoostItem((GameEnum.PowerUp)(t-(int)GameEnum.ChallengeItem.MAGNET), count);
 		} else if (t >= (int)GameEnum.ChallengeItem.DRAGON1 && t <= (int)GameEnum.ChallengeItem.DRAGON_OP3) {
 			int selId = (int)GameEnum.DragonType.DRAGON1 + (t - (int)GameEnum.ChallengeItem.DRAGON1);
 			PersonalManager.Instance.UnlockDragon((GameEnum.DragonType)(selId));
@@ -568,9 +568,8 @@ class MissionScreen : IScreen {
 		Rect checkRect;
 		static Texture checkIcon = GUIManager.LoadTextureNew("mission_completed");
 		
-		public MissionItem(Texture img, string name, int y) {
-			const int x = MISSION_ITEM_STARTX + 0;
-			int ypos = y;
+		public MissionItem(Texture img, string name, int ypos) {
+			const int x = MISSION_ITEM_STARTX;
 			
 			Rect imgRect = new Rect(x+15, ypos, 47, 53);
 			itemImage = new GImage(img);
@@ -586,9 +585,9 @@ class MissionScreen : IScreen {
 			missionLabel.SetBounding(x+80, ypos, 230, 60);
 			
 			Texture baseTex = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
-			Texture baseLabTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+			Texture bubbleTex = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 			unlockButton = new MenuButton(baseTex, 
-				GUIManager.LoadTextureNew("Buttons/btb_unlock"), baseLabTex, null);
+				GUIManager.LoadTextureNew("Buttons/btb_unlock"), bubbleTex, null);
 			unlockButton.SetBounding(x+315, ypos, baseTex.width, baseTex.height);
 			
 			base.SetBounding(new Rect(x, ypos, MISSION_ITEM_WIDTH, MISSION_ITEM_HEIGHT));

@@ -4,7 +4,7 @@ using UnityEngine;
 
 internal class ResultScreen : IScreen
 {
-	private UnityEngine.Camera previewCamera;
+	private Camera previewCamera;
 	private PreviewTako previewTako;
 	private Vector3 defaultTakoPosition = new Vector3(-299.3f, 5f, -302f);
 	
@@ -166,11 +166,11 @@ internal class ResultScreen : IScreen
 		globalMessageLabel.SetBounding(37, 130, 315, 160);
 		
 		//Normal buttons
-		var normalRombeng = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+		var roundBg = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 		float buttonY = 730;
 		normalButton = GUIManager.LoadTextureNew("Buttons/base_button_bulat_merah");
 		var normalImage = GUIManager.LoadTextureNew("Buttons/btb_home");
-		homeButton = new MenuButton(normalButton, normalImage, normalRombeng, null);
+		homeButton = new MenuButton(normalButton, normalImage, roundBg, null);
 		homeButton.SetBounding(20, buttonY, normalButton.width, normalButton.height);
 		homeButton.OnPressed = OnPressed;
 
@@ -320,7 +320,7 @@ internal class ResultScreen : IScreen
 		Rect scrollRect = originalScrollRect;
 		scrollRect.x -= containerRect.x;
 		scrollRect.y -= containerRect.y;
-		globalScrollPanel = new GScrollPanel(new Vector2(360, 700));
+		globalScrollPanel = new GScrollPanel(new Vector2(PANEL_WIDTH, 700));
 		globalScrollPanel.SetBounding(scrollRect);
 		
 		globalTab.Add(globalScrollPanel);
@@ -790,7 +790,7 @@ internal class ResultScreen : IScreen
 		int count = 0;
 		int remaining = distance;
 		int step = 5;
-		int mul = 1;
+		int mul = DISTANCE_SCORE;
 		int sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -823,7 +823,7 @@ internal class ResultScreen : IScreen
 		count = 0;
 		remaining = bonusDistance;
 		step = 5;
-		mul = 1;
+		mul = DISTANCE_SCORE;
 		sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -857,7 +857,7 @@ internal class ResultScreen : IScreen
 		count = 0;
 		remaining = coins;
 		step = 5;
-		mul = 2;
+		mul = COIN_SCORE;
 		sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -890,7 +890,7 @@ internal class ResultScreen : IScreen
 		count = 0;
 		remaining = bonusCoins;
 		step = 5;
-		mul = 2;
+		mul = COIN_SCORE;
 		sfxCount = 0;
 		while (countTotalScore && remaining > 0)
 		{
@@ -1912,17 +1912,17 @@ internal class ResultScreen : IScreen
 	private void TryUnlock()
 	{
 		PersonalManager pm = PersonalManager.Instance;
-		bool nohappy;
+		bool paid;
 		if (costCoin)
 		{
-			nohappy = pm.UseCoins(unlockCost);
+			paid = pm.UseCoins(unlockCost);
 		}
 		else
 		{
-			nohappy = pm.UseDiamonds(unlockCost);
+			paid = pm.UseDiamonds(unlockCost);
 		}
 		
-		if (nohappy)
+		if (paid)
 		{
 			GameMission mission = GameManager.GetMission(unlockMissionId);
 			int missing = mission.missionCount - pm.GetMissionCount(unlockMissionId);
@@ -1999,7 +1999,7 @@ internal class ResultScreen : IScreen
 		missionItems = new MissionItem[n];
 		var lineTex = GUIManager.LoadTextureNew("garis_batas_popup");
 		//Mission item height = 66
-		int yOffset = FBSCOREBOX_DISTANCE;
+		int yOffset = 80;
 		for (int i=0; i<n; i++)
 		{
 			var itemComp = new MissionItem(null, string.Empty, yOffset);
@@ -2019,7 +2019,7 @@ internal class ResultScreen : IScreen
 		}
 		
 		copyMissionItems = new MissionItem[n];
-		yOffset = FBSCOREBOX_DISTANCE;
+		yOffset = 80;
 		for (int i=0; i<n; i++)
 		{
 			var itemComp = new MissionItem(null, string.Empty, yOffset);
@@ -2069,10 +2069,9 @@ internal class ResultScreen : IScreen
 			set { unlockButton.OnPressed = value; }
 		}
 		
-		public MissionItem(Texture img, string name, int y)
+		public MissionItem(Texture img, string name, int yOffset)
 		{
-			int x = 0;
-			int yOffset = y;
+			int x = MISSION_ITEM_STARTX;
 			
 			Rect itemImageRect = new Rect(x+15, yOffset, 47, 53);
 			itemImage = new GImage(img);
@@ -2082,7 +2081,7 @@ internal class ResultScreen : IScreen
 			var guiStyle = new GUIStyle(GUIManager.DefaultCaptionStyle);
 			guiStyle.alignment = TextAnchor.MiddleLeft;
 			missionLabel = new GLabel(name, guiStyle);
-			missionLabel.SetBounding(x+FBSCOREBOX_DISTANCE, yOffset, 230, 60);
+			missionLabel.SetBounding(x+80, yOffset, 230, 60);
 			
 			var normalButton = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
 			var normalImage = GUIManager.LoadTextureNew("Buttons/btb_unlock");
