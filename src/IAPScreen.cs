@@ -116,7 +116,7 @@ internal class IAPScreen : IScreen
                               100);
         box.Add(messageLabel);
 
-        string[] consumableIDs = { "iap_coinA", "iap_coinB", "iap_coinC", "iap_diamondA", "iap_diamondB", "iap_diamondC", "iap_dblCoin" };
+        string[] imageNames = { "iap_coinA", "iap_coinB", "iap_coinC", "iap_diamondA", "iap_diamondB", "iap_diamondC", "iap_dblCoin" };
         string doubleCoinName = "Double Coin Forever + Remove Ads";
 
 
@@ -134,7 +134,7 @@ internal class IAPScreen : IScreen
 
         int[] values = iap.GetConsumableValues();
 
-        items = new IAPItem[consumableIDs.Length];
+        items = new IAPItem[imageNames.Length];
 
         itemPanel = new GScrollPanel(new Vector2(396, (items.Length - 1) * (SHOP_ITEM_HEIGHT +
                                          (SHOP_ITEM_GAP)) + (LAST_SHOP_ITEM_HEIGHT)));
@@ -145,23 +145,23 @@ internal class IAPScreen : IScreen
         int iy = 0;
         for (int i = 0; i < items.Length; i++)
         {
-            string price;
-            int iapWidth = SHOP_ITEM_HEIGHT;
+            string itemName;
+            int itemHeight = SHOP_ITEM_HEIGHT;
             int val = 0;
-            Texture consoleIcons = null;
+            Texture valueIcon = null;
             if (i < values.Length)
             {
                 val = values[i];
-                consoleIcons = consumableIcons[i];
-                price = "Get";
+                valueIcon = consumableIcons[i];
+                itemName = "Get";
             }
             else
             {
-                price = doubleCoinName;
-                iapWidth = LAST_SHOP_ITEM_HEIGHT;
+                itemName = doubleCoinName;
+                itemHeight = LAST_SHOP_ITEM_HEIGHT;
             }
-            IAPItem item = new IAPItem(GUIManager.LoadTextureNew("IAP/" + consumableIDs[i]), price, consoleIcons, GUIManager.FormatNumber(val),
-                                   "only for IDR 999.999", iy, iapWidth);
+            IAPItem item = new IAPItem(GUIManager.LoadTextureNew("IAP/" + imageNames[i]), itemName, valueIcon, GUIManager.FormatNumber(val),
+                                   "only for IDR 999.999", iy, itemHeight);
             item.OnBuy = OnBuy;
             itemPanel.Add(item);
 
