@@ -42,10 +42,10 @@ internal class InventoryScreen : IScreen
         box = new GBox(bgTex);
         box.SetBounding(bounding);
 
-        Texture shopTex = GUIManager.LoadTextureNew("banner_inventory");
-        GImage shopImg = new GImage(shopTex);
-        shopImg.SetBounding(bgTex.width / 2 - shopTex.width / 2, 42, shopTex.width, shopTex.height);
-        box.Add(shopImg);
+        Texture bannerTex = GUIManager.LoadTextureNew("banner_inventory");
+        GImage bannerImg = new GImage(bannerTex);
+        bannerImg.SetBounding(bgTex.width / 2 - bannerTex.width / 2, 42, bannerTex.width, bannerTex.height);
+        box.Add(bannerImg);
 
         Texture closeTex = GUIManager.LoadTextureNew("Buttons/base_button_bulat_merah");
         closeButton = new MenuButton(closeTex,
