@@ -1801,20 +1801,20 @@ internal class CustomizeScreen : IScreen
         altBuyPopup.Add(altCoinCostLabel);
 
         // unlock button
-        Texture buttonBg2 = GUIManager.LoadTextureNew("Buttons/gelembung_air_panjang");
-        Texture buttonFill2 = GUIManager.LoadTextureNew("Buttons/base_button_panjang_biru");
+        Texture buttonFill2 = GUIManager.LoadTextureNew("Buttons/gelembung_air_panjang");
+        Texture buttonBg2 = GUIManager.LoadTextureNew("Buttons/base_button_panjang_biru");
 
         altBuyButton = new MenuButton(
-            buttonFill2,
-            GUIManager.LoadTextureNew("Buttons/btx_unlock"),
             buttonBg2,
+            GUIManager.LoadTextureNew("Buttons/btx_unlock"),
+            buttonFill2,
             null
             );
         altBuyButton.SetBounding(
-            235 - buttonFill2.width / 2,
+            235 - buttonBg2.width / 2,
             260,
-            buttonFill2.width,
-            buttonFill2.height
+            buttonBg2.width,
+            buttonBg2.height
             );
         altBuyButton.OnPressed = OnPressed;
 
