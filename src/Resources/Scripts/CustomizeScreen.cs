@@ -621,17 +621,17 @@ internal class CustomizeScreen : IScreen
         dragonAccScrollPanel.SetBounding(originalScrollRect);
         box.Add(dragonAccScrollPanel);
 
-        GImage[] costumeImages = new GImage[numDragonAccs];
+        GImage[] dragonAccImages = new GImage[numDragonAccs];
 
         // init dragon accessory customize button
-        for (int i = 0; i < costumeImages.Length; i++)
+        for (int i = 0; i < dragonAccImages.Length; i++)
         {
             Texture texture = dragonAccTextures[i];
-            GImage costumeImage = new GImage(texture);
-            costumeImage.SetBounding(x, y, btnWidth, btnHeight);
-            dragonAccScrollPanel.Add(costumeImage);
+            GImage dragonAccImage = new GImage(texture);
+            dragonAccImage.SetBounding(x, y, btnWidth, btnHeight);
+            dragonAccScrollPanel.Add(dragonAccImage);
 
-            costumeImages[i] = costumeImage;
+            dragonAccImages[i] = dragonAccImage;
 
             x += DRAGONBUTTON_DISTANCE;
         }
@@ -824,23 +824,23 @@ internal class CustomizeScreen : IScreen
         }
     }
 
-    private void SetPreviewDragonAcc(GameEnum.DragonAccType costume)
+    private void SetPreviewDragonAcc(GameEnum.DragonAccType dragonAcc)
     {
         // set correct dragon on preview
-        if (previewDragon.SetDragonAcc(costume))
+        if (previewDragon.SetDragonAcc(dragonAcc))
         {
             previewTako.OnDragonChanged();
         }
 
         // check if current selected is already unlocked
-        bool hasCostume = personalManager.HasDragonAcc(costume);
-        selectButton.Visible = hasCostume;
-        buyButton.Visible = !hasCostume;
+        bool hasDragonAcc = personalManager.HasDragonAcc(dragonAcc);
+        selectButton.Visible = hasDragonAcc;
+        buyButton.Visible = !hasDragonAcc;
 
-        nameLabel.Text = GUIManager.GetString(costume);
-        descLabel.Text = GUIManager.GetDescString(costume);
+        nameLabel.Text = GUIManager.GetString(dragonAcc);
+        descLabel.Text = GUIManager.GetDescString(dragonAcc);
 
-        if (hasCostume)
+        if (hasDragonAcc)
         {
             priceLabel.Visible = false;
         }
@@ -949,9 +949,9 @@ internal class CustomizeScreen : IScreen
         }
         else
         {
-            GameEnum.DragonAccType costume = GetDragonAccType(tile);
+            GameEnum.DragonAccType dragonAcc = GetDragonAccType(tile);
 
-            SetPreviewDragonAcc(costume);
+            SetPreviewDragonAcc(dragonAcc);
         }
     }
 
@@ -978,8 +978,8 @@ internal class CustomizeScreen : IScreen
 
     private void ResetDragonAcc()
     {
-        GameEnum.DragonAccType costume = personalManager.GetDragonAccType();
-        if (previewDragon.SetDragonAcc(costume))
+        GameEnum.DragonAccType dragonAcc = personalManager.GetDragonAccType();
+        if (previewDragon.SetDragonAcc(dragonAcc))
         {
             previewTako.OnDragonChanged();
         }
@@ -1292,10 +1292,10 @@ internal class CustomizeScreen : IScreen
 
         if (success)
         {
-            GameEnum.DragonAccType costume = GetDragonAccType(idx);
-            personalManager.UnlockDragonAcc(costume);
+            GameEnum.DragonAccType dragonAcc = GetDragonAccType(idx);
+            personalManager.UnlockDragonAcc(dragonAcc);
 
-            bool unlocked = personalManager.HasDragonAcc(costume);
+            bool unlocked = personalManager.HasDragonAcc(dragonAcc);
             selectButton.Visible = unlocked;
             buyButton.Visible = !unlocked;
             priceLabel.Visible = !unlocked;
