@@ -1629,32 +1629,32 @@ internal class CustomizeScreen : IScreen
         {
             if(currency >= 2 && currency <= 5)
             {
-                int currCoin;
-                int count;
+                int parts;
+                int partsLeft;
                 switch (currency)
                 {
                     case 2:
-                        currCoin = personalManager.GetPart02Count();
-                        count = personalManager.GetPart02Left();
+                        parts = personalManager.GetPart02Count();
+                        partsLeft = personalManager.GetPart02Left();
                         break;
                     case 3:
-                        currCoin = personalManager.GetPart03Count();
-                        count = personalManager.GetPart03Left();
+                        parts = personalManager.GetPart03Count();
+                        partsLeft = personalManager.GetPart03Left();
                         break;
                     case 4:
-                        currCoin = personalManager.GetPart04Count();
-                        count = personalManager.GetPart04Left();
+                        parts = personalManager.GetPart04Count();
+                        partsLeft = personalManager.GetPart04Left();
                         break;
                     default:
-                        currCoin = personalManager.GetPart05Count();
-                        count = personalManager.GetPart05Left();
+                        parts = personalManager.GetPart05Count();
+                        partsLeft = personalManager.GetPart05Left();
                         break;
                 }
 
                 int coinTotalPrice = staffPartCoinPrices[customStaffIdx-1];
-                altCoinCost = count * Mathf.CeilToInt(coinTotalPrice / (float)price);
+                altCoinCost = partsLeft * Mathf.CeilToInt(coinTotalPrice / (float)price);
 
-                ShowAlternativeBuyPopup(currencyTextures[currency], currCoin, altCoinCost);
+                ShowAlternativeBuyPopup(currencyTextures[currency], parts, altCoinCost);
             }
             else
             {
