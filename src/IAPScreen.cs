@@ -136,7 +136,7 @@ internal class IAPScreen : IScreen
 
         items = new IAPItem[imageNames.Length];
 
-        itemPanel = new GScrollPanel(new Vector2(396, (items.Length - 1) * (SHOP_ITEM_HEIGHT +
+        itemPanel = new GScrollPanel(new Vector2(SHOP_ITEM_WIDTH, (items.Length - 1) * (SHOP_ITEM_HEIGHT +
                                          (SHOP_ITEM_GAP)) + (LAST_SHOP_ITEM_HEIGHT)));
         itemPanel.SetBounding(defaultItemRect);
         box.Add(itemPanel);
@@ -507,7 +507,7 @@ internal class IAPScreen : IScreen
                     GUIManager.LoadTextureNew("Buttons/btb_buy"), gelembung);
             this.buyButton.SetBounding(startX + (330), startY + (5), background.width, background.height);
 
-            base.SetBounding(new Rect(startX, startY, 396, height));
+            base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, height));
         }
 
         public string Price

@@ -63,7 +63,7 @@ internal class InventoryScreen : IScreen
 
         items = new ShopItem[names.Length];
 
-        itemPanel = new GScrollPanel(new Vector2(396, items.Length * (SHOP_ITEM_HEIGHT + SHOP_ITEM_GAP*2) - SHOP_ITEM_GAP));
+        itemPanel = new GScrollPanel(new Vector2(SHOP_ITEM_WIDTH, items.Length * (SHOP_ITEM_HEIGHT + SHOP_ITEM_GAP*2) - SHOP_ITEM_GAP));
         itemPanel.SetBounding(37, 125, 396, ITEM_PANEL_HEIGHT);
         box.Add(itemPanel);
 
@@ -149,7 +149,7 @@ internal class InventoryScreen : IScreen
         {
             h = ITEM_PANEL_HEIGHT;
         }
-        itemPanel.SetContentSize(new Vector2(396, h));
+        itemPanel.SetContentSize(new Vector2(SHOP_ITEM_WIDTH, h));
 
         return total;
     }
