@@ -45,7 +45,7 @@ internal class IAPScreen : IScreen
         iapManager = new IAPManager();
         iap = new GameIAP(iapManager);
 
-        this.gui = guiScreen;
+        gui = guiScreen;
         personalManager = PersonalManager.Instance;
         if (darkStyle == null)
         {
@@ -273,8 +273,7 @@ internal class IAPScreen : IScreen
         messageLabel.Visible = show;
         if (show)
         {
-            string message = "You don't have enough coins or diamonds to purchase this item.\nDon't worry, we have this offer:";
-            messageLabel.Text = message;
+            messageLabel.Text = "You don't have enough coins or diamonds to purchase this item.\nDon't worry, we have this offer:";
 
             itemPanel.SetBounding(messageItemRect);
         }

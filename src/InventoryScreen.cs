@@ -29,7 +29,7 @@ internal class InventoryScreen : IScreen
 
     public InventoryScreen(GameGUI guiScreen)
     {
-        this.gui = guiScreen;
+        gui = guiScreen;
         personalManager = PersonalManager.Instance;
         Init();
     }
@@ -372,8 +372,7 @@ internal class InventoryScreen : IScreen
 
         protected override void DrawGUI()
         {
-            EventType evtType = Event.current.type;
-            if (evtType == EventType.Repaint)
+            if (Event.current.type == EventType.Repaint)
             {
                 itemImage.Draw();
                 nameLabel.Draw();

@@ -1050,7 +1050,7 @@ internal class CustomizeScreen : IScreen
 
             // get start x position
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
 
             dragonScrollPanel.SetScrollX(scrollX);
 
@@ -1097,7 +1097,7 @@ internal class CustomizeScreen : IScreen
             GameEnum.StaffType staff = personalManager.GetStaffType();
             int tileIdx = GetCustomStaffTile(staff);
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
             staffScrollPanel.SetScrollX(scrollX);
             currTile = tileIdx;
             Select(currTile);
@@ -1147,7 +1147,7 @@ internal class CustomizeScreen : IScreen
 
             // get start x position
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
 
             costumeScrollPanel.SetScrollX(scrollX);
 
@@ -1200,7 +1200,7 @@ internal class CustomizeScreen : IScreen
 
             // get start x position
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
 
             dragonAccScrollPanel.SetScrollX(scrollX);
 
@@ -1860,9 +1860,7 @@ internal class CustomizeScreen : IScreen
         float minWidth, maxWidth;
         Rect coinLabelRect;
 
-        string text1 = "You only have mm " + partText;
-
-        altContent.text = text1;
+        altContent.text = "You only have mm " + partText;
         style.CalcMinMaxWidth(altContent, out minWidth, out maxWidth);
         float coinLabelX = 235 - maxWidth / 2;
 
@@ -1874,9 +1872,7 @@ internal class CustomizeScreen : IScreen
         coinLabelRect.x = coinLabelX + 170;
         altPartLabel.SetBounding(coinLabelRect);
 
-        string text2 = "for c " + coinCostText + " ?";
-
-        altContent.text = text2;
+        altContent.text = "for c " + coinCostText + " ?";
         style.CalcMinMaxWidth(altContent, out minWidth, out maxWidth);
         float coinCostLabelX = 235 - maxWidth / 2;
 
