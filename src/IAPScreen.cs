@@ -486,25 +486,25 @@ internal class IAPScreen : IScreen
         public IAPItem(Texture img, string name, Texture valueTex, string value, string desc, int startY, int height = SHOP_ITEM_HEIGHT)
         {
             int startX = 0;
-            this.itemImage = new GImage(img);
-            this.itemImage.SetBounding(startX + (5), startY, img.width, img.height);
+            itemImage = new GImage(img);
+            itemImage.SetBounding(startX + (5), startY, img.width, img.height);
 
-            this.nameLabel = new GLabel(name, IAPScreen.darkStyle);
-            this.nameLabel.SetBounding(startX + (90), startY + (8), 240, 30);
+            nameLabel = new GLabel(name, IAPScreen.darkStyle);
+            nameLabel.SetBounding(startX + (90), startY + (8), 240, 30);
 
-            this.valueLabel = new GImageLabel(valueTex, value, IAPScreen.darkStyle);
-            this.valueLabel.SetBounding(startX + (140), startY + (5), 240, 30);
-            this.valueLabel.SetTextOffset(5, 2);
+            valueLabel = new GImageLabel(valueTex, value, IAPScreen.darkStyle);
+            valueLabel.SetBounding(startX + (140), startY + (5), 240, 30);
+            valueLabel.SetTextOffset(5, 2);
 
-            this.descLabel = new GLabel(desc);
-            this.descLabel.SetBounding(startX + (90), startY + (38), 240, 30);
+            descLabel = new GLabel(desc);
+            descLabel.SetBounding(startX + (90), startY + (38), 240, 30);
 
             Texture background = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
             Texture gelembung = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 
-            this.buyButton= new MenuButton(background,
+            buyButton= new MenuButton(background,
                     GUIManager.LoadTextureNew("Buttons/btb_buy"), gelembung);
-            this.buyButton.SetBounding(startX + (330), startY + (5), background.width, background.height);
+            buyButton.SetBounding(startX + (330), startY + (5), background.width, background.height);
 
             base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, height));
         }

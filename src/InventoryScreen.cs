@@ -332,20 +332,20 @@ internal class InventoryScreen : IScreen
 
         public ShopItem(Texture img, string name, int startY)
         {
-            this.itemName = name;
+            itemName = name;
             int startX = 8;
-            this.itemImage = new GImage(img);
-            this.itemImage.SetBounding(startX + (5), startY+3, 47, 53);
+            itemImage = new GImage(img);
+            itemImage.SetBounding(startX + (5), startY+3, 47, 53);
 
-            this.nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
-            this.nameLabel.SetBounding(startX + (70), startY + (SHOP_ITEM_GAP), 300, 30);
+            nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
+            nameLabel.SetBounding(startX + (70), startY + (SHOP_ITEM_GAP), 300, 30);
 
             Texture background = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
             Texture gelembung = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 
-            this.useButton= new MenuButton(background,
+            useButton= new MenuButton(background,
                     GUIManager.LoadTextureNew("Buttons/btb_use"), gelembung);
-            this.useButton.SetBounding(startX + (315), startY + 0, background.width, background.height);
+            useButton.SetBounding(startX + (315), startY + 0, background.width, background.height);
 
             base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, SHOP_ITEM_HEIGHT));
         }
@@ -382,17 +382,17 @@ internal class InventoryScreen : IScreen
 
         public void SetY(int yStart)
         {
-            Rect it = this.itemImage.GetBounding();
+            Rect it = itemImage.GetBounding();
             it.y = yStart + 3;
-            this.itemImage.SetBounding(it);
+            itemImage.SetBounding(it);
 
-            it = this.nameLabel.GetBounding();
+            it = nameLabel.GetBounding();
             it.y = yStart + (SHOP_ITEM_GAP);
-            this.nameLabel.SetBounding(it);
+            nameLabel.SetBounding(it);
 
-            it = this.useButton.GetBounding();
+            it = useButton.GetBounding();
             it.y = yStart;
-            this.useButton.SetBounding(it);
+            useButton.SetBounding(it);
 
             // Update this
             bounding.y = yStart;
