@@ -45,7 +45,7 @@ internal class IAPScreen : IScreen
         iapManager = new IAPManager();
         iap = new GameIAP(iapManager);
 
-        this.gui = guiScreen;
+        gui = guiScreen;
         personalManager = PersonalManager.Instance;
         if (darkStyle == null)
         {
@@ -116,7 +116,7 @@ internal class IAPScreen : IScreen
                               100);
         box.Add(messageLabel);
 
-        string[] consumableIDs = { "iap_coinA", "iap_coinB", "iap_coinC", "iap_diamondA", "iap_diamondB", "iap_diamondC", "iap_dblCoin" };
+        string[] imageNames = { "iap_coinA", "iap_coinB", "iap_coinC", "iap_diamondA", "iap_diamondB", "iap_diamondC", "iap_dblCoin" };
         string doubleCoinName = "Double Coin Forever + Remove Ads";
 
 
@@ -134,9 +134,9 @@ internal class IAPScreen : IScreen
 
         int[] values = iap.GetConsumableValues();
 
-        items = new IAPItem[consumableIDs.Length];
+        items = new IAPItem[imageNames.Length];
 
-        itemPanel = new GScrollPanel(new Vector2(396, (items.Length - 1) * (SHOP_ITEM_HEIGHT +
+        itemPanel = new GScrollPanel(new Vector2(SHOP_ITEM_WIDTH, (items.Length - 1) * (SHOP_ITEM_HEIGHT +
                                          (SHOP_ITEM_GAP)) + (LAST_SHOP_ITEM_HEIGHT)));
         itemPanel.SetBounding(defaultItemRect);
         box.Add(itemPanel);
@@ -145,23 +145,23 @@ internal class IAPScreen : IScreen
         int iy = 0;
         for (int i = 0; i < items.Length; i++)
         {
-            string price;
-            int iapWidth = SHOP_ITEM_HEIGHT;
+            string itemName;
+            int itemHeight = SHOP_ITEM_HEIGHT;
             int val = 0;
-            Texture consoleIcons = null;
+            Texture valueIcon = null;
             if (i < values.Length)
             {
                 val = values[i];
-                consoleIcons = consumableIcons[i];
-                price = "Get";
+                valueIcon = consumableIcons[i];
+                itemName = "Get";
             }
             else
             {
-                price = doubleCoinName;
-                iapWidth = LAST_SHOP_ITEM_HEIGHT;
+                itemName = doubleCoinName;
+                itemHeight = LAST_SHOP_ITEM_HEIGHT;
             }
-            IAPItem item = new IAPItem(GUIManager.LoadTextureNew("IAP/" + consumableIDs[i]), price, consoleIcons, GUIManager.FormatNumber(val),
-                                   "only for IDR 999.999", iy, iapWidth);
+            IAPItem item = new IAPItem(GUIManager.LoadTextureNew("IAP/" + imageNames[i]), itemName, valueIcon, GUIManager.FormatNumber(val),
+                                   "only for IDR 999.999", iy, itemHeight);
             item.OnBuy = OnBuy;
             itemPanel.Add(item);
 
@@ -273,8 +273,7 @@ internal class IAPScreen : IScreen
         messageLabel.Visible = show;
         if (show)
         {
-            string message = "You don't have enough coins or diamonds to purchase this item.\nDon't worry, we have this offer:";
-            messageLabel.Text = message;
+            messageLabel.Text = "You don't have enough coins or diamonds to purchase this item.\nDon't worry, we have this offer:";
 
             itemPanel.SetBounding(messageItemRect);
         }
@@ -487,27 +486,27 @@ internal class IAPScreen : IScreen
         public IAPItem(Texture img, string name, Texture valueTex, string value, string desc, int startY, int height = SHOP_ITEM_HEIGHT)
         {
             int startX = 0;
-            this.itemImage = new GImage(img);
-            this.itemImage.SetBounding(startX + (5), startY, img.width, img.height);
+            itemImage = new GImage(img);
+            itemImage.SetBounding(startX + (5), startY, img.width, img.height);
 
-            this.nameLabel = new GLabel(name, IAPScreen.darkStyle);
-            this.nameLabel.SetBounding(startX + (90), startY + (8), 240, 30);
+            nameLabel = new GLabel(name, IAPScreen.darkStyle);
+            nameLabel.SetBounding(startX + (90), startY + (8), 240, 30);
 
-            this.valueLabel = new GImageLabel(valueTex, value, IAPScreen.darkStyle);
-            this.valueLabel.SetBounding(startX + (140), startY + (5), 240, 30);
-            this.valueLabel.SetTextOffset(5, 2);
+            valueLabel = new GImageLabel(valueTex, value, IAPScreen.darkStyle);
+            valueLabel.SetBounding(startX + (140), startY + (5), 240, 30);
+            valueLabel.SetTextOffset(5, 2);
 
-            this.descLabel = new GLabel(desc);
-            this.descLabel.SetBounding(startX + (90), startY + (38), 240, 30);
+            descLabel = new GLabel(desc);
+            descLabel.SetBounding(startX + (90), startY + (38), 240, 30);
 
             Texture background = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
             Texture gelembung = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 
-            this.buyButton= new MenuButton(background,
+            buyButton= new MenuButton(background,
                     GUIManager.LoadTextureNew("Buttons/btb_buy"), gelembung);
-            this.buyButton.SetBounding(startX + (330), startY + (5), background.width, background.height);
+            buyButton.SetBounding(startX + (330), startY + (5), background.width, background.height);
 
-            base.SetBounding(new Rect(startX, startY, 396, height));
+            base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, height));
         }
 
         public string Price

@@ -29,7 +29,7 @@ internal class InventoryScreen : IScreen
 
     public InventoryScreen(GameGUI guiScreen)
     {
-        this.gui = guiScreen;
+        gui = guiScreen;
         personalManager = PersonalManager.Instance;
         Init();
     }
@@ -42,10 +42,10 @@ internal class InventoryScreen : IScreen
         box = new GBox(bgTex);
         box.SetBounding(bounding);
 
-        Texture shopTex = GUIManager.LoadTextureNew("banner_inventory");
-        GImage shopImg = new GImage(shopTex);
-        shopImg.SetBounding(bgTex.width / 2 - shopTex.width / 2, 42, shopTex.width, shopTex.height);
-        box.Add(shopImg);
+        Texture bannerTex = GUIManager.LoadTextureNew("banner_inventory");
+        GImage bannerImg = new GImage(bannerTex);
+        bannerImg.SetBounding(bgTex.width / 2 - bannerTex.width / 2, 42, bannerTex.width, bannerTex.height);
+        box.Add(bannerImg);
 
         Texture closeTex = GUIManager.LoadTextureNew("Buttons/base_button_bulat_merah");
         closeButton = new MenuButton(closeTex,
@@ -63,7 +63,7 @@ internal class InventoryScreen : IScreen
 
         items = new ShopItem[names.Length];
 
-        itemPanel = new GScrollPanel(new Vector2(396, items.Length * (SHOP_ITEM_HEIGHT + SHOP_ITEM_GAP*2) - SHOP_ITEM_GAP));
+        itemPanel = new GScrollPanel(new Vector2(SHOP_ITEM_WIDTH, items.Length * (SHOP_ITEM_HEIGHT + SHOP_ITEM_GAP*2) - SHOP_ITEM_GAP));
         itemPanel.SetBounding(37, 125, 396, ITEM_PANEL_HEIGHT);
         box.Add(itemPanel);
 
@@ -149,7 +149,7 @@ internal class InventoryScreen : IScreen
         {
             h = ITEM_PANEL_HEIGHT;
         }
-        itemPanel.SetContentSize(new Vector2(396, h));
+        itemPanel.SetContentSize(new Vector2(SHOP_ITEM_WIDTH, h));
 
         return total;
     }
@@ -332,20 +332,20 @@ internal class InventoryScreen : IScreen
 
         public ShopItem(Texture img, string name, int startY)
         {
-            this.itemName = name;
+            itemName = name;
             int startX = 8;
-            this.itemImage = new GImage(img);
-            this.itemImage.SetBounding(startX + (5), startY+3, 47, 53);
+            itemImage = new GImage(img);
+            itemImage.SetBounding(startX + (5), startY+3, 47, 53);
 
-            this.nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
-            this.nameLabel.SetBounding(startX + (70), startY + (SHOP_ITEM_GAP), 300, 30);
+            nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
+            nameLabel.SetBounding(startX + (70), startY + (SHOP_ITEM_GAP), 300, 30);
 
             Texture background = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
             Texture gelembung = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 
-            this.useButton= new MenuButton(background,
+            useButton= new MenuButton(background,
                     GUIManager.LoadTextureNew("Buttons/btb_use"), gelembung);
-            this.useButton.SetBounding(startX + (315), startY + 0, background.width, background.height);
+            useButton.SetBounding(startX + (315), startY + 0, background.width, background.height);
 
             base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, SHOP_ITEM_HEIGHT));
         }
@@ -372,8 +372,7 @@ internal class InventoryScreen : IScreen
 
         protected override void DrawGUI()
         {
-            EventType evtType = Event.current.type;
-            if (evtType == EventType.Repaint)
+            if (Event.current.type == EventType.Repaint)
             {
                 itemImage.Draw();
                 nameLabel.Draw();
@@ -383,17 +382,17 @@ internal class InventoryScreen : IScreen
 
         public void SetY(int yStart)
         {
-            Rect it = this.itemImage.GetBounding();
+            Rect it = itemImage.GetBounding();
             it.y = yStart + 3;
-            this.itemImage.SetBounding(it);
+            itemImage.SetBounding(it);
 
-            it = this.nameLabel.GetBounding();
+            it = nameLabel.GetBounding();
             it.y = yStart + (SHOP_ITEM_GAP);
-            this.nameLabel.SetBounding(it);
+            nameLabel.SetBounding(it);
 
-            it = this.useButton.GetBounding();
+            it = useButton.GetBounding();
             it.y = yStart;
-            this.useButton.SetBounding(it);
+            useButton.SetBounding(it);
 
             // Update this
             bounding.y = yStart;

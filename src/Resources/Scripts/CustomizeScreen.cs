@@ -621,17 +621,17 @@ internal class CustomizeScreen : IScreen
         dragonAccScrollPanel.SetBounding(originalScrollRect);
         box.Add(dragonAccScrollPanel);
 
-        GImage[] costumeImages = new GImage[numDragonAccs];
+        GImage[] dragonAccImages = new GImage[numDragonAccs];
 
         // init dragon accessory customize button
-        for (int i = 0; i < costumeImages.Length; i++)
+        for (int i = 0; i < dragonAccImages.Length; i++)
         {
             Texture texture = dragonAccTextures[i];
-            GImage costumeImage = new GImage(texture);
-            costumeImage.SetBounding(x, y, btnWidth, btnHeight);
-            dragonAccScrollPanel.Add(costumeImage);
+            GImage dragonAccImage = new GImage(texture);
+            dragonAccImage.SetBounding(x, y, btnWidth, btnHeight);
+            dragonAccScrollPanel.Add(dragonAccImage);
 
-            costumeImages[i] = costumeImage;
+            dragonAccImages[i] = dragonAccImage;
 
             x += DRAGONBUTTON_DISTANCE;
         }
@@ -824,23 +824,23 @@ internal class CustomizeScreen : IScreen
         }
     }
 
-    private void SetPreviewDragonAcc(GameEnum.DragonAccType costume)
+    private void SetPreviewDragonAcc(GameEnum.DragonAccType dragonAcc)
     {
         // set correct dragon on preview
-        if (previewDragon.SetDragonAcc(costume))
+        if (previewDragon.SetDragonAcc(dragonAcc))
         {
             previewTako.OnDragonChanged();
         }
 
         // check if current selected is already unlocked
-        bool hasCostume = personalManager.HasDragonAcc(costume);
-        selectButton.Visible = hasCostume;
-        buyButton.Visible = !hasCostume;
+        bool hasDragonAcc = personalManager.HasDragonAcc(dragonAcc);
+        selectButton.Visible = hasDragonAcc;
+        buyButton.Visible = !hasDragonAcc;
 
-        nameLabel.Text = GUIManager.GetString(costume);
-        descLabel.Text = GUIManager.GetDescString(costume);
+        nameLabel.Text = GUIManager.GetString(dragonAcc);
+        descLabel.Text = GUIManager.GetDescString(dragonAcc);
 
-        if (hasCostume)
+        if (hasDragonAcc)
         {
             priceLabel.Visible = false;
         }
@@ -949,9 +949,9 @@ internal class CustomizeScreen : IScreen
         }
         else
         {
-            GameEnum.DragonAccType costume = GetDragonAccType(tile);
+            GameEnum.DragonAccType dragonAcc = GetDragonAccType(tile);
 
-            SetPreviewDragonAcc(costume);
+            SetPreviewDragonAcc(dragonAcc);
         }
     }
 
@@ -978,8 +978,8 @@ internal class CustomizeScreen : IScreen
 
     private void ResetDragonAcc()
     {
-        GameEnum.DragonAccType costume = personalManager.GetDragonAccType();
-        if (previewDragon.SetDragonAcc(costume))
+        GameEnum.DragonAccType dragonAcc = personalManager.GetDragonAccType();
+        if (previewDragon.SetDragonAcc(dragonAcc))
         {
             previewTako.OnDragonChanged();
         }
@@ -1050,7 +1050,7 @@ internal class CustomizeScreen : IScreen
 
             // get start x position
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
 
             dragonScrollPanel.SetScrollX(scrollX);
 
@@ -1097,7 +1097,7 @@ internal class CustomizeScreen : IScreen
             GameEnum.StaffType staff = personalManager.GetStaffType();
             int tileIdx = GetCustomStaffTile(staff);
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
             staffScrollPanel.SetScrollX(scrollX);
             currTile = tileIdx;
             Select(currTile);
@@ -1147,7 +1147,7 @@ internal class CustomizeScreen : IScreen
 
             // get start x position
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
 
             costumeScrollPanel.SetScrollX(scrollX);
 
@@ -1200,7 +1200,7 @@ internal class CustomizeScreen : IScreen
 
             // get start x position
 
-            float scrollX = (float)tileIdx * ButtonDistance;
+            float scrollX = tileIdx * ButtonDistance;
 
             dragonAccScrollPanel.SetScrollX(scrollX);
 
@@ -1292,10 +1292,10 @@ internal class CustomizeScreen : IScreen
 
         if (success)
         {
-            GameEnum.DragonAccType costume = GetDragonAccType(idx);
-            personalManager.UnlockDragonAcc(costume);
+            GameEnum.DragonAccType dragonAcc = GetDragonAccType(idx);
+            personalManager.UnlockDragonAcc(dragonAcc);
 
-            bool unlocked = personalManager.HasDragonAcc(costume);
+            bool unlocked = personalManager.HasDragonAcc(dragonAcc);
             selectButton.Visible = unlocked;
             buyButton.Visible = !unlocked;
             priceLabel.Visible = !unlocked;
@@ -1629,32 +1629,32 @@ internal class CustomizeScreen : IScreen
         {
             if(currency >= 2 && currency <= 5)
             {
-                int currCoin;
-                int count;
+                int parts;
+                int partsLeft;
                 switch (currency)
                 {
                     case 2:
-                        currCoin = personalManager.GetPart02Count();
-                        count = personalManager.GetPart02Left();
+                        parts = personalManager.GetPart02Count();
+                        partsLeft = personalManager.GetPart02Left();
                         break;
                     case 3:
-                        currCoin = personalManager.GetPart03Count();
-                        count = personalManager.GetPart03Left();
+                        parts = personalManager.GetPart03Count();
+                        partsLeft = personalManager.GetPart03Left();
                         break;
                     case 4:
-                        currCoin = personalManager.GetPart04Count();
-                        count = personalManager.GetPart04Left();
+                        parts = personalManager.GetPart04Count();
+                        partsLeft = personalManager.GetPart04Left();
                         break;
                     default:
-                        currCoin = personalManager.GetPart05Count();
-                        count = personalManager.GetPart05Left();
+                        parts = personalManager.GetPart05Count();
+                        partsLeft = personalManager.GetPart05Left();
                         break;
                 }
 
                 int coinTotalPrice = staffPartCoinPrices[customStaffIdx-1];
-                altCoinCost = count * Mathf.CeilToInt(coinTotalPrice / (float)price);
+                altCoinCost = partsLeft * Mathf.CeilToInt(coinTotalPrice / (float)price);
 
-                ShowAlternativeBuyPopup(currencyTextures[currency], currCoin, altCoinCost);
+                ShowAlternativeBuyPopup(currencyTextures[currency], parts, altCoinCost);
             }
             else
             {
@@ -1801,20 +1801,20 @@ internal class CustomizeScreen : IScreen
         altBuyPopup.Add(altCoinCostLabel);
 
         // unlock button
-        Texture buttonBg2 = GUIManager.LoadTextureNew("Buttons/gelembung_air_panjang");
-        Texture buttonFill2 = GUIManager.LoadTextureNew("Buttons/base_button_panjang_biru");
+        Texture buttonFill2 = GUIManager.LoadTextureNew("Buttons/gelembung_air_panjang");
+        Texture buttonBg2 = GUIManager.LoadTextureNew("Buttons/base_button_panjang_biru");
 
         altBuyButton = new MenuButton(
-            buttonFill2,
-            GUIManager.LoadTextureNew("Buttons/btx_unlock"),
             buttonBg2,
+            GUIManager.LoadTextureNew("Buttons/btx_unlock"),
+            buttonFill2,
             null
             );
         altBuyButton.SetBounding(
-            235 - buttonFill2.width / 2,
+            235 - buttonBg2.width / 2,
             260,
-            buttonFill2.width,
-            buttonFill2.height
+            buttonBg2.width,
+            buttonBg2.height
             );
         altBuyButton.OnPressed = OnPressed;
 
@@ -1860,9 +1860,7 @@ internal class CustomizeScreen : IScreen
         float minWidth, maxWidth;
         Rect coinLabelRect;
 
-        string text1 = "You only have mm " + partText;
-
-        altContent.text = text1;
+        altContent.text = "You only have mm " + partText;
         style.CalcMinMaxWidth(altContent, out minWidth, out maxWidth);
         float coinLabelX = 235 - maxWidth / 2;
 
@@ -1874,9 +1872,7 @@ internal class CustomizeScreen : IScreen
         coinLabelRect.x = coinLabelX + 170;
         altPartLabel.SetBounding(coinLabelRect);
 
-        string text2 = "for c " + coinCostText + " ?";
-
-        altContent.text = text2;
+        altContent.text = "for c " + coinCostText + " ?";
         style.CalcMinMaxWidth(altContent, out minWidth, out maxWidth);
         float coinCostLabelX = 235 - maxWidth / 2;
 
