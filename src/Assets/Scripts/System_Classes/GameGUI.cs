@@ -32,14 +32,14 @@ internal class GameGUI : MonoBehaviour {
 
     public static float UIScale{
         get {
-            return GameGUI.uiScale.x;
+            return uiScale.x;
         }
 
     }
 
 	private static Vector3 posOffset;
     public static Vector3 PosOffset {
-        get { return GameGUI.posOffset; }
+        get { return posOffset; }
     }
 
 	// Popup part
@@ -63,20 +63,20 @@ internal class GameGUI : MonoBehaviour {
 
 		// Fit screen	
 		float fitRatio;
-		float currRatio = (float)Screen.width / (float)Screen.height;
+		float currRatio = (float)Screen.width / Screen.height;
 
 		if (Screen.orientation == ScreenOrientation.Portrait) {
 			if (currRatio < (480f / 800f)) {
-				fitRatio = (float)Screen.width / 480f;
+				fitRatio = Screen.width / 480f;
 			} else {
-				fitRatio = (float)Screen.height / 800f;
+				fitRatio = Screen.height / 800f;
 			}
 		} else { // Landscape
 			if (currRatio < 1.66f) {
-				fitRatio = (float)Screen.width / 800f;
+				fitRatio = Screen.width / 800f;
 			}
 			else {
-				fitRatio = (float)Screen.height / 480f;
+				fitRatio = Screen.height / 480f;
 			}
 		}
 
@@ -86,8 +86,8 @@ internal class GameGUI : MonoBehaviour {
 		blackTex = t;
 
 		uiScale = new Vector3(fitRatio, fitRatio, 1);
-		posOffset = new Vector3(((float)Screen.width  - fitRatio*480f) / 2f,
-				                ((float)Screen.height - fitRatio*790f) / 2f,
+		posOffset = new Vector3((Screen.width  - fitRatio*480f) / 2f,
+				                (Screen.height - fitRatio*790f) / 2f,
 				                0f);
 		guiMatrix = Matrix4x4.TRS(posOffset, Quaternion.identity, uiScale);
 		GUIScreen = null;
