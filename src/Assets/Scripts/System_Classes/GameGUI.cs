@@ -66,14 +66,14 @@ internal class GameGUI : MonoBehaviour {
 		float currRatio = (float)Screen.width / Screen.height;
 
 		if (Screen.orientation == ScreenOrientation.Portrait) {
-			if (currRatio < (480f / 800f)) {
+			if (currRatio < (480f / DEFAULT_SCREEN_SIZE)) {
 				fitRatio = Screen.width / 480f;
 			} else {
-				fitRatio = Screen.height / 800f;
+				fitRatio = Screen.height / DEFAULT_SCREEN_SIZE;
 			}
 		} else { // Landscape
 			if (currRatio < 1.66f) {
-				fitRatio = Screen.width / 800f;
+				fitRatio = Screen.width / DEFAULT_SCREEN_SIZE;
 			}
 			else {
 				fitRatio = Screen.height / 480f;
