@@ -338,9 +338,9 @@ class ItemShopScreen : IScreen {
 			int n = personalManager.GetNextUpgradeLevel(p2);
 			nextLevel[i] = n;
 			if (n > 0) {
-				panelHeight += 165;
+				panelHeight += UPGRADE_MAX_HEIGHT;
 			} else {
-				panelHeight += 165;
+				panelHeight += UPGRADE_MAX_HEIGHT;
 			}
 			panelHeight += SHOP_ITEM_GAP;
 
