@@ -90,7 +90,7 @@ internal class CreditsScreen : IScreen
 				Rect nameRect = nameLabel.GetBounding();
 				nameRect.y = jobRect.y + jobRect.height;
 				nameLabel.SetBounding(nameRect);
-				y += 100 + 33;
+				y += 100 + JOB_HEIGHT;
 			}
 			else
 			{
