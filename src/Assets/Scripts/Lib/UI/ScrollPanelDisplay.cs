@@ -84,9 +84,9 @@ class ScrollPanelDisplay : GScrollPanel
 
 		float xCenter = scrollPos.x + bounding.width / 2;
 		
-		float high = xCenter - resizeDistance;
+		float left = xCenter - resizeDistance;
 		
-		float low = xCenter + resizeDistance;
+		float right = xCenter + resizeDistance;
 		
 		foreach (GComponent comp in components)
 		{
@@ -96,7 +96,7 @@ class ScrollPanelDisplay : GScrollPanel
 			{
 				float x = compBounding.x + compBounding.width / 2;
 
-				if(x > high && x < low)
+				if(x > left && x < right)
 				{
 					float nW = minSize + dSize * (1f - Mathf.Abs(xCenter - x) / resizeDistance);
 
