@@ -116,9 +116,9 @@ internal class CreditsScreen : IScreen
 		scrollRect.width *= uiScale;
 		scrollRect.height *= uiScale;
 		float y1 = 730;
-		Texture texBack = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
+		Texture texBackOverlay = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 		Texture texBackBase = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
-		backButton = new MenuButton(texBackBase, GUIManager.LoadTextureNew("Buttons/btb_back"), texBack, null);
+		backButton = new MenuButton(texBackBase, GUIManager.LoadTextureNew("Buttons/btb_back"), texBackOverlay, null);
 		backButton.SetBounding(20, y1, texBackBase.width, texBackBase.height);
 		backButton.OnPressed = OnPressed;
 
