@@ -18,7 +18,7 @@ public class GameButton : MovableGUI {
 		Init(name, texNormal, texPressed);
 		buttonTransform.parent = parent;
 		SetEnabled(true);
-		this.clickSFX = sfx;
+		clickSFX = sfx;
 	}
 
 	public GameButton(string name, Texture texNormal, Texture texPressed)
@@ -26,13 +26,13 @@ public class GameButton : MovableGUI {
 	}
 
 	public GameButton(GameObject obj, Texture texPressed, AudioClip sfx) {
-		this.buttonObject = obj;
-		this.buttonTransform = buttonObject.GetComponent<Transform>();
-		this.buttonTexture = buttonObject.GetComponent<GUITexture>();
-		this.textureNormal = buttonTexture.texture;
-		this.texturePressed = texPressed;
+		buttonObject = obj;
+		buttonTransform = buttonObject.GetComponent<Transform>();
+		buttonTexture = buttonObject.GetComponent<GUITexture>();
+		textureNormal = buttonTexture.texture;
+		texturePressed = texPressed;
 		SetEnabled(true);
-		this.clickSFX = sfx;
+		clickSFX = sfx;
 	}
     
 	public void Init(string name, Texture texNormal, Texture texPressed) {

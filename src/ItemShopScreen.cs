@@ -247,7 +247,7 @@ class ItemShopScreen : IScreen {
 	}		
 
 	public ItemShopScreen(GameGUI guiScreen) {
-		this.gui = guiScreen;
+		gui = guiScreen;
 		personalManager = PersonalManager.Instance;
 		Init();
 	}

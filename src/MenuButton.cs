@@ -12,7 +12,7 @@ public class MenuButton : GButton {
 	
 	public MenuButton(Texture baseTexture, Texture iconTexture, Texture overlayTexture, AudioClip pressedSFX = null) : base(iconTexture, pressedSFX) {
 		baseTex = baseTexture;
-		this.overlayTex = overlayTexture;
+		overlayTex = overlayTexture;
         if (this.pressedSFX == null)
         {
 			this.pressedSFX = GUIManager.ButtonClickSFX;
