@@ -19,9 +19,7 @@ public static class GameUtils
     // Split text using the delimiter provided and put it in the array
     public static string[] SplitPart(string str_parts, char[] delimiter)
     {
-        string[] str_result;
-        str_result = str_parts.Split(delimiter);
-        return str_result;
+        return str_parts.Split(delimiter);
     }
 
     public static bool IsApproximately(float a, float b, float epsilon)
