@@ -136,7 +136,6 @@ class ItemShopScreen : IScreen {
 			itemName = name;
 			this.upgradeFormat = upgradeFormat;
 			this.maxFormat = maxFormat;
-			int START_X = 8;
 			itemImage = new GImage(img);
 			itemImage.SetBounding(START_X+5,startY+5,47,53);
 			nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
@@ -183,8 +182,7 @@ class ItemShopScreen : IScreen {
 		}
 
 		public void SetUpgradeDesc(int value) {
-			string text = string.Format(maxFormat, value);
-			descLabel.Text = text;
+			descLabel.Text = string.Format(maxFormat, value);
 			if (priceLabel != null && priceLabel.Visible) {
 				priceLabel.Visible = false;
 				buyButton.Visible = false;
@@ -192,8 +190,7 @@ class ItemShopScreen : IScreen {
 		}
 
 		public void SetUpgradeDesc(int from, int to, int price, bool usingCoin) {
-			string text = string.Format(upgradeFormat, from, to);
-			descLabel.Text = text;
+			descLabel.Text = string.Format(upgradeFormat, from, to);
 			if (priceLabel != null) {
 				priceLabel.Image = (usingCoin) ? coinIcon : diamondIcon;
 				priceLabel.Text = GUIManager.FormatNumber(price);
