@@ -18,8 +18,7 @@ internal class PauseScreen : IScreen {
 
         public MissionItem(Texture img, string name, int y) {
             int x = 3;
-            int yInc = y;
-            Rect r = new Rect(x + 15, yInc, 47, 53);
+            Rect r = new Rect(x + 15, y, 47, 53);
             itemImage = new GImage(img);
             itemImage.SetBounding(r);
             checkRect = new Rect(r.x + r.width / 2 - checkIcon.width / 2, r.y + r.height / 2 - checkIcon.height / 2, checkIcon.width, checkIcon.height);
@@ -27,8 +26,8 @@ internal class PauseScreen : IScreen {
             GUIStyle style = new GUIStyle(GUIManager.DefaultCaptionStyle);
             style.alignment = TextAnchor.MiddleLeft;
             missionLabel = new GLabel(name, style);
-            missionLabel.SetBounding(x + 80, yInc, 230, 60);
-            base.SetBounding(new Rect(x, yInc, MISSION_ITEM_WIDTH, MISSION_ITEM_HEIGHT));
+            missionLabel.SetBounding(x + 80, y, 230, 60);
+            base.SetBounding(new Rect(x, y, MISSION_ITEM_WIDTH, MISSION_ITEM_HEIGHT));
         }
 
         public string Text {
