@@ -534,12 +534,12 @@ class ItemShopScreen : IScreen {
 		if (bought) {
 			string oldDesc = item.DescText;
 			personalManager.UpgradePowerUp(p);
-			int nj = personalManager.GetNextUpgradeLevel(p);
-			item.NextUpgradeLevel = nj;
+			int newNextLevel = personalManager.GetNextUpgradeLevel(p);
+			item.NextUpgradeLevel = newNextLevel;
 			int value = personalManager.GetUpgradeValue(p);
-			if (nj > 0) {
+			if (newNextLevel > 0) {
 				int nxval = personalManager.GetNextUpgradeValue(p);
-				item.SetUpgradeDesc(value, nxval, upgradePrices[idx][nj], IsUpgradeUsingCoin(p,nj));
+				item.SetUpgradeDesc(value, nxval, upgradePrices[idx][newNextLevel], IsUpgradeUsingCoin(p,newNextLevel));
 			} else {
 				item.SetUpgradeDesc(value);
 			}
