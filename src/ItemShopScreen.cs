@@ -136,7 +136,6 @@ class ItemShopScreen : IScreen {
 			itemName = name;
 			this.upgradeFormat = upgradeFormat;
 			this.maxFormat = maxFormat;
-			int START_X = 8;
 			itemImage = new GImage(img);
 			itemImage.SetBounding(START_X+5,startY+5,47,53);
 			nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
@@ -183,8 +182,7 @@ class ItemShopScreen : IScreen {
 		}
 
 		public void SetUpgradeDesc(int value) {
-			string text = string.Format(maxFormat, value);
-			descLabel.Text = text;
+			descLabel.Text = string.Format(maxFormat, value);
 			if (priceLabel != null && priceLabel.Visible) {
 				priceLabel.Visible = false;
 				buyButton.Visible = false;
@@ -192,8 +190,7 @@ class ItemShopScreen : IScreen {
 		}
 
 		public void SetUpgradeDesc(int from, int to, int price, bool usingCoin) {
-			string text = string.Format(upgradeFormat, from, to);
-			descLabel.Text = text;
+			descLabel.Text = string.Format(upgradeFormat, from, to);
 			if (priceLabel != null) {
 				priceLabel.Image = (usingCoin) ? coinIcon : diamondIcon;
 				priceLabel.Text = GUIManager.FormatNumber(price);
@@ -247,7 +244,7 @@ class ItemShopScreen : IScreen {
 	}		
 
 	public ItemShopScreen(GameGUI guiScreen) {
-		this.gui = guiScreen;
+		gui = guiScreen;
 		personalManager = PersonalManager.Instance;
 		Init();
 	}
@@ -338,9 +335,9 @@ class ItemShopScreen : IScreen {
 			int n = personalManager.GetNextUpgradeLevel(p2);
 			nextLevel[i] = n;
 			if (n > 0) {
-				panelHeight += 165;
+				panelHeight += UPGRADE_MAX_HEIGHT;
 			} else {
-				panelHeight += 165;
+				panelHeight += UPGRADE_MAX_HEIGHT;
 			}
 			panelHeight += SHOP_ITEM_GAP;
 
@@ -537,12 +534,12 @@ class ItemShopScreen : IScreen {
 		if (bought) {
 			string oldDesc = item.DescText;
 			personalManager.UpgradePowerUp(p);
-			int nj = personalManager.GetNextUpgradeLevel(p);
-			item.NextUpgradeLevel = nj;
+			int newNextLevel = personalManager.GetNextUpgradeLevel(p);
+			item.NextUpgradeLevel = newNextLevel;
 			int value = personalManager.GetUpgradeValue(p);
-			if (nj > 0) {
+			if (newNextLevel > 0) {
 				int nxval = personalManager.GetNextUpgradeValue(p);
-				item.SetUpgradeDesc(value, nxval, upgradePrices[idx][nj], IsUpgradeUsingCoin(p,nj));
+				item.SetUpgradeDesc(value, nxval, upgradePrices[idx][newNextLevel], IsUpgradeUsingCoin(p,newNextLevel));
 			} else {
 				item.SetUpgradeDesc(value);
 			}
