@@ -34,9 +34,9 @@ public class RunnerController : MonoBehaviour {
 	const int CHANNEL_CAST = 0;
 
 	// Movement	
-	internal const Single FLY_SPEED_Z = 0.6f;
+	internal const float FLY_SPEED_Z = 0.6f;
 	internal static readonly Vector3 NORMAL_VELOCITY = new Vector3(0.6f, -0.1f, 0.7f);
-	public const Single MAX_SPEEDZ = 0.9f;
+	public const float MAX_SPEEDZ = 0.9f;
 	const float JUMP_SPEED_NORMAL = 0.90000004f;
 
 	// Boundaries 
@@ -174,8 +174,8 @@ public class RunnerController : MonoBehaviour {
 	private bool isSliding;
 	private bool isJump;
 
-	private Int32 dx;
-	private Int32 dxLast;
+	private int dx;
+	private int dxLast;
 
 	private float coinManaRate = 0.1f;
 
@@ -185,9 +185,9 @@ public class RunnerController : MonoBehaviour {
 
 	private GameEnum.StaffType staff;
 
-	private Int32 coins;
-	private Int32 eggs;
-	private Int32 diamonds;
+	private int coins;
+	private int eggs;
+	private int diamonds;
 
 	private bool isFlying;
 	private bool isLanding;
