@@ -168,7 +168,7 @@ internal class IAPScreen : IScreen
             if (i < items.Length - 1)
             {
                 GImage separator = new GImage(separatorTex);
-                separator.SetBounding(0+5, iy + SHOP_ITEM_HEIGHT, separatorTex.width, separatorTex.height);
+                separator.SetBounding(5, iy + SHOP_ITEM_HEIGHT, separatorTex.width, separatorTex.height);
                 itemPanel.Add(separator);
             }
 
@@ -487,24 +487,24 @@ internal class IAPScreen : IScreen
         {
             int startX = 0;
             itemImage = new GImage(img);
-            itemImage.SetBounding(startX + (5), startY, img.width, img.height);
+            itemImage.SetBounding(startX + 5, startY, img.width, img.height);
 
             nameLabel = new GLabel(name, IAPScreen.darkStyle);
-            nameLabel.SetBounding(startX + (90), startY + (8), 240, 30);
+            nameLabel.SetBounding(startX + 90, startY + 8, 240, 30);
 
             valueLabel = new GImageLabel(valueTex, value, IAPScreen.darkStyle);
-            valueLabel.SetBounding(startX + (140), startY + (5), 240, 30);
+            valueLabel.SetBounding(startX + 140, startY + 5, 240, 30);
             valueLabel.SetTextOffset(5, 2);
 
             descLabel = new GLabel(desc);
-            descLabel.SetBounding(startX + (90), startY + (38), 240, 30);
+            descLabel.SetBounding(startX + 90, startY + 38, 240, 30);
 
             Texture background = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
             Texture gelembung = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 
             buyButton= new MenuButton(background,
                     GUIManager.LoadTextureNew("Buttons/btb_buy"), gelembung);
-            buyButton.SetBounding(startX + (330), startY + (5), background.width, background.height);
+            buyButton.SetBounding(startX + 330, startY + 5, background.width, background.height);
 
             base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, height));
         }

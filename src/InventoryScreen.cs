@@ -335,17 +335,17 @@ internal class InventoryScreen : IScreen
             itemName = name;
             int startX = 8;
             itemImage = new GImage(img);
-            itemImage.SetBounding(startX + (5), startY+3, 47, 53);
+            itemImage.SetBounding(startX + 5, startY+3, 47, 53);
 
             nameLabel = new GLabel(itemName, GUIManager.DefaultCaptionStyle);
-            nameLabel.SetBounding(startX + (70), startY + (SHOP_ITEM_GAP), 300, 30);
+            nameLabel.SetBounding(startX + 70, startY + SHOP_ITEM_GAP, 300, 30);
 
             Texture background = GUIManager.LoadTextureNew("Buttons/base_button_bulat");
             Texture gelembung = GUIManager.LoadTextureNew("Buttons/gelembung_air_bulat");
 
             useButton= new MenuButton(background,
                     GUIManager.LoadTextureNew("Buttons/btb_use"), gelembung);
-            useButton.SetBounding(startX + (315), startY + 0, background.width, background.height);
+            useButton.SetBounding(startX + 315, startY, background.width, background.height);
 
             base.SetBounding(new Rect(startX, startY, SHOP_ITEM_WIDTH, SHOP_ITEM_HEIGHT));
         }
