@@ -1260,7 +1260,6 @@ internal class GUIManager : Singleton<GUIManager> {
                 chestAnimation.Play("Default");
                 yield return null;
                 chestTransform.rotation = chestRot;
-                chestTransform.rotation = chestRot;
                 chestTransform.gameObject.SetActive(false);
             }
             StartCoroutine(ShowGameOverUI());
@@ -1376,7 +1375,6 @@ internal class GUIManager : Singleton<GUIManager> {
         }
         chestAnimation.Play("Default");
         yield return null;
-        chestTransform.rotation = chestRot;
         chestTransform.rotation = chestRot;
         chestTransform.gameObject.SetActive(false);
     }

@@ -334,8 +334,6 @@ public class JJDManager : Singleton<JJDManager>
             for (int i = 0; i < TOP_ROW_IDX; ++i)
             {
                 activeBoxes[i, c] = activeBoxes[i + 1, c];
-                activeBoxes[i, c] = activeBoxes[i + 1, c];
-                activeBoxes[i, c] = activeBoxes[i + 1, c];
             }
             activeBoxes[TOP_ROW_IDX, c] = null;
             RecycleBox(box);
